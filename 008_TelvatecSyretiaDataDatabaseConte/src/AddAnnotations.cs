@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Telvatec.Syretia.Data.DatabaseContext.DataContext.Migrations
+{
+    public partial class AddAnnotations : Migration
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace Telvatec.Syretia.Logic
+{
+  /// <summary>
+  /// Payload-free signal that the special categories changed.
+  /// </summary>
+  public class SpecialCategoriesUpdatedEvent
+  {
+    public SpecialCategoriesUpdatedEvent()
+    {
+
+    }
+  }
+}

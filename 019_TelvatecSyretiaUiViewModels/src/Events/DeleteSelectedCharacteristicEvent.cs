@@ -1,0 +1,20 @@
+using Telvatec.Syretia.Ui.Interactivity;
+using Telvatec.Syretia.Ui.Interactivity.Contract;
+using Telvatec.Syretia.CrossCutting.DataModel;
+using Telvatec.Syretia.CrossCutting.Common;
+using Telvatec.Syretia.Logic.Exporter.Contract;
+using System.Windows;
+
+namespace Telvatec.Syretia.Ui.ViewModels.Events
+{
+    /// <summary>
+    /// Carries no data; its type alone requests deletion of the currently selected characteristic.
+    /// </summary>
+    public class DeleteSelectedCharacteristicEvent
+    {
+        public DeleteSelectedCharacteristicEvent()
+        {
+
+        }
+    }  
+}

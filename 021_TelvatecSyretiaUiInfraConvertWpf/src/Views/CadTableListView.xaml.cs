@@ -1,0 +1,12 @@
+namespace Telvatec.Syretia.Ui.InfraConvertWpf.Views;
+
+public partial class CadTableListView
+{
+    public CadTableListView()
+    {
+        // InitializeComponent builds the XAML-defined content; named elements stay null until it
+        // runs.
+        InitializeComponent();
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace Telvatec.Syretia.Ui.InfraConvertWpf.Views;
+
+public partial class ExportInspectionPlanView
+{
+    public ExportInspectionPlanView()
+    {
+        // InitializeComponent builds the XAML-defined content; named elements stay null until it
+        // runs.
+        InitializeComponent();
+    }
+}
