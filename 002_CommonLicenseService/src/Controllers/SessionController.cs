@@ -63,7 +63,7 @@ namespace Common.LicenseService.Controllers
         {
             RemoveInactiveSessions();
             // license is valid
-            if (_licenseChecker.Status == LicenseStatus.Valid || _licenseChecker.Status == LicenseStatus.Expiring)
+            if (_licenseChecker.Status == LicenseStatus.Valid || _licenseChecker.Status == LicenseStatus.ValidUntil)
             {
                 lock (LockDictionary)
                 {
@@ -93,7 +93,7 @@ namespace Common.LicenseService.Controllers
             // license is invalid
             else
             {
-                if (_licenseChecker.Status == LicenseStatus.NotFound)
+                if (_licenseChecker.Status == LicenseStatus.NoLicenseFound)
                 {
                     return BadRequest(new { code = ResponseCodes.LICENSE_NOT_FOUND, message = "License not found" });
                 }

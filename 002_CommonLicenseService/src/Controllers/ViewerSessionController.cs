@@ -61,7 +61,7 @@ namespace Common.LicenseService.Controllers
         {
             RemoveInactiveSessions();
             // license is valid
-            if (_licenseChecker.ViewerStatus == LicenseStatus.Valid || _licenseChecker.ViewerStatus == LicenseStatus.Expiring)
+            if (_licenseChecker.ViewerStatus == LicenseStatus.Valid || _licenseChecker.ViewerStatus == LicenseStatus.ValidUntil)
             {
                 lock (LockDictionary)
                 {
@@ -90,7 +90,7 @@ namespace Common.LicenseService.Controllers
             // license is invalid
             else
             {
-                if (_licenseChecker.ViewerStatus == LicenseStatus.NotFound)
+                if (_licenseChecker.ViewerStatus == LicenseStatus.NoLicenseFound)
                 {
                     return BadRequest(new { code = ResponseCodes.LICENSE_NOT_FOUND, message = "License not found" });
                 }
