@@ -1610,7 +1610,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
             FolderBrowserDialogSettings folderBrowserDialogSettings = new FolderBrowserDialogSettings
             {
                 SelectedPath = ExcelReportsPath,
-                Description = Localization.GetLocalizedStringFromResource("UIResource", "SetDefaultExcelFolder"),
+                Description = Localization.GetLocalizedStringFromResource("UIResources", "SetDefaultExcelFolder"),
             };
             bool? result = DialogService.ShowFolderBrowserDialog(folderBrowserDialogSettings);
             if (result != null && result.Value)
