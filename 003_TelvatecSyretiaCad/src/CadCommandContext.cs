@@ -228,8 +228,8 @@ namespace Telvatec.Syretia.Cad
 
             if (_eventAggregator != null && _cadDocument != null)
             {
-                // isError is passed on unchanged, so subscribers can tell error output from normal
-                // output.
+                // An error starts a line of its own in the prompt; other output continues the
+                // current line.
                 string message = new string(Module1.gsString(strOutput));
 
                 _eventAggregator.PublishEvent(new CadCommandOutputEvent(_cadDocument, message, isError));

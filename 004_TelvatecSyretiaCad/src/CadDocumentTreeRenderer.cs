@@ -1,5 +1,7 @@
 namespace Telvatec.Syretia.Cad;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using Telvatec.Syretia.Cad.Contract;
@@ -109,6 +111,68 @@ public class CadDocumentTreeRenderer : ICadDocumentTreeRenderer
         }
     }
     /// <summary>
+    /// Makes the given node the root of the tree: the drawing database of the document.
+    /// </summary>
+    /// <param name="root">The node to fill with the database.</param>
+    public virtual void Initialize(ITreeNode<CadTreeNodeData> root)
+    {
+        ILogging logger = _logger;
+        if (logger is not null)
+        {
+            logger.Trace("Initialize()");
+        }
+        if (m_bIsInitialized)
+        {
+            Uninitialize();
+        }
+        // The empty handle stands for the database itself.
+        _treeNodeHandles = new Dictionary<ITreeNode<CadTreeNodeData>, string> { { root, string.Empty } };
+        root.Data = CreateNodeData(string.Empty);
+        _rootNode = root;
+        m_bIsInitialized = true;
+    }
+    /// <summary>
+    /// Adds the children of the given node, as the drawing holds them.
+    /// </summary>
+    /// <param name="node">A node of the initialized tree.</param>
+    /// <returns>The same node, with its children.</returns>
+    public virtual ITreeNode<CadTreeNodeData> RenderTreeNode(ITreeNode<CadTreeNodeData> node)
+    {
+        ILogging logger = _logger;
+        if (logger is not null)
+        {
+            logger.Trace("RenderTreeNode()");
+        }
+        foreach (string childHandle in NativeMethods.GetTreeNodeChildren(_cadDocument.NativeDatabasePtr, _treeNodeHandles[node]))
+        {
+            node.AddChild(CreateNodeData(childHandle));
+            _treeNodeHandles[node.Children.Last()] = childHandle;
+        }
+        return node;
+    }
+    /// <summary>
+    /// Gets the properties of the object a node stands for, in the format chosen by
+    /// <see cref="DisplayDetailsInDwgFormat" />.
+    /// </summary>
+    public virtual IEnumerable<CadTreeNodeDetail> GetTreeNodeDetails(ITreeNode<CadTreeNodeData> node)
+    {
+        string[] details = NativeMethods.GetTreeNodeDetails(_cadDocument.NativeDatabasePtr, _treeNodeHandles[node], m_bDisplayDetailsInDwgFormat);
+        // Names and values come one after the other.
+        for (int i = 0; i + 1 < details.Length; i += 2)
+        {
+            yield return new CadTreeNodeDetail { Name = details[i], Value = details[i + 1] };
+        }
+    }
+    private CadTreeNodeData CreateNodeData(string handle)
+    {
+        IntPtr database = _cadDocument.NativeDatabasePtr;
+        return new CadTreeNodeData
+        {
+            Label = NativeMethods.GetTreeNodeLabel(database, handle),
+            HasChildren = NativeMethods.GetTreeNodeChildren(database, handle).Length > 0
+        };
+    }
+    /// <summary>
     /// Runs the destructor logic when the renderer is disposed manually.
     /// </summary>
     private void RunDestructor()
@@ -158,4 +222,5 @@ public class CadDocumentTreeRenderer : ICadDocumentTreeRenderer
     }
     private ICadDocument _cadDocument;
     private ITreeNode<CadTreeNodeData> _rootNode;
+    private Dictionary<ITreeNode<CadTreeNodeData>, string> _treeNodeHandles;
 }

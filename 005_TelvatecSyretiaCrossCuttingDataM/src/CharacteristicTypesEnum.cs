@@ -7,6 +7,9 @@ namespace Telvatec.Syretia.CrossCutting.DataModel
     {
         None,
         Variable, //quantitativesMerkmal (veralteter EDV-Begriff: MessbaresMerkmal)
-        Attributive //qualitativesMerkmal (veralteter EDV-Begriff: MessfreiesMerkmal)
+        Attributive, //qualitativesMerkmal (veralteter EDV-Begriff: MessfreiesMerkmal)
+        Nominal,
+        Object,
+        Process
     }
 }

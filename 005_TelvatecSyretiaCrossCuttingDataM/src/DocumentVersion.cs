@@ -54,6 +54,24 @@ namespace Telvatec.Syretia.CrossCutting.DataModel
         public string CustomProperties { get; set; }
 
         /// <summary>
+        /// Drawing index. Not stored in the project.
+        /// </summary>
+        [NotMapped]
+        public string Index { get; set; }
+
+        /// <summary>
+        /// Drawing revision. Not stored in the project.
+        /// </summary>
+        [NotMapped]
+        public string Revision { get; set; }
+
+        /// <summary>
+        /// Document this version belongs to
+        /// </summary>
+        [JsonIgnore]
+        public Document Document { get; set; }
+
+        /// <summary>
         /// Binaries of this document version
         /// </summary>
         [InverseProperty("DocumentVersion")]

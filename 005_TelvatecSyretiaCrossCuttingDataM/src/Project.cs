@@ -52,5 +52,11 @@ namespace Telvatec.Syretia.CrossCutting.DataModel
 		public Guid?                                        RoundnessTable { get; set; }
 
 		public string                                       RoundnessColumn { get; set; }
+
+		/// <summary>
+		/// Reference frame of the measurements. Not stored in the project.
+		/// </summary>
+		[NotMapped]
+		public ReferenceFrame                               ReferenceFrame { get; set; }
 	}
 }

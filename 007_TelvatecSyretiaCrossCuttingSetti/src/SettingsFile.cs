@@ -185,10 +185,10 @@ namespace Telvatec.Syretia.CrossCutting.Settings
 
     /// <summary>
     /// Pattern für den Dateinamen nach Stempel-Export.
-    /// "%p" Stempel-Prefix
-    /// "%s" Stempel-Nummer
-    /// "%n" Stempel-Nummer
-    /// "%x" Stempel-Postfix
+    /// "{IPT}" Prüfplan-Titel
+    /// "{IPV}" Prüfplan-Version
+    /// "{STAMPTXT}" Stempel-Text
+    /// "{GUID}" Stempel-Id
     /// </summary>
     public ObservableValue<string> StampExportFilenamePattern { get; set; }
 

@@ -46,7 +46,7 @@ namespace Telvatec.Syretia.CrossCutting.Settings
 
 		public SettingsFile Settings { get; } = DefaultSettings;
 
-		public SettingsManager(ILogging logger, string configDirOverride)
+		public SettingsManager(ILogging logger, string configDirOverride = null)
 		{
 			_logger = logger;
 			_configDirOverride = configDirOverride;
@@ -415,6 +415,10 @@ namespace Telvatec.Syretia.CrossCutting.Settings
 		}
 
 		private static ObservableValue<T> MakeOValue<T>(T value) => new ObservableValue<T>(value);
+
+		public T DeserializeFromJson<T>(string filePath, params JsonConverter[] converter) => DeserializeFromJson<T>(filePath, converter, true, 10);
+
+		public T DeserializeFromJson<T>(string filePath, IEnumerable<JsonConverter> converter) => DeserializeFromJson<T>(filePath, converter.ToArray(), true, 10);
 
 		public T DeserializeFromJson<T>(string filePath, JsonConverter[] converter, bool fulltextToLogfile, int maximumRetries)
 		{

@@ -1,5 +1,4 @@
 using System;
-using Telvatec.Syretia.Data.DatabaseContext.Contract.PocoModel;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;

@@ -8,7 +8,7 @@ using Telvatec.Syretia.Data.IcpDataConverter.Contract.DataClasses;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
 using Telvatec.Syretia.Logic.DataAnalyzer;
-using Telvatec.Syretia.Logic.MultiLayoutImport;
+using static Telvatec.Syretia.Logic.MultiLayoutImport;
 using Telvatec.Syretia.Logic.ToleranceTableService.Contract;
 using Telvatec.Syretia.Ui.Interactivity.Contract;
 using Telvatec.Syretia.Ui.ViewModels;
@@ -86,9 +86,9 @@ namespace Telvatec.Syretia.Data.IcpDataConverter
             if (inspectionPlan == null) throw new ArgumentNullException(nameof(inspectionPlan));
             if (string.IsNullOrWhiteSpace(filePath)) throw new ArgumentNullException(nameof(filePath));
             if (!File.Exists(filePath)) throw new ArgumentException($"File does not exist: {filePath}", nameof(filePath));
-            // Empty behaviour is allowed; otherwise only the exact Layout or Model names are
-            // accepted, compared case-sensitively.
-            if (!string.IsNullOrWhiteSpace(importBehavior) && !string.Equals(importBehavior, MultiLayoutImportOptionsEnum.Layout.ToString()) && !string.Equals(importBehavior, MultiLayoutImportOptionsEnum.Model.ToString()))
+            // Empty behaviour is allowed; otherwise only the exact Ask, ImportPaperSpaces or
+            // ImportModel names are accepted, compared case-sensitively.
+            if (!string.IsNullOrWhiteSpace(importBehavior) && !string.Equals(importBehavior, MultiLayoutImportOptionsEnum.Ask.ToString()) && !string.Equals(importBehavior, MultiLayoutImportOptionsEnum.ImportPaperSpaces.ToString()) && !string.Equals(importBehavior, MultiLayoutImportOptionsEnum.ImportModel.ToString()))
             {
                 throw new ArgumentException($"ImportBehavior: {importBehavior} is not valid for ICP import");
             }
@@ -368,7 +368,7 @@ namespace Telvatec.Syretia.Data.IcpDataConverter
                 switch (icpCharacteristic.Type)
                 {
                     case CharacteristicTypeEnum.Messwert:
-                        newCharacteristic.CharacteristicType = CharacteristicTypesEnum.MeasuredValue;
+                        newCharacteristic.CharacteristicType = CharacteristicTypesEnum.Variable;
                         newCharacteristic.NominalValue = IcpDoublesToUiFormat(icpCharacteristic.UsedTextElements.Value);
                         newCharacteristic.UpperTolerance = IcpDoublesToUiFormat(icpCharacteristic.UsedTextElements.Tolerance1);
                         newCharacteristic.LowerTolerance = IcpDoublesToUiFormat(icpCharacteristic.UsedTextElements.Tolerance2);
@@ -379,10 +379,10 @@ namespace Telvatec.Syretia.Data.IcpDataConverter
                         newCharacteristic.Fit = icpCharacteristic.UsedTextElements.Fit;
                         break;
                     case CharacteristicTypeEnum.Information:
-                        newCharacteristic.CharacteristicType = CharacteristicTypesEnum.TypeInformation;
+                        newCharacteristic.CharacteristicType = CharacteristicTypesEnum.Attributive;
                         break;
                     default:
-                        newCharacteristic.CharacteristicType = CharacteristicTypesEnum.Undefined;
+                        newCharacteristic.CharacteristicType = CharacteristicTypesEnum.None;
                         break;
                 }
 

@@ -5,6 +5,7 @@ using System.Text;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.Data.IcpDataConverter.Contract.DataClasses;
+using File = Telvatec.Syretia.Data.IcpDataConverter.Contract.DataClasses.File;
 
 namespace Telvatec.Syretia.Data.IcpDataConverter
 {

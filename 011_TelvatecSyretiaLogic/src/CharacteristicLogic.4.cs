@@ -2,25 +2,17 @@ using Telvatec.Syretia.Cad.Contract;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
-using Telvatec.Syretia.CrossCutting.TransferModels;
 using Telvatec.Syretia.Data.DatabaseContext;
-using Telvatec.Syretia.Logic.AutomaticCharacteristicCreationService.Contract;
 using Telvatec.Syretia.Logic.CadCommands;
-using Telvatec.Syretia.Logic.CadCommands.Characteristics;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
-using Telvatec.Syretia.Logic.CadCommands.Revisions;
 using Telvatec.Syretia.Logic.Events;
-using Telvatec.Syretia.Logic.License;
 using Telvatec.Syretia.Ui.Interactivity.Contract;
 using Ninject.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using static Telvatec.Syretia.Logic.CharacteristicLogicHelper;
 using Microsoft.EntityFrameworkCore;
-using Telvatec.Syretia.Logic.CadCommands.CadCommands.FlexibleCommands;
-using Telvatec.Syretia.CrossCutting.PInvoke;
 using System.Data;
 
 namespace Telvatec.Syretia.Logic
@@ -54,7 +46,7 @@ namespace Telvatec.Syretia.Logic
                     characteristics.Count == 1 ? _localization.GetLocalizedStringFromResource("UIResources", "DeleteConfirmationMessageSingle") : _localization.GetLocalizedStringFromResource("UIResources", "DeleteConfirmationMessageMulti", characteristics.Count),
                     _localization.GetLocalizedStringFromResource("UIResources", "DeleteConfirmationTitle"),
                     MessageBoxButtonEnum.OkCancel,
-                    MessageBoxImage.Question, positiveButtonText: _localization.GetLocalizedStringFromResource("UIResources", "Delete"));
+                    MessageBoxImage.Question, yesButtonText: _localization.GetLocalizedStringFromResource("UIResources", "Delete"));
 
                     // Cancelling the dialog returns before progress is started, so no finish event
                     // is needed.

@@ -1,9 +1,7 @@
-using Telvatec.Syretia.Cad.Kernel.Contract;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Data.DatabaseContext.Contract;
-using Telvatec.Syretia.Logic.Contract;
 using Telvatec.Syretia.Logic.DataAnalyzer;
 using Telvatec.Syretia.Logic.Events;
 using Microsoft.EntityFrameworkCore;

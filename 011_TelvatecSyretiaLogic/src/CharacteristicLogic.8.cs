@@ -7,7 +7,6 @@ using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Data.DatabaseContext;
-using Telvatec.Syretia.Infrastructure.IocKernel;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
 using Telvatec.Syretia.Logic.DataAnalyzer;
 using Telvatec.Syretia.Logic.Events;

@@ -1,13 +1,10 @@
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.DataModel.Enums;
-using Telvatec.Syretia.CrossCutting.DataModel.Extensions;
-using Telvatec.Syretia.CrossCutting.Settings.Contract;
 using Telvatec.Syretia.Data.DatabaseContext;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
 using Telvatec.Syretia.Logic.DataClasses;
 using Telvatec.Syretia.Logic.Events;
-using Telvatec.Syretia.Logic.Extensions;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -9,5 +9,6 @@ namespace Telvatec.Syretia.Logic
         CharacteristicLogic = 0,
         CompareLogic = 1,
         DataAnalyzer = 2,
+        Import = 3,
     }
 }

@@ -153,6 +153,8 @@ namespace Telvatec.Syretia.Logic
                     catch (Exception ex)
                     {
                         Logger.Error(ex, "Command.Do() failed");
+                        // The caller waiting in Run must not wait forever for a failed command.
+                        cmd.Done.SetResult(0);
                     }
                 }
             }

@@ -189,7 +189,7 @@ namespace Telvatec.Syretia.Logic
 
                 if (!Equals(sourceCharacteristic.CharacteristicType, targetCharacteristic.CharacteristicType))
                 {
-                    changedProperties |= ChangedPropertiesFlags.CharacteristicType;
+                    changedProperties |= ChangedPropertiesFlags.Type;
                 }
 
                 _ = Equals(sourceCharacteristic.CharacteristicNumber, targetCharacteristic.CharacteristicNumber);
@@ -256,7 +256,7 @@ namespace Telvatec.Syretia.Logic
 
                 if (!Equals(sourceCharacteristic.ToleranceTableId, targetCharacteristic.ToleranceTableId))
                 {
-                    changedProperties |= ChangedPropertiesFlags.ToleranceTable;
+                    changedProperties |= ChangedPropertiesFlags.ToleranceTableId;
                 }
 
                 if (!Equals(sourceCharacteristic.ToleranceTableColumn, targetCharacteristic.ToleranceTableColumn))
@@ -271,7 +271,7 @@ namespace Telvatec.Syretia.Logic
 
                 if (sourceCharacteristic.SpecialCategoryId != targetCharacteristic.SpecialCategoryId)
                 {
-                    changedProperties |= ChangedPropertiesFlags.SpecialCategory;
+                    changedProperties |= ChangedPropertiesFlags.Category;
                 }
 
                 if (!EqualsNullIsEmpty(sourceCharacteristic.CustomProperties, targetCharacteristic.CustomProperties))
@@ -286,7 +286,7 @@ namespace Telvatec.Syretia.Logic
                     targetCharacteristic.TaggedCharacteristics,
                     (a, b) => a.CharacteristicTagId == b.CharacteristicTag.Id))
                 {
-                    changedProperties |= ChangedPropertiesFlags.Tags;
+                    changedProperties |= ChangedPropertiesFlags.Tag;
                 }
 
                 if (!EqualsNullIsEmpty(
@@ -354,7 +354,7 @@ namespace Telvatec.Syretia.Logic
 
             // The edited CAD text is parsed anew. If parsing yields nothing, nothing is
             // transferred.
-            var textCharacteristic = _dataAnalyzer.GenCharacteristic(cadElement.Text);
+            var textCharacteristic = _dataAnalyzer.GenCharacteristic(cadElement.Text, null);
             var depChars = new List<Characteristic>();
 
             if (textCharacteristic != null)
@@ -387,7 +387,7 @@ namespace Telvatec.Syretia.Logic
                     var indepCs = new List<Characteristic> { textCharacteristic };
                     var depCs = new List<List<Characteristic>> { depChars };
 
-                    var (independentNumbers, dependentNumbers) = _characteristicLogic.UsedNumbersReserveNextFreeNumber(targetVersion.Id, targetVersion.InspectionPlanVersionId, indepCs, depCs, isDependentList, skipNotActual: false, throwOnReachedNumberLimit: true);
+                    var (independentNumbers, dependentNumbers) = _characteristicLogic.UsedNumbersReserveNextFreeNumber(targetVersion.Id, targetVersion.InspectionPlanVersionId, indepCs, depCs, isDependentList);
 
                     _characteristicLogic.CharacteristicNumberSetterHelper(independentNumbers, dependentNumbers, ref indepCs, ref depCs);
 
@@ -948,7 +948,7 @@ namespace Telvatec.Syretia.Logic
                     }
 
                     using var trans = context.Database.BeginTransaction();
-                    targetCommands.StartTransaction();
+                    targetCommands.StartTransaction(System.Threading.CancellationToken.None);
 
                     var targetHandles = targetCommands.GetCadCharacteristics().SelectMany(s => s.ReferencedElements).ToList();
                     try
@@ -1073,7 +1073,7 @@ namespace Telvatec.Syretia.Logic
                         {
                             _eventAggregator.PublishEvent(new ProgramProgressIncrementEvent(nrUnequalCurr++, nrUnequal));
 
-                            _dataAnalyzer.AddCharacteristicProperties(context, targetCommands, targetVersion, refoundChar, refoundCharCad?.Handles, refoundCharCad?.Viewports);
+                            _dataAnalyzer.AddCharacteristicProperties(context, targetCommands, targetVersion, refoundChar, refoundCharCad?.Handles, refoundCharCad?.Viewports, null, "");
                         }
 
                         foreach (var nC in newCharacteristics)

@@ -202,7 +202,7 @@ namespace Telvatec.Syretia.Logic
         /// Checks the used-number registry; charIdsToIgnore lets a characteristic's own entry be
         /// skipped when it is renumbered.
         /// </summary>
-        bool UsedNumberExists(DataClasses.UsedNumberEntry number, bool allowSameNumberInDifferentInspectionPlan, ICollection<Guid> charIdsToIgnore = null);
+        bool UsedNumberExists(DataClasses.UsedNumberEntry number, bool allowSameNumberInDifferentInspectionPlan = false, ICollection<Guid> charIdsToIgnore = null);
 
         /// <summary>
         /// Gets the stamps from a characteristic.

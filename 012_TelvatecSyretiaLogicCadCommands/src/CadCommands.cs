@@ -5,7 +5,6 @@ using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Data.DatabaseContext;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
-using Telvatec.Syretia.Logic.Event;
 using Telvatec.Syretia.Logic.Events;
 using Telvatec.Syretia.Logic.LicenseChecker.Contract;
 using Telvatec.Syretia.Ui.Interactivity.Contract;
@@ -2369,9 +2368,6 @@ namespace Telvatec.Syretia.Logic.CadCommands
                     .ThenInclude(r => r.Characteristic)
                     .ThenInclude(r => r.TaggedCharacteristics)
                     .ThenInclude(r => r.CharacteristicTag)
-                    .Include(r => r.Stamp)
-                    .ThenInclude(r => r.Characteristic)
-                    .ThenInclude(r => r.Measuring.MeasuringUnit)
                     .ToList();
 
             });

@@ -386,16 +386,16 @@ namespace Telvatec.Syretia.Logic.CadCommands.Contract
 
 		public bool MergeLines
 		{
-			get => ExportFlags.HasFlag(PdfExportFlags.Linearized);
+			get => ExportFlags.HasFlag(PdfExportFlags.MergeLines);
 			set
 			{
 				if (value)
 				{
-					ExportFlags |= PdfExportFlags.Linearized;
+					ExportFlags |= PdfExportFlags.MergeLines;
 				}
 				else
 				{
-					ExportFlags &= ~PdfExportFlags.Linearized;
+					ExportFlags &= ~PdfExportFlags.MergeLines;
 				}
 
 			}

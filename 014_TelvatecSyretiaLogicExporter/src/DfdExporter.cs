@@ -338,7 +338,7 @@ namespace Telvatec.Syretia.Logic.Exporter
                         // A missing characteristic number is treated as 1 only for the collision
                         // check.
                         var sameNumbers = new UsedNumberEntry(characteristic.Prefix, characteristic.CharacteristicNumber ?? 1, characteristic.Postfix + $".{index}");
-                        while (_characteristicLogic.UsedNumberExists(sameNumbers))
+                        while (_characteristicLogic.UsedNumberExists(sameNumbers, false))
                         {
                             index++;
                             sameNumbers.uniqueNumber.Postfix = characteristic.Postfix + $".{index}";

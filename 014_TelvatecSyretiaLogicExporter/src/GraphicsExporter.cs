@@ -7,8 +7,6 @@ using Telvatec.Syretia.CrossCutting.DataClasses.Settings;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
-using Telvatec.Syretia.Logic.Decompressor;
-using Telvatec.Syretia.Logic.DrawingManager;
 using Telvatec.Syretia.Logic.Events;
 using Telvatec.Syretia.Logic.Exporter.Contract;
 using Telvatec.Syretia.Logic.LicenseChecker.Contract;

@@ -213,6 +213,15 @@ namespace Telvatec.Syretia.Logic.Exporter
 
 			CreateMap<CrossCutting.DataClasses.Content, CrossCutting.DataClasses.Json.Content>()
 				.ForMember(dest => dest.Text, opt => opt.MapFrom(src => src.Text));
+
+			// A drawing of the measure plan; the exporter sets index, revision, extent and quadrants.
+			CreateMap<Document, JsonExportPlan>()
+				.ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.Name, opt => opt.MapFrom(src => src.Name));
+
+			CreateMap<ReferenceFrame, JsonExportReferenceFrame>();
+
+			CreateMap<DataRow, JsonExportDataRow>();
 		}
 
 		/// <summary>

@@ -344,7 +344,7 @@ namespace Telvatec.Syretia.Logic.Exporter
                         jsonDocuments.Add(document);
                     }
 
-                    var jsonCharacteristics = GetJsonExportCharacteristics(references.Select(x => x.Characteristic).ToArray(), languageCode, planVersion, referencedCadStamps);
+                    var jsonCharacteristics = GetJsonExportCharacteristics(references.Select(x => x.Characteristic).Where(c => filter == null || filter.UseForExport == false || filter.MatchFilter(c)).ToArray(), languageCode, planVersion, referencedCadStamps);
 
                     foreach (var jc in jsonCharacteristics)
                     {

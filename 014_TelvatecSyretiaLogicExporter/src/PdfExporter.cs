@@ -73,7 +73,7 @@ namespace Telvatec.Syretia.Logic.Exporter
             // The random name keeps concurrent or repeated exports from sharing a temp file; its
             // random extension is stripped and replaced with ".pdf".
             var tempFullFileName = System.IO.Path.Combine(SpecialFolders.TempPath, System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName()) + ".pdf");
-            var colorOption = target.ColorOption;
+            var colorOption = (ColorFilterEnum)Enum.Parse(typeof(ColorFilterEnum), target.ColorOption.ToString());
 
             var exportParameterPdf = new ExportParameterPdf
             {

@@ -152,7 +152,7 @@ namespace Telvatec.Syretia.Logic.Exporter
                                 var foundDoc = planVersion.DocumentVersions.Where(x => x.Id == currChar.ReferencedCadCharacteristics.First().VersionId)
                                                                            .FirstOrDefault();
 
-                                missingRequirementTemplate += "\n    Characteristic " + currChar.StampNumberFull() + " of document: " + foundDoc.Title;
+                                missingRequirementTemplate += "\n    Characteristic " + currChar.StampNumberFull(_settingsManager.Settings.MinimumStampNumberDigits.Value) + " of document: " + foundDoc.Title;
                             }
                         }
 
@@ -260,7 +260,7 @@ namespace Telvatec.Syretia.Logic.Exporter
                         // The index is shared by all parts of one row and only ever grows, so the
                         // parts stay in ascending order and skip every used number. Example: count
                         // 3, base postfix "" and ".1" already used gives the parts .2, .3 and .4.
-                        while (_characteristicLogic.UsedNumberExists(nextPossibleNr))
+                        while (_characteristicLogic.UsedNumberExists(nextPossibleNr, false))
                         {
                             subChIdx++;
                             nextPossibleNr.uniqueNumber.Postfix = chr.Postfix + $".{subChIdx}";

@@ -145,7 +145,7 @@ namespace Telvatec.Syretia.Logic.StartParameterProcessor
 			if (inspectionPlanExecutor == null)
 				return;
 			if (string.IsNullOrWhiteSpace(parameter.ZoomToStampIcpId.DocumentName)) throw new ArgumentException($"{nameof(parameter.ZoomToStampIcpId)}.{nameof(parameter.ZoomToStampIcpId.DocumentName)} must not be null, empty, or white space.", nameof(parameter.ZoomToStampIcpId.DocumentName));
-			if (parameter.InspectionPlanVersion == null) throw new ArgumentException($"{nameof(parameter.ZoomToStampIcpId)}.{nameof(parameter.InspectionPlanVersion)} must not be null.", nameof(parameter.InspectionPlanVersion));
+			if (parameter.ZoomToStampIcpId.InspectionPlanVersion == null) throw new ArgumentException($"{nameof(parameter.ZoomToStampIcpId)}.{nameof(parameter.ZoomToStampIcpId.InspectionPlanVersion)} must not be null.", nameof(parameter.ZoomToStampIcpId.InspectionPlanVersion));
 			if (string.IsNullOrWhiteSpace(parameter.ZoomToStampIcpId.Id)) throw new ArgumentException($"{nameof(parameter.ZoomToStampIcpId)}.{nameof(parameter.ZoomToStampIcpId.Id)} must not be null, empty, or white space.", nameof(parameter.ZoomToStampIcpId.Id));
 			parameter.ZoomToStampResultDocumentVersionId = Guid.Empty;
 			parameter.ZoomToStampResultHandle = null;

@@ -4,7 +4,7 @@ using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataClasses.Settings;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
-using Telvatec.Syretia.Infrastructure.IocKernel;
+using Telvatec.Syretia.Infrastructure;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
 using Telvatec.Syretia.Logic.Events;

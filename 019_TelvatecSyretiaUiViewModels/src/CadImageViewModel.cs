@@ -6,7 +6,6 @@ using Telvatec.Syretia.Cad.Contract;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
-using Telvatec.Syretia.CrossCutting.Settings.TypedSettings;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
 using Telvatec.Syretia.Logic.LicenseChecker.Contract;
@@ -14,6 +13,7 @@ using Telvatec.Syretia.Ui.Interactivity.Contract;
 using Telvatec.Syretia.Ui.ViewModels.BaseClasses;
 using Telvatec.Syretia.Ui.ViewModels.Events;
 using Microsoft.Win32;
+using JetBrains.Annotations;
 using Ninject;
 using DataClasses = Telvatec.Syretia.CrossCutting.DataClasses.Settings;
 

@@ -6,6 +6,7 @@ using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.Events;
 using Telvatec.Syretia.Ui.Interactivity.Contract;
 using Telvatec.Syretia.Ui.ViewModels.BaseClasses;
+using JetBrains.Annotations;
 using Ninject;
 using Ninject.Parameters;
 

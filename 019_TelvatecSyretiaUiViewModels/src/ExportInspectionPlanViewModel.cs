@@ -26,7 +26,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
     /// runs it through the matching IExporter, once per selected characteristic filter when filters
     /// are used.
     /// </summary>
-    public class ExportInspectionPlanViewModel : DialogViewModel
+    public class ExportInspectionPlanViewModel : DialogViewModel, IExportInspectionPlanViewModel
     {
         private readonly TargetParameter _targetParameter;
         private readonly InspectionPlanVersion _inspectionPlanVersion;
@@ -516,7 +516,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 DialogService.ShowConfirmation(
                     Localization.GetLocalizedStringFromResource("UIResources", "ErrorFileOverwriteContent", _targetParameter.Path),
                     Localization.GetLocalizedStringFromResource("UIResources", "ErrorExportFailedTitle"),
-                    MessageBoxButtonEnum.OK,
+                    MessageBoxButtonEnum.Ok,
                     MessageBoxImage.Exclamation);
             }
             catch (Exception ex)

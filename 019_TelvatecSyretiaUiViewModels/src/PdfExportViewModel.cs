@@ -410,7 +410,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                     "File could not be written because the file is opened");
                 DialogService.ShowConfirmation(Localization.GetLocalizedStringFromResource("UIResources", "ErrorFileOverwriteContent", dialogSettings.FileName),
                     Localization.GetLocalizedStringFromResource("UIResources", "ErrorExportFailedTitle"),
-                    MessageBoxButtonEnum.OK,
+                    MessageBoxButtonEnum.Ok,
                     MessageBoxImage.Warning);
             }
             catch (Exception ex)
@@ -418,7 +418,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 Logger.Error(ex);
                 DialogService.ShowConfirmation(Localization.GetLocalizedStringFromResource("UIResources", "ErrorExportFailedContent"),
                     Localization.GetLocalizedStringFromResource("UIResources", "ErrorExportFailedTitle"),
-                    MessageBoxButtonEnum.OK,
+                    MessageBoxButtonEnum.Ok,
                     MessageBoxImage.Error);
             }
             finally

@@ -113,7 +113,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
             // The dialog closes before the open event is published.
             CloseResultDialog(true);
 
-            this.PublishEvent(new OpenProjectEvent(backupVersion.ProjectPath, isRecovery: true));
+            this.PublishEvent(new OpenProjectEvent(backupVersion.ProjectPath, clearSourcePath: true));
         }
 
         public ICommand RecoverCommand { get; set; }

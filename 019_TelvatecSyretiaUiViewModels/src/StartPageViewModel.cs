@@ -1,7 +1,6 @@
 using System.Windows;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataClasses;
-using Telvatec.Syretia.CrossCutting.FileSystem;
 using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
 using Telvatec.Syretia.Logic.Exporter.Contract;
@@ -9,7 +8,6 @@ using Telvatec.Syretia.Logic.LicenseChecker.Contract;
 using Telvatec.Syretia.Logic.StartParameterProcessor.Contract;
 using Telvatec.Syretia.Logic.ToleranceTableService.Contract;
 using Telvatec.Syretia.Ui.ViewModels.BaseClasses;
-using Telvatec.Syretia.Ui.ViewModels.Workflow;
 using Ninject;
 
 namespace Telvatec.Syretia.Ui.ViewModels;

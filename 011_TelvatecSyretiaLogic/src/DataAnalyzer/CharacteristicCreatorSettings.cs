@@ -340,7 +340,7 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 		{
 			this._logger.Trace(nameof(this.FillMinMaxWithOptions));
 
-			if (characteristic.MinMax == MinMaxEnum.Nothing)
+			if (characteristic.MinMax == MinMaxEnum.None)
 			{
 				return characteristic;
 			}
@@ -582,7 +582,7 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 				_ = sbReplaced.Replace("{CLSY}", string.Empty);
 			}
 
-			if (characteristic.MinMax != MinMaxEnum.Nothing)
+			if (characteristic.MinMax != MinMaxEnum.None)
 			{
 				_ = sbReplaced.Replace("{M}", characteristic.MinMax.ToString().ToLower() + ".");
 				// Min/max texts show tolerances without the forced plus sign.
@@ -822,7 +822,7 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 					return ShouldCreate(this._settingsManager.Settings.CharacteristicAuxiliaryDimension, multiSelection);
 				}
 
-				if (characteristic.SpecialCategory.FriendlyName.Equals("TheoreticalDimension", StringComparison.OrdinalIgnoreCase) || characteristic.SpecialCategory.ParentCategory.Equals("TheoreticDimension", StringComparison.OrdinalIgnoreCase))
+				if (characteristic.SpecialCategory.FriendlyName.Equals("TheoreticalDimension", StringComparison.OrdinalIgnoreCase) || characteristic.SpecialCategory.ParentCategory.Equals("TheoreticalDimension", StringComparison.OrdinalIgnoreCase))
 				{
 					return ShouldCreate(this._settingsManager.Settings.CharacteristicTheoreticDimension, multiSelection);
 				}
@@ -930,7 +930,7 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 				characteristic.UseToleranceTable = false;
 			}
 
-			if (characteristic.MinMax != MinMaxEnum.Nothing)
+			if (characteristic.MinMax != MinMaxEnum.None)
 			{
 				characteristic.UseToleranceTable = this.ShouldMinMaxUseToleranceTable();
 			}

@@ -14,7 +14,6 @@ using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Data.DatabaseContext;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
 using Telvatec.Syretia.Logic.DataClasses;
-using Telvatec.Syretia.Logic.DataServices;
 using Telvatec.Syretia.Logic.Events;
 using Telvatec.Syretia.Logic.LicenseChecker.Contract;
 using Telvatec.Syretia.Logic.ToleranceTableService.Contract;
@@ -108,7 +107,7 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
                 }
 
                 characteristic = _characteristicCreator.CreateCharacteristic(regexCharacteristic, _classes,
-                    _characteristicTags, _specialCategories, special, _project);
+                    _characteristicTags, _specialCategories, special, _project, stampAsClass, false, true);
             }
 
             return characteristic;
@@ -492,7 +491,7 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
                 {
                     characteristic = _characteristicCreator.CreateCharacteristic(a.regexCharacteristic, _classes,
                         _characteristicTags, _specialCategories, currSelectedSpecialCategory, _project, stampAsClass,
-                        areaSelection),
+                        areaSelection, false),
                     handles = a.elementInfo.ReferencedObjects.Where(o => o != null).Select(o => o.Handle).ToArray(),
                     viewportIds = a.elementInfo.ViewPortIds,
                     textFragments = a.elementInfo.TextFragments,

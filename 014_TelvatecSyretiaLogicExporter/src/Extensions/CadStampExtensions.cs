@@ -16,7 +16,7 @@ namespace Telvatec.Syretia.Logic.Exporter.Extensions
         /// Fills cadStamps, keyed by handle, with each stamp and its model-to-pixel scale. The
         /// stamp's points are changed in place.
         /// </summary>
-        public static void PopulateCadStampDictionary(object caller, DocumentVersion documentVersion,
+        public static void PopulateCadStampDictionary(this object caller, DocumentVersion documentVersion,
             IEnumerable<ReferencedCadStamp> referencedCadStamps, ICadCommandsScoper cadCommandsScoper,
             Dictionary<string, Tuple<CadStamp, double>> cadStamps, uint rasterWidth,
             uint rasterHeight)

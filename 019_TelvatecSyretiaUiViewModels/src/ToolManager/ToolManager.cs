@@ -503,6 +503,8 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager
 
 			// The outgoing tool is uninitialized before the new one is assigned and initialized.
 			Tool?.UnInitializeTool();
+			// A stacked tool hands control back to the tool it interrupted when it finishes.
+			_lastTool = tool.IsCursorStacked && Tool != tool ? Tool : null;
 			Tool = tool;
 			Tool.InitializeTool();
 			return true;

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
-using Telvatec.Syretia.Logic.Data;
 using Telvatec.Syretia.Ui.Interactivity.Contract;
 using Telvatec.Syretia.Ui.SharedViews;
 using Ninject;

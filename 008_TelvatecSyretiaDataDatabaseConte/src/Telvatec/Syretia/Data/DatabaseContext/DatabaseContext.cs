@@ -1,8 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.Data.DatabaseContext.Contract;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace Telvatec.Syretia.Data.DatabaseContext
 {
@@ -76,6 +80,7 @@ namespace Telvatec.Syretia.Data.DatabaseContext
         public DbSet<LocalizedStampTemplate> LocalizedStampTemplates { get; set; } = null!;
         public DbSet<InspectionPlanVersionAttribute> InspectionPlanVersionAttributes { get; set; } = null!;
         public DbSet<DocumentAnnotation> DocumentAnnotations { get; set; } = null!;
+        public DbSet<DataRow> DataRows { get; set; } = null!;
 
         private static void InitSqLitePcl()
         {
@@ -193,12 +198,11 @@ namespace Telvatec.Syretia.Data.DatabaseContext
                 .HasOne(s => s.StampTemplate)
                 .WithMany(s => s.Stamps)
                 .OnDelete(DeleteBehavior.Cascade);
-            // Deleting a characteristic keeps its stamps and clears their characteristic
-            // reference. This requires a nullable foreign key on Stamp.
+            // Deleting a characteristic also deletes its stamps, as the project file does.
             modelBuilder.Entity<Stamp>()
                 .HasOne(s => s.Characteristic)
                 .WithMany(r => r.Stamps)
-                .OnDelete(DeleteBehavior.SetNull);
+                .OnDelete(DeleteBehavior.Cascade);
             // Deleting a special category also deletes every characteristic assigned to it.
             modelBuilder.Entity<Characteristic>()
                 .HasOne(s => s.SpecialCategory)
@@ -216,6 +220,35 @@ namespace Telvatec.Syretia.Data.DatabaseContext
                 a.InspectionPlanVersionId,
                 a.Key
             });
+            // The project files hold every Guid as a 16-byte BLOB, as EF Core 2 wrote it and as the
+            // viewer reads it. EF Core 3 would write TEXT, so the Guids are converted back to bytes.
+            foreach (var property in modelBuilder.Model.GetEntityTypes().SelectMany(t => t.GetProperties())
+                         .Where(p => p.ClrType == typeof(Guid) || p.ClrType == typeof(Guid?)))
+            {
+                property.SetValueConverter(new GuidToBytesConverter());
+            }
+        }
+
+        /// <summary>
+        /// The characteristics of a document version that are not deleted, in the order of their
+        /// sort numbers.
+        /// </summary>
+        public IQueryable<Characteristic> GetDocumentCharacteristics(Guid documentVersionId)
+        {
+            return Characteristics
+                .Where(c => !c.Deleted && c.ReferencedCadCharacteristics.Any(r => r.VersionId == documentVersionId && !r.Deleted))
+                .OrderBy(c => c.SortNumber.Length)
+                .ThenBy(c => c.SortNumber);
+        }
+
+        /// <summary>
+        /// Stores new characteristics under the Ids they were given on the client side, with
+        /// their stamps, CAD references, tags, translations and plan version links.
+        /// </summary>
+        public void UpdateCharacteristicClientIds(IEnumerable<Characteristic> characteristics)
+        {
+            AddRange(characteristics);
+            SaveChanges();
         }
 
         /// <summary>

@@ -1,0 +1,12 @@
+namespace Telvatec.Syretia.CrossCutting.DataModel
+{
+    /// <summary>
+    /// Horizontal alignment of an annotation text.
+    /// </summary>
+    public enum HorizontalTextAlignment
+    {
+        Left,
+        Center,
+        Right
+    }
+}

@@ -1,0 +1,12 @@
+namespace Telvatec.Syretia.CrossCutting.DataModel
+{
+    /// <summary>
+    /// Vertical alignment of an annotation text.
+    /// </summary>
+    public enum VerticalTextAlignment
+    {
+        Top,
+        Center,
+        Bottom
+    }
+}

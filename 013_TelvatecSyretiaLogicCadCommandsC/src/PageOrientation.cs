@@ -1,0 +1,11 @@
+namespace Telvatec.Syretia.Logic.CadCommands.Contract
+{
+	/// <summary>
+	/// Orientation of an exported page.
+	/// </summary>
+	public enum PageOrientation
+	{
+		Portrait,
+		Landscape
+	}
+}

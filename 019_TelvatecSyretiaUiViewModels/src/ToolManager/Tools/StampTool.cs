@@ -1,0 +1,93 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using Telvatec.Syretia.CrossCutting.DataClasses;
+using Telvatec.Syretia.Logic.CadCommands.Contract;
+using Telvatec.Syretia.Logic.DataAnalyzer;
+using Telvatec.Syretia.Ui.SharedViews;
+using Ninject;
+
+namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
+{
+    /// <summary>
+    /// Turns CAD texts into stamped characteristics: a click takes the text under the cursor, a
+    /// left drag the texts in the spanned area. The data analyzer reads them and creates the
+    /// characteristics, as the chosen stamp class when one is set.
+    /// </summary>
+    public class StampTool : ToolBase
+    {
+        private CharacteristicClassViewModel _stampAsClass;
+
+        [Inject]
+        public IDataAnalyzer DataAnalyzer { get; set; }
+
+        public override string Name => ToolEnum.ConversionTool.ToString();
+
+        public override Cursor Cursor => TelvatecCursors.Cross;
+
+        public override bool IsCursorStacked => false;
+
+        protected override bool CanHighlightCharacteristics => true;
+
+        /// <summary>
+        /// The class the new characteristics get; null lets the analyzer decide.
+        /// </summary>
+        public CharacteristicClassViewModel StampAsClass
+        {
+            get => _stampAsClass;
+            set => SetProperty(ref _stampAsClass, value);
+        }
+
+        public void Reset()
+        {
+            StampAsClass = null;
+        }
+
+        public override void OnMouseLeftSingleClick(Point position, ModifierKeys modifiers)
+        {
+            if (!IsStartCommandOk)
+            {
+                return;
+            }
+
+            Stamp(SelectFunctionEnum.Set, SelectOptionFlags.Single, position, false);
+        }
+
+        public override void OnStartDrag(Point startPoint, MouseButton mouseDownKey, ModifierKeys modifiers)
+        {
+            if (!IsStartCommandOk)
+            {
+                return;
+            }
+
+            base.OnStartDrag(startPoint, mouseDownKey, modifiers);
+            if (mouseDownKey != MouseButton.Left)
+            {
+                return;
+            }
+
+            Stamp(SelectFunctionEnum.MouseClickDragToEnd, SelectOptionFlags.DisableDragging, startPoint, true);
+        }
+
+        private void Stamp(SelectFunctionEnum function, SelectOptionFlags options, Point position, bool areaSelection)
+        {
+            try
+            {
+                CadCommands.SelectionSelect(function, options, StampingSelectionSet, ScreenToWorldCoordinates(position));
+                var cadElements = CadCommands.TextParserAnalyzeSelection(StampingSelectionSet);
+                if (cadElements != null && cadElements.Count > 0)
+                {
+                    DataAnalyzer.Analyze(cadElements, DocumentVersionViewModel.DocumentVersion, StampAsClass?.CharacteristicClass, areaSelection);
+                }
+            }
+            catch (Exception ex)
+            {
+                DialogService.ShowExceptionDialog(ex);
+            }
+            finally
+            {
+                CadCommands.SelectionSetClear(StampingSelectionSet);
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace Telvatec.Syretia.Cad.Contract
+{
+    /// <summary>
+    /// The view of the document must be updated from the drawing.
+    /// </summary>
+    public class CadDocumentViewUpdateRequiredEvent
+    {
+        public CadDocumentViewUpdateRequiredEvent(ICadDocument cadDocument, bool syncedView)
+        {
+            CadDocument = cadDocument;
+            SyncedView = syncedView;
+        }
+
+        public ICadDocument CadDocument { get; }
+
+        /// <summary>
+        /// Gets whether the view of the synced document is meant.
+        /// </summary>
+        public bool SyncedView { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telvatec.Syretia.Cad.Contract
+{
+    public interface ICadDocumentFactory
+    {
+        ICadDocument CreateCadDocument();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telvatec.Syretia.Cad.Contract
+{
+    public interface ICadDocumentRendererFactory
+    {
+        ICadDocumentRenderer CreateCadDocumentRenderer(ICadDocument cadDocument);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Telvatec.Syretia.CrossCutting.Common.Event
+{
+    /// <summary>
+    /// Static helpers imported by the CAD commands.
+    /// </summary>
+    public static class EventAggregatorExtensions
+    {
+    }
+}

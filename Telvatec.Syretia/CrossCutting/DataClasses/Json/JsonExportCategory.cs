@@ -1,0 +1,15 @@
+using System;
+
+namespace Telvatec.Syretia.CrossCutting.DataClasses.Json
+{
+    /// <summary>
+    /// An exported special category, localized.
+    /// </summary>
+    public class JsonExportCategory
+    {
+        public Guid Id { get; set; }
+        public string FriendlyName { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+    }
+}

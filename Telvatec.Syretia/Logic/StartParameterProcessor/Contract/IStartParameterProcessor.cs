@@ -1,0 +1,24 @@
+namespace Telvatec.Syretia.Logic.StartParameterProcessor.Contract
+{
+	/// <summary>
+	/// Reads the start parameters of the command line and carries them out.
+	/// </summary>
+	public interface IStartParameterProcessor
+	{
+		/// <summary>
+		/// Reads the command line and hands its start parameter to the settings.
+		/// </summary>
+		void PreWorkParameter();
+
+		/// <summary>
+		/// Opens or creates the project named on the command line and runs the parameter executors on it.
+		/// </summary>
+		/// <returns>The start parameter, null if none was given.</returns>
+		StartParameter WorkParameter();
+
+		/// <summary>
+		/// Saves the active project to the file named on the command line.
+		/// </summary>
+		void Save();
+	}
+}

@@ -1,0 +1,14 @@
+// Stand-in for Microsoft.Office.Interop.Excel, the COM interop of the Excel host program. It holds
+// only the members the exporter calls; Excel itself provides them when it is installed.
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// A defined name, "Sheet!Key" when it belongs to a worksheet.
+    /// </summary>
+    public interface Name
+    {
+        string Name { get; }
+
+        Range RefersToRange { get; }
+    }
+}

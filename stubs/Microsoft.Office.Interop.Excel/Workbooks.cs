@@ -1,0 +1,12 @@
+// Stand-in for Microsoft.Office.Interop.Excel, the COM interop of the Excel host program. It holds
+// only the members the exporter calls; Excel itself provides them when it is installed.
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// The open workbooks of an Excel instance.
+    /// </summary>
+    public interface Workbooks
+    {
+        Workbook Open(string Filename, params object[] Options);
+    }
+}
