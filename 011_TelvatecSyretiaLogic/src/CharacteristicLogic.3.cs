@@ -206,11 +206,8 @@ public partial class CharacteristicLogic : ICharacteristicLogic, ISubscriber<Cha
 
                 var resultDocVers = _databaseContextProxy.ExecuteDbFunc(context => context.Characteristics
                     .Include(x => x.Stamps)
-                    .ThenInclude(x => x.CadInfo)
-                    .ThenInclude(x => x.Coordinates)
-                    .Include(x => x.Measurements)
                     .Include(x => x.Source)
-                    .Where(x => x.ProjectId == actProject.Id && x.DocumentVersionId == docVer.Id)
+                    .Where(x => x.ReferencedCadCharacteristics.Any(r => r.VersionId == docVer.Id))
                     .OrderBy(x => x.CharacteristicNumber)
                     .ToList());
 

@@ -51,7 +51,7 @@ namespace Telvatec.Syretia.Logic
             // matching stamp are dropped. A characteristic comes back once for each of its stamps'
             // handles in the input, so it can appear more than once.
             return stampHandles.WhereNotNull()
-                .Select(handle => characteristics.FirstOrDefault(c => c.Stamps.Any(s => s.AcadHandle.Equals(handle, StringComparison.Ordinal))))
+                .Select(handle => characteristics.FirstOrDefault(c => c.Stamps.Any(s => s.ReferencedCadStamps.Any(r => r.VersionId == documentVersion.Id && r.Handle.Equals(handle, StringComparison.Ordinal)))))
                 .Where(characteristic => characteristic != null)
                 .ToList();
         }
@@ -71,13 +71,11 @@ namespace Telvatec.Syretia.Logic
                 return null;
             }
 
-            // Only stamps of this characteristic that are not deleted and have a reference to the
-            // version that is not deleted.
+            // Only stamps of this characteristic that have a reference to the version.
             return _databaseContextProxy.ExecuteDbFunc(context => context.Stamps
                 .Include(x => x.ReferencedCadStamps).ThenInclude(r => r.Version)
-                .Include(x => x.LocalizedProperties)
-                .Where(x => !x.Deleted).Where(x => x.CharacteristicId == characteristic.Id)
-                .Where(x => x.ReferencedCadStamps.Any(y => y.VersionId == documentVersion.Id && !y.Deleted))
+                .Where(x => x.CharacteristicId == characteristic.Id)
+                .Where(x => x.ReferencedCadStamps.Any(y => y.VersionId == documentVersion.Id))
                 .ToList());
         }
 

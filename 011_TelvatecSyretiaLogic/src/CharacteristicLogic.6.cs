@@ -405,7 +405,7 @@ namespace Telvatec.Syretia.Logic
                     // Takes every stamp handle of this document version in Id order, then moves
                     // the clicked handle to the front. The clicked stamp therefore gets the first
                     // number and the others keep their relative order.
-                    List<string> sortedHandles = context.ReferencedCadStamps.Where(x => x.Stamp.CharacteristicId != null && x.Stamp.Characteristic.DocumentVersionId == documentVersion.Id)
+                    List<string> sortedHandles = context.ReferencedCadStamps.Where(x => x.Stamp.CharacteristicId != null && x.VersionId == documentVersion.Id)
                         .OrderBy(x => x.Id)
                         .Select(x => x.Handle).ToList();
                     sortedHandles.Remove(stampHandle);

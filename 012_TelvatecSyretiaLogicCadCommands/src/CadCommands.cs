@@ -19,7 +19,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media;
-using static Telvatec.Syretia.CrossCutting.Common.Event.EventAggregatorExtensions;
 
 namespace Telvatec.Syretia.Logic.CadCommands
 {

@@ -59,6 +59,8 @@ namespace Telvatec.Syretia.Logic.CadCommands.Contract
 
 		void CharacteristicStampSetView(string handleOrKeyword, string value);
 
+		void CharacteristicStampZoom(string handleOrKeyword, string value);
+
 		ICollection<string> CharacteristicStampSortByPosition(string selectionSet, string keyword, Point3D centerPoint);
 
 		ICollection<string> CharacteristicStampGetVisibleIds();
@@ -109,6 +111,10 @@ namespace Telvatec.Syretia.Logic.CadCommands.Contract
 
 		Point3D ViewerGetActiveViewPosition();
 
+		void ViewerZoomWindow(Point3D firstPoint, Point3D secondPoint);
+
+		void ViewerZoomWindowSyncedDocument(IntPtr database, Point3D firstPoint, Point3D secondPoint);
+
 		ICollection<CadSelectedItem> SelectionSelect(SelectFunctionEnum function, SelectOptionFlags options, string name, Point3D position);
 
 		ICollection<CadSelectedItem> SelectionSelect(SelectFunctionEnum function, SelectOptionFlags options, string name, string param);
@@ -116,6 +122,8 @@ namespace Telvatec.Syretia.Logic.CadCommands.Contract
 		ICollection<CadSelectedItem> SelectionSelectPrevious(SelectOptionFlags options, string name);
 
 		ICollection<CadElementInfo> TextParserAnalyzeSelectionAsOne(string name);
+
+		ICollection<CadElementInfo> TextParserAnalyzeSelection(string name);
 
 		ICollection<RefoundCharacteristic> CompareFindEqualCharacterisitics(IntPtr database, bool compareActualView);
 

@@ -13,8 +13,9 @@ namespace Telvatec.Syretia.Logic.ToleranceTableService
 {
     /// <summary>
     /// Looks up tolerances in the table definitions of the folder Settings.ToleranceTablePath and
-    /// computes ISO 286 fit tolerances. The definitions are read on first use and again when the
-    /// folder setting changes.
+    /// computes ISO 286 fit tolerances from the formulas of ISO 286-1, rounded to whole µm, for
+    /// sizes up to 500 mm. The definitions are read on first use and again when the folder
+    /// setting changes.
     /// </summary>
     public class ToleranceTableService : IToleranceTableService
     {

@@ -1,0 +1,20 @@
+// Stand-in for AvalonDock (docking library, not served by any registry): a row or column of document panes.
+using System.Windows.Controls;
+
+namespace AvalonDock.Layout
+{
+    public class LayoutDocumentPaneGroup : LayoutGroup<LayoutDocumentPane>, ILayoutPanelElement
+    {
+        private Orientation _orientation;
+
+        public Orientation Orientation
+        {
+            get => _orientation;
+            set
+            {
+                _orientation = value;
+                RaiseUpdated();
+            }
+        }
+    }
+}
