@@ -247,7 +247,7 @@ namespace Telvatec.Syretia.CrossCutting.Settings
 			{
 				var settings = new SettingsFile
 				{
-					Culture = MakeOValue(Localization.DefaultCulture),
+					Culture = MakeOValue(Common.Localization.DefaultCulture),
 					ToleranceTablePath = MakeOValue(Path.Combine(SpecialFolders.ProgramDataFolder, "ToleranceTables")),
 					CharacteristicChamferVariable = MakeOValue(true),
 					CharacteristicChamferEdges = MakeOValue(false),

@@ -38,7 +38,8 @@ namespace Telvatec.Syretia.Infrastructure.DiMappings
 
                 Bind<ISettingsManager>()
                     .To<SettingsManager>()
-                    .InSingletonScope();
+                    .InSingletonScope()
+                    .WithConstructorArgument("configDirOverride", (object)null);
 
                 // An open generic binding, so any ITreeNode<T> resolves to a new TreeNode<T>.
                 Bind(typeof(ITreeNode<>))

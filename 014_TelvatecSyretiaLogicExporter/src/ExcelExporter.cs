@@ -321,9 +321,9 @@ namespace Telvatec.Syretia.Logic.Exporter
             }
 
             Logger.Debug($"ExcelExporter::CreateExcelTemplate: Open Workbook {target.TemplatePath}");
-            Workbook xlWorkbook = xlApp.Workbooks.Open(target.TemplatePath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+            Workbook xlComWorkbook = xlApp.Workbooks.Open(target.TemplatePath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
-            WriteValues(xlWorkbook, inspectionPlanVersion, characteristics);
+            WriteValues(xlComWorkbook, inspectionPlanVersion, characteristics);
 
             try
             {
@@ -351,8 +351,8 @@ namespace Telvatec.Syretia.Logic.Exporter
 
             // Unknown extensions save as xlsx content under the given name.
             var fileFormat = FileFormatFromExtension(extension);
-            xlWorkbook.SaveAs(target.Path, fileFormat, Missing.Value, Missing.Value, Missing.Value, Missing.Value, XlSaveAsAccessMode.xlNoChange, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value);
-            xlWorkbook.Close(Missing.Value, Missing.Value, Missing.Value);
+            xlComWorkbook.SaveAs(target.Path, fileFormat, Missing.Value, Missing.Value, Missing.Value, Missing.Value, XlSaveAsAccessMode.xlNoChange, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value);
+            xlComWorkbook.Close(Missing.Value, Missing.Value, Missing.Value);
 
             // Excel is quit before the CSV post-processing, after the file has been written.
             xlApp.Quit();

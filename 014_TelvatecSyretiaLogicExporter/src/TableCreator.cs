@@ -464,7 +464,7 @@ namespace Telvatec.Syretia.Logic.Exporter
                 ClassSymbol = textFilter(characteristic.GetSymbol().RemoveLineBreaks()),
                 MinMax = isAttributiveType
                              ? null
-                             : characteristic.MinMax == MinMaxEnum.NotSet
+                             : characteristic.MinMax == MinMaxEnum.None
                                  ? null
                                  : textFilter(characteristic.MinMax.ToString()).RemoveLineBreaks(),
                 ConditionsString = isAttributiveType ? null : textFilter(characteristic.ConditionsString.RemoveLineBreaks()),

@@ -196,8 +196,9 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         public override void Initialize()
         {
-            base.Initialize();
+            // The validator is made before the base subscribes the events that show a selection.
             _validator = new CharacteristicDetailsValidator(Localizer, SettingsManager);
+            base.Initialize();
             PaneTitle = Localizer.GetLocalizedStringFromResource("UIResources", "CharacteristicDetails");
         }
 

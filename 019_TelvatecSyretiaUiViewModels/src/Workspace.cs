@@ -683,7 +683,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
             }
             else
             {
-                dispatcher.Invoke(action);
+                dispatcher.BeginInvoke(action);
             }
         }
 

@@ -462,7 +462,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.ProjectExplorerViewModels
                         ViewModelFactory.CreatePdfToDxfResultDialogViewModel();
 
                     // PDF files should be converted to DXF format.
-                    bool pdfResultOk = pdfToDxf.Initialize(filePath, false, ".dxf");
+                    bool pdfResultOk = pdfToDxf.Initialize(filePath, false, string.Empty);
 
                     // The first progress phase is closed before any dialog is shown. The finally
                     // block then publishes a second finish, so every start published on this path

@@ -21,13 +21,7 @@ namespace Telvatec.Syretia.CrossCutting.DataClasses.ExportModel
         /// </summary>
         public string GetSymbol()
         {
-            return new CharacteristicClass
-            {
-                Id = Id,
-                FriendlyName = FriendlyName,
-                OldTelvatecId = OldTelvatecId,
-                QdasClass = QdasClass
-            }.GetSymbol();
+            return new CharacteristicClass { FriendlyName = FriendlyName }.GetSymbol();
         }
     }
 }
