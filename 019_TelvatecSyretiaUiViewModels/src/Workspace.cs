@@ -11,6 +11,7 @@ using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Data.DatabaseContext.Contract;
 using Telvatec.Syretia.Logic;
+using Telvatec.Syretia.Logic.Exporter.Contract;
 using Telvatec.Syretia.Logic.Events;
 using Telvatec.Syretia.Logic.StartParameterProcessor.Contract;
 using Telvatec.Syretia.Ui.Interactivity.Contract;
@@ -45,7 +46,6 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         private DocumentVersionViewModel _activeDocument;
         private IStartParameterProcessor _startParameters;
-        private string _projectFilePath;
         private bool _hasUnsavedChanges;
 
         public Workspace()
@@ -84,6 +84,9 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         [Inject]
         public IViewModelFactory ViewModelFactory { get; set; }
+
+        [Inject]
+        public ITargetExporter TargetExporter { get; set; }
 
         [Inject]
         public WorkspaceToolViewModel[] ToolViewModels { get; set; }
@@ -264,7 +267,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                     return;
                 }
 
-                _projectFilePath = clearSourcePath ? null : filePath;
+                SettingsManager.ProjectPath = clearSourcePath ? null : filePath;
                 HasUnsavedChanges = false;
                 if (!clearSourcePath)
                 {
@@ -288,7 +291,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 return;
             }
 
-            var filePath = _projectFilePath;
+            var filePath = SettingsManager.ProjectPath;
             if (saveAs || string.IsNullOrEmpty(filePath))
             {
                 var settings = new SaveFileDialogSettings
@@ -310,12 +313,16 @@ namespace Telvatec.Syretia.Ui.ViewModels
             Commander.BeginRun(() => Save(project, filePath));
         }
 
-        private bool Save(Project project, string filePath)
+        /// <summary>
+        /// Saves the project, then exports the targets of the start parameters or of the export-on-save settings.
+        /// </summary>
+        private bool Save(Project project, string filePath, bool calledFromProjectClose = false)
         {
             try
             {
                 ProjectLogic.Save(project, filePath);
-                _projectFilePath = filePath;
+                SettingsManager.ProjectPath = filePath;
+                TargetExporter.Export(project, null, false, calledFromProjectClose);
                 OnUiThread(() => StartPage.RecentFileViewModel.AddToMruList(filePath));
                 return true;
             }
@@ -352,7 +359,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
                 if (confirmation.Confirmed == true)
                 {
-                    var filePath = _projectFilePath;
+                    var filePath = SettingsManager.ProjectPath;
                     if (string.IsNullOrEmpty(filePath))
                     {
                         var settings = new SaveFileDialogSettings
@@ -371,7 +378,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                         filePath = settings.FileName;
                     }
 
-                    if (!Save(project, filePath))
+                    if (!Save(project, filePath, true))
                     {
                         return false;
                     }
@@ -379,7 +386,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
             }
 
             ProjectLogic.Close();
-            _projectFilePath = null;
+            SettingsManager.ProjectPath = null;
             HasUnsavedChanges = false;
             return true;
         }

@@ -19,6 +19,7 @@ namespace Telvatec.Syretia.CrossCutting.DataClasses
         ConversionTool,
         Merging,
         VersionDrag,
-        AddTagTool
+        AddTagTool,
+        AnnotationTool
     }
 }
