@@ -16,7 +16,6 @@ using System.Windows.Media;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataClasses.ExportModel;
-using Telvatec.Syretia.CrossCutting.DataModel.Persistence;
 using Telvatec.Syretia.Logic.LicenseChecker;
 using Telvatec.Syretia.Logic.LicenseChecker.Contract;
 using Telvatec.Syretia.Logic.LicenseChecker.Contract.DataClasses;
@@ -25,6 +24,7 @@ using Telvatec.Syretia.Ui.SharedViewModels;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using WPFLocalizeExtension.Engine;
+using Localization = Telvatec.Syretia.CrossCutting.Common.Localization;
 using TreeView = System.Windows.Controls.TreeView;
 using UserControl = System.Windows.Controls.UserControl;
 
@@ -81,13 +81,15 @@ public partial class ICViewerControl : UserControl, IDisposable
     public ICViewerControl()
     {
         // Adds the nativeBin folder beside this assembly to PATH so that native libraries placed
-        // there can be found when loaded. This changes PATH for the whole process, and every new
-        // instance appends the folder again.
+        // there can be found when loaded. This changes PATH for the whole process, once.
         var localPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly()
             .Location);
         var path = Environment.GetEnvironmentVariable("PATH");
         var add = ";" + localPath + "/nativeBin/";
-        Environment.SetEnvironmentVariable("PATH", path + add);
+        if (path == null || !path.Contains(add))
+        {
+            Environment.SetEnvironmentVariable("PATH", path + add);
+        }
         // Stops WPFLocalizeExtension from changing the thread culture when the UI culture changes.
         // The setter below then maps the system culture onto a supported one.
         LocalizeDictionary.Instance.SetCurrentThreadCulture = false;
@@ -579,16 +581,32 @@ public partial class ICViewerControl : UserControl, IDisposable
     {
         // Setting IsSelected raises the tree's SelectedItemChanged, which passes the item on to
         // Project.Activate.
-        var item = ProjectTree.ItemContainerGenerator.Items.FirstOrDefault(i => i is TreeViewItem tvi &&
-            tvi.DataContext is CharacteristicModel model &&
-            model.Id == e.Characteristic.Id)
-            as TreeViewItem;
+        var item = e == null ? null : ContainerOf(ProjectTree, e);
         if (item != null)
         {
             item.IsSelected = true;
         }
 
         ActiveCharacteristicChanged?.Invoke(this, e?.Characteristic.Id);
+    }
+
+    /// <summary>
+    /// The tree item that shows the item, searched through the generated items below parent; null
+    /// while its branch is collapsed and has no items yet.
+    /// </summary>
+    private static TreeViewItem? ContainerOf(ItemsControl parent, object item)
+    {
+        if (parent.ItemContainerGenerator.ContainerFromItem(item) is TreeViewItem container)
+        {
+            return container;
+        }
+
+        return parent.Items
+            .Cast<object>()
+            .Select(i => parent.ItemContainerGenerator.ContainerFromItem(i) as TreeViewItem)
+            .Where(c => c != null)
+            .Select(c => ContainerOf(c!, item))
+            .FirstOrDefault(c => c != null);
     }
 
     private void ProjectOnHoveredCharacteristicChanged(object sender, CharacteristicViewModel e)

@@ -16,7 +16,12 @@ using Telvatec.Syretia.Logic.StartParameterProcessor.Contract;
 using Telvatec.Syretia.Ui.ViewModels;
 using Ninject;
 using System.Management;
-using Telvatec.Syretia.Ui.WebAPI;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using Telvatec.Syretia.Infrastructure.DiMappings;
+using Telvatec.Syretia.Logic.StartParameterProcessor;
+using WPFLocalizeExtension.Engine;
 
 namespace Telvatec.Syretia.Ui.InfraConvertWpf
 {
@@ -24,6 +29,36 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
     {
         private static Splashscreen _splashScreen;
         private static Mutex _drwLock;
+
+        /// <summary>
+        /// Sets up the kernel, then runs the batch export when the command line names a project and
+        /// a parameter file with export targets, else opens the main window.
+        /// </summary>
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            IocKernel.Initialize(Mappings.Mapping);
+            var logger = IocKernel.GetWithConstructorArgument<ILogging>("className", typeof(EntryPoint).FullName);
+
+            // Localized XAML texts follow the program's culture.
+            var localization = IocKernel.Get<ILocalization>();
+            LocalizeDictionary.Instance.Culture = localization.CurrentCulture;
+            localization.SubscribeCultureChangedEvent((s, e) => LocalizeDictionary.Instance.Culture = e.Culture);
+
+            var parameters = IocKernel.Get<IStartParameterProcessor>();
+            string projectPath = ParseArgs(args, StartParameterProcessor.ProjectSwitch);
+            string parameterPath = ParseArgs(args, StartParameterProcessor.ParameterSwitch);
+
+            if (projectPath != "" && parameterPath != ""
+                && JsonConvert.DeserializeObject<StartParameter>(File.ReadAllText(parameterPath))?.Targets?.Any() == true)
+            {
+                StartApplicationAsBatchWorker(parameters).GetAwaiter().GetResult();
+            }
+            else
+            {
+                StartApplicationWithWindow(logger, parameters);
+            }
+        }
 
         private static string ParseArgs(string[] args, string identifier)
         {
@@ -54,20 +89,25 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
 
             if (await licenseChecker.UseLicenseAsync())
             {
-                var parameters = startParameterProcessor.WorkParameter();
-                var targetExporter = IocKernel.Get<ITargetExporter>();
+                try
+                {
+                    var parameters = startParameterProcessor.WorkParameter();
+                    var targetExporter = IocKernel.Get<ITargetExporter>();
 
-                var projectLogic = IocKernel.Get<IProjectLogic>();
-                var project = projectLogic.GetActive();
+                    var projectLogic = IocKernel.Get<IProjectLogic>();
+                    var project = projectLogic.GetActive();
 
-                // The export receives a null plan version when the parameters don't provide one.
-                targetExporter.Export(project, parameters?.InspectionPlanVersion?.InspectionPlanVersionEntity, true, false);
+                    // The export receives a null plan version when the parameters don't provide one.
+                    targetExporter.Export(project, parameters?.InspectionPlanVersion?.InspectionPlanVersionEntity, true, false);
 
-                startParameterProcessor.Save();
-                projectLogic.Close();
-
-                // Not reached if export or save throws, so the licence then stays taken.
-                await licenseChecker.FreeLicenseAsync();
+                    startParameterProcessor.Save();
+                    projectLogic.Close();
+                }
+                finally
+                {
+                    // Freed also when export or save throws.
+                    await licenseChecker.FreeLicenseAsync();
+                }
             }
             else
             {

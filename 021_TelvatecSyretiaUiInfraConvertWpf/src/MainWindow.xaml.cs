@@ -39,6 +39,7 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
 
             ResetLayoutCommand = new DirectCommand(ResetLayout);
             Workspace.FocusTool += FocusTool;
+            Workspace.AboutRequested += (s, e) => new AboutWindow { Owner = this }.ShowDialog();
 
             InitCommandBinding();
 
@@ -256,7 +257,7 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
             Height = bottomright.Y;
 
             // fix docking windows
-            WindowState = WindowState.Normal;
+            WindowState = System.Windows.WindowState.Normal;
         }
 
         /// <summary>

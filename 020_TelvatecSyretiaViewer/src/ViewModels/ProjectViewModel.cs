@@ -333,14 +333,14 @@ namespace Telvatec.Syretia.Viewer.ViewModels
                                                                                                       {
                                                                                                         Id = c.Stamp.Id,
                                                                                                         Text = c.Stamp.Text,
-                                                                                                        Position = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.Position) - extents.Location : new Point(),
-                                                                                                        Target = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.Target) - extents.Location : new Point(),
+                                                                                                        Position = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.Position) - (Vector)extents.Location : new Point(),
+                                                                                                        Target = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.Target) - (Vector)extents.Location : new Point(),
                                                                                                         ViewExtent = IcpxReader.ToRect(c.Stamp.ViewExtents),
                                                                                                         StampTemplate = template,
                                                                                                         Characteristic = c,
                                                                                                         Tags = tags,
                                                                                                         DestinationBounds = bounds,
-                                                                                                        EffectiveTarget = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.EffectiveTarget ?? c.Stamp.Target) - extents.Location : new Point()
+                                                                                                        EffectiveTarget = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.EffectiveTarget ?? c.Stamp.Target) - (Vector)extents.Location : new Point()
                                                                                                       }
                                                                                             };
                                                                                    }).ToList()

@@ -497,6 +497,15 @@ namespace Telvatec.Syretia.Viewer.Views
       this.SelectionTool.IsChecked = true;
     }
 
+    /// <summary>
+    /// A checked tool button makes its tool, held in its Tag, the active tool.
+    /// </summary>
+    private void Tool_OnChecked(object sender, RoutedEventArgs e)
+    {
+      if (sender is RadioButton { Tag: ToolEnum tool } && this.Model != null)
+        this.Model.ActiveTool = tool;
+    }
+
     private void ZoomTo(object sender, ExecutedRoutedEventArgs e)
     {
       if (e.Parameter is double zoomLevel)

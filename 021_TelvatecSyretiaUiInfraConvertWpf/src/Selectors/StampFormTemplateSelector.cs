@@ -20,7 +20,7 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Selectors
             // Anything other than a StampTemplateViewModel gets no template.
             if (vm == null)
                 return null;
-            switch (vm.SelectedForm)
+            switch ((StampFormEnum)vm.SelectedForm)
             {
                 // Lookup goes through Application.Current rather than the container, so these keys
                 // must live in application resources.

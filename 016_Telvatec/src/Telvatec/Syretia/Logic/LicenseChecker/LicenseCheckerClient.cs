@@ -228,7 +228,7 @@ namespace Telvatec.Syretia.Logic.LicenseChecker
 			{
 				// Unlike HasProOption, this ignores IsDemo and Status. Only the feature list of
 				// the current License counts.
-				return (this.License?.ProductFeatures?.Any((ProductFeature feature) => (feature?.Name?.Equals("Telvatec.Syretia.Modules.InteropViewer.Iges", StringComparison.OrdinalIgnoreCase)).GetValueOrDefault())).GetValueOrDefault();
+				return (this.License?.ProductFeatures?.Any((ProductFeature feature) => feature.Name.Equals("Telvatec.Syretia.Modules.InteropViewer.Iges", StringComparison.OrdinalIgnoreCase))).GetValueOrDefault();
 			}
 		}
 
@@ -391,11 +391,7 @@ namespace Telvatec.Syretia.Logic.LicenseChecker
 		{
 			// Only registration keys listed in NamePair.Pairs are affected; any other response is
 			// left unchanged. This mutates serverResponse.Status, so it must run before the caller
-			// reads that status. A reply without details is left unchanged too.
-			if (serverResponse.Details == null)
-			{
-				return;
-			}
+			// reads that status.
 			List<NamePair> list = (from cert in NamePair.Pairs
 				where string.Equals(cert.First, serverResponse.Details.RegistrationKey, StringComparison.OrdinalIgnoreCase)
 				select cert).ToList();

@@ -1,0 +1,13 @@
+namespace Telvatec.Syretia.Ui.SharedViews.Icons
+{
+    /// <summary>
+    /// A waste bin, for delete buttons.
+    /// </summary>
+    public partial class TrashcanIcon
+    {
+        public TrashcanIcon()
+        {
+            InitializeComponent();
+        }
+    }
+}
