@@ -4,6 +4,8 @@ using System.Linq;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
+using Telvatec.Syretia.Logic;
+using Telvatec.Syretia.Logic.Events;
 using Telvatec.Syretia.Ui.SharedViewModels;
 using Telvatec.Syretia.Ui.ViewModels.BaseClasses;
 using Ninject;
@@ -12,9 +14,14 @@ namespace Telvatec.Syretia.Ui.ViewModels
 {
     /// <summary>
     /// Edits named export filters kept in the settings. A null or empty FilterName means the filter
-    /// being edited has not been saved under a name.
+    /// being edited has not been saved under a name. The classes, special categories and tags to
+    /// filter by are those of the open project.
     /// </summary>
-    public class FilterPopupViewModel : ViewModel
+    public class FilterPopupViewModel : ViewModel,
+        ISubscriber<ProjectOpenedEvent>,
+        ISubscriber<SpecialCategoryAddedEvent>,
+        ISubscriber<SpecialCategoriesUpdatedEvent>,
+        ISubscriber<CharacteristicTagsUpdatedEvent>
     {
         private bool _isEditingFilterName;
         private string _filterName;
@@ -38,6 +45,14 @@ namespace Telvatec.Syretia.Ui.ViewModels
         public ISettingsManager SettingsManager { get; set; }
         [Inject]
         public UiFilter Filter { get; set; }
+        [Inject]
+        public IProjectLogic ProjectLogic { get; set; }
+        [Inject]
+        public ICharacteristicClassLogic CharacteristicClassLogic { get; set; }
+        [Inject]
+        public ISpecialCategoryLogic SpecialCategoryLogic { get; set; }
+        [Inject]
+        public ICharacteristicTagLogic CharacteristicTagLogic { get; set; }
 
         public DirectCommand SaveFilterCommand { get; private set; }
         public DirectCommand SaveFilterAsCommand { get; private set; }
@@ -114,6 +129,36 @@ namespace Telvatec.Syretia.Ui.ViewModels
         {
             get { return _filterMetaData; }
             set { SetProperty(ref _filterMetaData, value, "FilterMetaData"); }
+        }
+
+        private void ReloadFilterMetaData(Project project)
+        {
+            FilterMetaData = new FilterMetaData
+            {
+                CharacteristicClasses = CharacteristicClassLogic.Get().ToList(),
+                SpecialCategories = SpecialCategoryLogic.GetList(project.Id).ToList(),
+                CharacteristicTags = CharacteristicTagLogic.Get(project).ToList()
+            };
+        }
+
+        public void OnEventHandler(ProjectOpenedEvent e)
+        {
+            ReloadFilterMetaData(e.Project);
+        }
+
+        public void OnEventHandler(SpecialCategoryAddedEvent e)
+        {
+            ReloadFilterMetaData(ProjectLogic.GetActive());
+        }
+
+        public void OnEventHandler(SpecialCategoriesUpdatedEvent e)
+        {
+            ReloadFilterMetaData(ProjectLogic.GetActive());
+        }
+
+        public void OnEventHandler(CharacteristicTagsUpdatedEvent e)
+        {
+            ReloadFilterMetaData(ProjectLogic.GetActive());
         }
 
         #endregion

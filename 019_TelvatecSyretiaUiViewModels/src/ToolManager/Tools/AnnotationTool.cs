@@ -45,6 +45,11 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
         }
 
         /// <summary>
+        /// The templates offered in the tool's panel; read anew each time the panel is shown.
+        /// </summary>
+        public IList<DocumentAnnotation> AnnotationTemplates => AnnotationTemplatesWithDefaults().ToList();
+
+        /// <summary>
         /// The three built-in templates (text, framed text, image) followed by the templates of
         /// the settings.
         /// </summary>

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
 using Telvatec.Syretia.Logic.DataAnalyzer;
+using Telvatec.Syretia.Ui.SharedViewModels;
 using Telvatec.Syretia.Ui.SharedViews;
 using Ninject;
 
@@ -17,9 +18,25 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
     public class StampTool : ToolBase
     {
         private CharacteristicClassViewModel _stampAsClass;
+        private ICommand _resetCommand;
 
         [Inject]
         public IDataAnalyzer DataAnalyzer { get; set; }
+
+        /// <summary>
+        /// The classes, special categories, tags and stamp templates the tool's dialog offers.
+        /// </summary>
+        [Inject]
+        public CharacteristicClassesViewModel CharacteristicClasses { get; set; }
+
+        [Inject]
+        public SpecialCategoriesViewModel SpecialCategories { get; set; }
+
+        [Inject]
+        public CharacteristicTagsViewModel CharacteristicTags { get; set; }
+
+        [Inject]
+        public StampTemplatesViewModel StampTemplates { get; set; }
 
         public override string Name => ToolEnum.ConversionTool.ToString();
 
@@ -38,9 +55,16 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
             set => SetProperty(ref _stampAsClass, value);
         }
 
+        public ICommand ResetCommand => _resetCommand ??= new DirectCommand(_ => Reset());
+
         public void Reset()
         {
             StampAsClass = null;
+            // The class entries read the stamp class only when told, so each is refreshed.
+            foreach (var characteristicClass in CharacteristicClasses.Classes)
+            {
+                characteristicClass.UpdateCurrentStampClass();
+            }
         }
 
         public override void OnMouseLeftSingleClick(Point position, ModifierKeys modifiers)
