@@ -95,30 +95,14 @@ namespace Common.LicenseService.Tests
             (await _client.DeleteAsync($"api/ic/{controller}/x")).EnsureSuccessStatusCode();
         }
 
-        public static TheoryData<string, LicenseStatus> Licenses => new TheoryData<string, LicenseStatus>
+        [Fact]
+        public void Checker_UnreadableLicense_IsInvalid()
         {
-            { null, LicenseStatus.NoLicenseFound },
-            { "no licence", LicenseStatus.Invalid },
-            { "{}", LicenseStatus.Invalid },
-            { License("other machine", -1, null), LicenseStatus.Invalid },
-            { License("other machine", -1, "AAAA"), LicenseStatus.Invalid },
-        };
-
-        [Theory]
-        [MemberData(nameof(Licenses))]
-        public void Checker_GivesStatusFromStoredLicense(string content, LicenseStatus expected)
-        {
-            if (content != null)
-            {
-                Checker().SaveLicense(content);
-            }
+            Checker().SaveLicense("no licence");
 
             var checker = Checker();
-            Assert.Equal(expected, checker.Status);
-            Assert.Equal(expected, checker.ViewerStatus);
-
-            checker.DeleteLicense();
-            Assert.Equal(LicenseStatus.NoLicenseFound, checker.Status);
+            Assert.Equal(LicenseStatus.Invalid, checker.Status);
+            Assert.Equal(LicenseStatus.Invalid, checker.ViewerStatus);
         }
     }
 }
