@@ -25,11 +25,45 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Views
             MainGrid.MouseUp += OnMouseButtonUp;
             MainGrid.MouseWheel += OnMouseWheelRotate;
             MainGrid.MouseMove += OnMouseMoving;
+            MainGrid.SizeChanged += (sender, e) => UpdateRenderSurface();
+            RenderHost.IsVisibleChanged += (sender, e) => UpdateRenderSurface();
+            DataContextChanged += (sender, e) => UpdateRenderSurface();
         }
 
         private DocumentVersionViewModel? Model => DataContext as DocumentVersionViewModel;
 
         private ToolManager? ToolManager => Model?.ToolManager;
+
+        /// <summary>
+        /// Hands the render surface to the CadImageViewModel: in window mode first the handle of
+        /// RenderPanel, then the grid's size in physical pixels. The renderer starts once the size
+        /// is known, and starts again with the handle after its fallback to window mode.
+        /// </summary>
+        private void UpdateRenderSurface()
+        {
+            var cadImage = Model?.CadImageViewModel;
+            if (cadImage == null || cadImage.IsDisposed)
+            {
+                return;
+            }
+
+            if (cadImage.UseHwnd)
+            {
+                // The window exists only while the host is shown.
+                if (!RenderHost.IsVisible)
+                {
+                    return;
+                }
+
+                if (cadImage.WindowHandle != RenderPanel.Handle)
+                {
+                    cadImage.WindowHandle = RenderPanel.Handle;
+                }
+            }
+
+            var scale = VisualTreeHelper.GetDpi(MainGrid);
+            cadImage.Size = new Size(MainGrid.ActualWidth * scale.DpiScaleX, MainGrid.ActualHeight * scale.DpiScaleY);
+        }
 
         private bool IsDocumentVersionReady()
         {

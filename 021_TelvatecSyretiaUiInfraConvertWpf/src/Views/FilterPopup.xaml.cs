@@ -95,6 +95,14 @@ public partial class FilterPopup
     }
 
     /// <summary>
+    /// The stored filters are a plain list, so the box reads it again each time it opens.
+    /// </summary>
+    private void StoredFiltersBox_OnDropDownOpened(object sender, System.EventArgs e)
+    {
+        StoredFiltersBox.Items.Refresh();
+    }
+
+    /// <summary>
     /// LostFocus bubbles from children, so focus leaving any child, even to a sibling, discards
     /// pending name edits.
     /// </summary>
