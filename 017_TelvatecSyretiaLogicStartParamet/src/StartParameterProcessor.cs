@@ -58,6 +58,8 @@ namespace Telvatec.Syretia.Logic.StartParameterProcessor
 
 
 		#region Public
+		public string ProjectFilePath => _projectPath;
+
 		public void PreWorkParameter()
 		{
 			Logger.Trace(nameof(PreWorkParameter));
@@ -101,6 +103,8 @@ namespace Telvatec.Syretia.Logic.StartParameterProcessor
 		#region Private
 		private void OpenOrCreateProject(string projectPath)
 		{
+			// The export targets of export on save write into the folder of the project.
+			SettingsManager.ProjectPath = Path.GetDirectoryName(projectPath);
 			if (File.Exists(projectPath))
 			{
 				ProjectLogic.Open(projectPath);

@@ -227,6 +227,8 @@ namespace Telvatec.Syretia.Ui.ViewModels
         {
             base.Initialize();
             LicenseChecker.StatusChanged += OnLicenseCheckerOnStatusChanged;
+            // The licence is taken before the window opens, so the status it starts with is shown.
+            OnLicenseCheckerOnStatusChanged(this, LicenseChecker.Status);
             // The tooltip text is localized, so it is rebuilt with the current status when the
             // culture changes.
             Localization.SubscribeCultureChangedEvent(delegate (object sender, CultureChangedEventArgs _) {

@@ -92,8 +92,9 @@ public class UiAccessViewModel : DialogViewModel
   /// </summary>
   public IEnumerable<UiAccessInfo> FilteredAccessInfos
   {
-    // This is a case-insensitive substring match, so an empty filter matches every element.
-    get { return AccessInfos.Where(i => i.AffectedElementName.IndexOf(FilterText, StringComparison.OrdinalIgnoreCase) != -1); }
+    // This is a case-insensitive substring match, so an empty filter matches every element. A list,
+    // since the DataGrid edits its rows.
+    get { return AccessInfos.Where(i => i.AffectedElementName.IndexOf(FilterText, StringComparison.OrdinalIgnoreCase) != -1).ToList(); }
   }
 
   public ICollection<UiAccessInfo> AccessInfos

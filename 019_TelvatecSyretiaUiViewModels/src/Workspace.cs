@@ -43,10 +43,13 @@ namespace Telvatec.Syretia.Ui.ViewModels
         ISubscriber<StartCompareEvent>
     {
         private const string ProjectFileExtension = "icpx";
+        private const string ProjectTemplateExtension = "icpt";
 
         private DocumentVersionViewModel _activeDocument;
         private IStartParameterProcessor _startParameters;
+        private string _projectFilePath;
         private bool _hasUnsavedChanges;
+        private readonly DispatcherTimer _backupTimer = new DispatcherTimer();
 
         public Workspace()
         {
@@ -60,6 +63,9 @@ namespace Telvatec.Syretia.Ui.ViewModels
             RecoveryCommand = new DirectCommand(_ => ShowDialog<RecoveryViewModel>());
             DiagnosisCommand = new DirectCommand(_ => ShowDialog<DiagnosisViewModel>());
             UiAccessCommand = new DirectCommand(_ => ShowDialog<UiAccessViewModel>());
+            SaveAsTemplateCommand = new DirectCommand(_ => SaveAsTemplate(), _ => GetActiveProject() != null);
+            NewFromTemplateCommand = new DirectCommand(_ => NewFromTemplate());
+            _backupTimer.Tick += (_, __) => Commander.BeginRun(() => ProjectLogic.CreateBackup(GetActiveProject()?.Title));
         }
 
         #region Injections
@@ -173,6 +179,10 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         public ICommand UiAccessCommand { get; }
 
+        public ICommand SaveAsTemplateCommand { get; }
+
+        public ICommand NewFromTemplateCommand { get; }
+
         #endregion Properties
 
         #region Events
@@ -267,7 +277,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                     return;
                 }
 
-                SettingsManager.ProjectPath = clearSourcePath ? null : filePath;
+                SetProjectFile(clearSourcePath ? null : filePath);
                 HasUnsavedChanges = false;
                 if (!clearSourcePath)
                 {
@@ -291,7 +301,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 return;
             }
 
-            var filePath = SettingsManager.ProjectPath;
+            var filePath = _projectFilePath;
             if (saveAs || string.IsNullOrEmpty(filePath))
             {
                 var settings = new SaveFileDialogSettings
@@ -321,7 +331,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
             try
             {
                 ProjectLogic.Save(project, filePath);
-                SettingsManager.ProjectPath = filePath;
+                SetProjectFile(filePath);
                 TargetExporter.Export(project, null, false, calledFromProjectClose);
                 OnUiThread(() => StartPage.RecentFileViewModel.AddToMruList(filePath));
                 return true;
@@ -359,7 +369,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
                 if (confirmation.Confirmed == true)
                 {
-                    var filePath = SettingsManager.ProjectPath;
+                    var filePath = _projectFilePath;
                     if (string.IsNullOrEmpty(filePath))
                     {
                         var settings = new SaveFileDialogSettings
@@ -386,7 +396,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
             }
 
             ProjectLogic.Close();
-            SettingsManager.ProjectPath = null;
+            SetProjectFile(null);
             HasUnsavedChanges = false;
             return true;
         }
@@ -399,6 +409,12 @@ namespace Telvatec.Syretia.Ui.ViewModels
             try
             {
                 var parameter = StartParameters.WorkParameter();
+                if (!string.IsNullOrEmpty(StartParameters.ProjectFilePath) && GetActiveProject() != null)
+                {
+                    SetProjectFile(StartParameters.ProjectFilePath);
+                    OnUiThread(() => StartPage.RecentFileViewModel.AddToMruList(StartParameters.ProjectFilePath));
+                }
+
                 if (parameter == null || parameter.ZoomToStampResultDocumentVersionId == Guid.Empty)
                 {
                     return;
@@ -415,6 +431,69 @@ namespace Telvatec.Syretia.Ui.ViewModels
             catch (Exception ex)
             {
                 DialogService.ShowExceptionDialog(ex);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the project file that Save writes back to; the settings get its folder, which the
+        /// export targets of export on save write into.
+        /// </summary>
+        private void SetProjectFile(string filePath)
+        {
+            _projectFilePath = filePath;
+            SettingsManager.ProjectPath = string.IsNullOrEmpty(filePath) ? null : Path.GetDirectoryName(filePath);
+        }
+
+        /// <summary>
+        /// Saves the open project as a template, without its drawings and characteristics, into a
+        /// file picked in the templates folder of the settings.
+        /// </summary>
+        private void SaveAsTemplate()
+        {
+            var project = GetActiveProject();
+            Directory.CreateDirectory(SettingsManager.Settings.ProjectTemplatesPath.Value);
+            var settings = new SaveFileDialogSettings
+            {
+                AddExtension = true,
+                DefaultExt = ProjectTemplateExtension,
+                Filter = new[] { ProjectTemplateExtension },
+                InitialDirectory = SettingsManager.Settings.ProjectTemplatesPath.Value,
+                FileName = project.Title
+            };
+            if (DialogService.ShowSaveFileDialog(settings, true) != true)
+            {
+                return;
+            }
+
+            Commander.BeginRun(() =>
+            {
+                try
+                {
+                    ProjectLogic.SaveAsTemplate(project, settings.FileName);
+                }
+                catch (Exception ex)
+                {
+                    DialogService.ShowExceptionDialog(ex);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Opens a template picked in the templates folder as a new project without a file, so
+        /// that the first save asks for one.
+        /// </summary>
+        private void NewFromTemplate()
+        {
+            var settings = new OpenFileDialogSettings
+            {
+                CheckFileExists = true,
+                DefaultExt = ProjectTemplateExtension,
+                Filter = new[] { ProjectTemplateExtension },
+                InitialDirectory = SettingsManager.Settings.ProjectTemplatesPath.Value
+            };
+            if (DialogService.ShowOpenFileDialog(settings) == true)
+            {
+                Commander.BeginRun(() => OpenProject(settings.FileName, true));
             }
         }
 
@@ -503,6 +582,9 @@ namespace Telvatec.Syretia.Ui.ViewModels
             {
                 StartPage.Visible = Visibility.Collapsed;
                 CommandManager.InvalidateRequerySuggested();
+                // Backups of the working copy, for the recovery dialog, while the project is open.
+                _backupTimer.Interval = TimeSpan.FromMinutes((int)SettingsManager.Settings.ProjectBackupInterval);
+                _backupTimer.IsEnabled = (bool)SettingsManager.Settings.ProjectBackupEnabled;
             });
         }
 
@@ -510,6 +592,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
         {
             OnUiThread(() =>
             {
+                _backupTimer.Stop();
                 StopCompare();
                 SetActiveDocument(null);
                 foreach (var document in Documents.ToList())

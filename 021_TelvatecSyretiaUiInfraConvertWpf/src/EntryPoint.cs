@@ -134,6 +134,10 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
 
                 SetRenderMode(logger);
 
+                // The licence is taken as in the batch run; without one the program runs with its
+                // licensed parts closed and the info bar shows the status. App.OnExit frees it.
+                IocKernel.Get<ILicenseChecker>().UseLicense();
+
                 parameters.PreWorkParameter();
                 // Parameters are handed to the workspace before App runs so the main window can
                 // read them.

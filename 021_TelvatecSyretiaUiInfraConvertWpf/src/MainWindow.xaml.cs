@@ -38,6 +38,11 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
             DataContext = IocKernel.Get<Workspace>();
 
             ResetLayoutCommand = new DirectCommand(ResetLayout);
+            // The saved layout of the toolbar's save and load: the panes as the dock layout view
+            // model writes and reads them.
+            var dockLayout = IocKernel.Get<DockLayoutViewModel>();
+            SaveLayoutCommand = new DirectCommand(_ => dockLayout.SaveLayoutCommand.Execute(LayoutFile.FromMainWindow(this).DockingLayout));
+            LoadLayoutCommand = new DirectCommand(_ => dockLayout.LoadLayoutCommand.Execute(DockingManager));
             Workspace.FocusTool += FocusTool;
             Workspace.AboutRequested += (s, e) => new AboutWindow { Owner = this }.ShowDialog();
 
@@ -50,6 +55,10 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
         }
 
         public ICommand ResetLayoutCommand { get; }
+
+        public ICommand SaveLayoutCommand { get; }
+
+        public ICommand LoadLayoutCommand { get; }
 
         /// <summary>
         /// Rebuilds the default pane structure but keeps each tool's visibility. Visibility is

@@ -17,6 +17,11 @@ namespace Telvatec.Syretia.Logic.StartParameterProcessor.Contract
 		StartParameter WorkParameter();
 
 		/// <summary>
+		/// The project file named on the command line, empty if none was given.
+		/// </summary>
+		string ProjectFilePath { get; }
+
+		/// <summary>
 		/// Saves the active project to the file named on the command line.
 		/// </summary>
 		void Save();
