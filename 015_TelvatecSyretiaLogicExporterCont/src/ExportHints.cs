@@ -39,8 +39,8 @@ namespace Telvatec.Syretia.Logic.Exporter.Contract
         AllDocumentsOnOnePage = SingleInspectionPlanVersionCombinedFile,
 
         /// <summary>
-        /// The drawings are exported combined into one file
+        /// The drawings are exported together, each into its own file
         /// </summary>
-        CombinedDrawings = SingleInspectionPlanVersionCombinedFile
+        CombinedDrawings = MultiExport
     }
 }

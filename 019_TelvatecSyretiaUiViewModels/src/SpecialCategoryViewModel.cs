@@ -19,6 +19,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
 		private string _description;
 		private int _priority;
 		private string _mappedIcpIds;
+		private Guid _lastlyAssignedStampTemplateId;
 
 		#endregion
 
@@ -78,7 +79,12 @@ namespace Telvatec.Syretia.Ui.ViewModels
 		/// <summary>
 		/// Holds the pending template choice; SpecialCategory keeps its old value until Apply.
 		/// </summary>
-		internal Guid LastlyAssignedStampTemplateId { get; set; }
+		public Guid LastlyAssignedStampTemplateId
+		{
+			get => _lastlyAssignedStampTemplateId;
+			set => SetProperty(ref _lastlyAssignedStampTemplateId, value);
+		}
+
 		internal bool HasStampTemplateChanged { get; private set; }
 
 		public LocalizedSpecialCategory LocalizedSpecialCategory

@@ -3,7 +3,7 @@ namespace Telvatec.Syretia.Logic.Exporter.Contract.Enums
     /// <summary>
     /// The characteristic type written to the DFD key K2004. The DFD exporter looks a value up by
     /// the name of the characteristic's type, so every characteristic type name is listed here:
-    /// measured types are variable (0), the others attributive (1).
+    /// attributive characteristics are attributive (1), all other types variable (0).
     /// </summary>
     public enum DfdCharacteristicTypeEnum
     {
@@ -11,10 +11,7 @@ namespace Telvatec.Syretia.Logic.Exporter.Contract.Enums
         Attributive = 1,
         None = Variable,
         Nominal = Variable,
-        MeasuredValue = Variable,
-        Undefined = Variable,
         Object = Variable,
-        Process = Variable,
-        TypeInformation = Attributive
+        Process = Variable
     }
 }

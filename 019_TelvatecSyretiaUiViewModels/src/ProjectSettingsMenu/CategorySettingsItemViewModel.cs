@@ -58,6 +58,8 @@ namespace Telvatec.Syretia.Ui.ViewModels.ProjectSettingsMenu
         private void OnCategoryPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             ValidateAllProperties();
+            // A template pending deletion may be free now that a category has another one.
+            StampTemplatesSettingsViewModel?.ValidateAllProperties();
         }
 
         public override void ValidateAllProperties()

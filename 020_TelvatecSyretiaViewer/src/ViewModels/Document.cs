@@ -10,6 +10,7 @@ using Telvatec.Syretia.Cad.Contract;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataClasses.ExportModel;
+using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Infrastructure.DiMappings;
 using Telvatec.Syretia.Logic.CadCommands;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
@@ -25,9 +26,17 @@ namespace Telvatec.Syretia.Viewer.ViewModels
   public class Document : ViewModelBase, IDisposable
   {
     /// <summary>
-    /// The program's own bindings of the CAD layer; created once, on the first conversion.
+    /// The program's own bindings of the CAD layer; created once, on the first conversion. Its
+    /// settings manager reads and writes in the viewer's folder, so the host leaves the program's
+    /// settings and folders as they are.
     /// </summary>
-    private static readonly Lazy<IKernel> CadKernel = new Lazy<IKernel>(() => new StandardKernel(new CrossCuttingMappings(), new CadMappings()));
+    private static readonly Lazy<IKernel> CadKernel = new Lazy<IKernel>(() =>
+    {
+      var kernel = new StandardKernel(new CrossCuttingMappings(), new CadMappings());
+      kernel.Rebind<ISettingsManager>().To<SettingsManager>().InSingletonScope()
+        .WithConstructorArgument("configDirOverride", Path.Combine(Path.GetTempPath(), "ICViewer"));
+      return kernel;
+    });
 
     private Rect _extents = Rect.Empty;
     private Rect _activeView = Rect.Empty;
@@ -225,7 +234,8 @@ namespace Telvatec.Syretia.Viewer.ViewModels
 
     /// <summary>
     /// Sets the extents of the drawing and the position, target, view and destination of every
-    /// stamp whose handle the project file maps to a stamp id, here and in the project model.
+    /// stamp whose handle the project file maps to a stamp id in the project model, and the
+    /// position and view, which the view draws and zooms to, in the stamp view models.
     /// </summary>
     private void ReadGeometry(ICadCommandContext context, DocumentDescription description)
     {
@@ -256,10 +266,7 @@ namespace Telvatec.Syretia.Viewer.ViewModels
         // Same mapping as ProjectViewModel uses for the values of the project model.
         var stamp = characteristic.Stamp;
         stamp.Position = !Extents.IsEmpty ? IcpxReader.ToPoint(stampModel.Position) - (Vector)Extents.Location : new Point();
-        stamp.Target = !Extents.IsEmpty ? IcpxReader.ToPoint(stampModel.Target) - (Vector)Extents.Location : new Point();
-        stamp.EffectiveTarget = !Extents.IsEmpty ? IcpxReader.ToPoint(stampModel.EffectiveTarget ?? stampModel.Target) - (Vector)Extents.Location : new Point();
         stamp.ViewExtent = IcpxReader.ToRect(stampModel.ViewExtents);
-        stamp.DestinationBounds = stampModel.DestinationBounds?.ConvertAll(p => IcpxReader.ToPoint(p));
       }
     }
 
