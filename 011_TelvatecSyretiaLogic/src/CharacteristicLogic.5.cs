@@ -140,6 +140,21 @@ namespace Telvatec.Syretia.Logic
 
                 RecalculateTolerances(dbCharacteristic);
 
+                // An edited number takes the place of the characteristic's entry in the used-number
+                // registry, in the same document and plan version, so no later stamp can take it.
+                lock (_usedNumbersLock)
+                {
+                    var registered = UsedNumberGetUsedNumberEntry(dbCharacteristic.Id);
+                    if (registered != null)
+                    {
+                        UsedNumbersModifyOrAdd(new List<DataClasses.UsedNumberEntry>
+                        {
+                            new DataClasses.UsedNumberEntry(dbCharacteristic.Prefix ?? "", dbCharacteristic.CharacteristicNumber ?? 999, dbCharacteristic.Postfix ?? "",
+                                                            dbCharacteristic.Id, registered.docVerId, registered.inspectionPlanId)
+                        });
+                    }
+                }
+
                 // Modify dependent stamps
                 _databaseContextProxy.ExecuteDbOperation(context =>
                 {
