@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Input;
 using FluentValidation.Results;
 using Telvatec.Syretia.CrossCutting.Common;
@@ -11,6 +10,7 @@ using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.Events;
+using Telvatec.Syretia.Logic.ToleranceTableService.Contract;
 using Telvatec.Syretia.Ui.Interactivity.Contract;
 using Telvatec.Syretia.Ui.SharedViewModels;
 using Telvatec.Syretia.Ui.ViewModels.BaseClasses;
@@ -31,11 +31,6 @@ namespace Telvatec.Syretia.Ui.ViewModels
         ISubscriber<SelectedCharacteristicsChangedEvent>,
         ISubscriber<CharacteristicsUpdatedEvent>
     {
-        /// <summary>
-        /// An ISO fit: hole and/or shaft tolerance classes such as H7, g6 or H7/g6.
-        /// </summary>
-        private static readonly Regex FitPattern = new Regex(@"^[A-Za-z]{1,2}\d{1,2}(/[A-Za-z]{1,2}\d{1,2})?$");
-
         private readonly HashSet<string> _changedProperties = new HashSet<string>();
         private CharacteristicDetailsValidator _validator;
         private DocumentVersion _documentVersion;
@@ -76,6 +71,9 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         [Inject]
         public IDialogService DialogService { get; set; }
+
+        [Inject]
+        public IToleranceTableService ToleranceTableService { get; set; }
 
         public ObservableCollection<Characteristic> SelectedCharacteristics { get; } = new ObservableCollection<Characteristic>();
 
@@ -174,7 +172,10 @@ namespace Telvatec.Syretia.Ui.ViewModels
         /// </summary>
         public bool CountIsValid => !_changedProperties.Contains(nameof(CountString)) || (int.TryParse(CountString, out var count) && count > 0);
 
-        public bool FitIsValid => string.IsNullOrWhiteSpace(Fit) || FitPattern.IsMatch(Fit.Trim());
+        /// <summary>
+        /// An ISO fit such as H7 or g6 that the tolerance table service can look up.
+        /// </summary>
+        public bool FitIsValid => string.IsNullOrWhiteSpace(Fit) || ToleranceTableService.IsFit(Fit.Trim());
 
         /// <summary>
         /// True when another characteristic of the drawing already carries the number that the

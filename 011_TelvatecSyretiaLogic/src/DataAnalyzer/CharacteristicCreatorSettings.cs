@@ -245,7 +245,8 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 		{
 			this._logger.Trace(nameof(this.GeometricDimensioningTolerancingOptions));
 
-			if (characteristic.Class.ClassGroup != ClassGroup.GeometricDimensioningTolerancing)
+			// The geometric tolerances with datum references (GeometricPath) take the same options.
+			if (characteristic.Class.ClassGroup != ClassGroup.GeometricDimensioningTolerancing && characteristic.Class.ClassGroup != ClassGroup.GeometricPath)
 			{
 				return characteristic;
 			}
@@ -622,6 +623,7 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 					case ClassGroup.MarkedBlankValue:
 					case ClassGroup.TorqueWrench:
 					case ClassGroup.GeometricDimensioningTolerancing:
+					case ClassGroup.GeometricPath:
 					case ClassGroup.Roughness:
 					case ClassGroup.Position:
 					case ClassGroup.DimensionalTitleBlock:
@@ -898,6 +900,7 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 					characteristic.UseToleranceTable = tolerancetable.HasValue && tolerancetable.Value != Guid.Empty;
 					break;
 				case ClassGroup.GeometricDimensioningTolerancing:
+				case ClassGroup.GeometricPath:
 					characteristic.UseToleranceTable = false;
 					break;
 				case ClassGroup.Length:

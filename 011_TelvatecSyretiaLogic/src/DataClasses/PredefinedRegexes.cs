@@ -62,6 +62,15 @@ namespace Telvatec.Syretia.Logic.DataClasses
                 new RegexDescription { Name = "LinearFit", Order = 20, Class = "Linear", Pattern = @"^(?<NominalValue>" + Number + @")\s*(?<Fit>[A-Za-z]{1,2}\d{1,2})" + End },
                 new RegexDescription { Name = "Diameter", Order = 30, Class = "Diameter", Pattern = @"^⌀\s*(?<NominalValue>" + Number + @")" + Tolerances + End },
                 new RegexDescription { Name = "Radius", Order = 40, Class = "Radius", Pattern = @"^S?R\s*(?<NominalValue>" + Number + @")" + Tolerances + End },
+                // The symbol or prefix that AddForcedClassSymbol puts in front of the text of a
+                // forced class, such as "S⌀10" or "XCoordinate-5".
+                Forced("SphericalDiameter", "S⌀", 41),
+                Forced("Square", "□", 42),
+                Forced("SlopeGradientPercent", "⌳", 43, @"(?:\s*%)?"),
+                Forced("TaperingPercent", "⌲", 44, @"(?:\s*%)?"),
+                Forced("XCoordinate", "XCoordinate", 45),
+                Forced("YCoordinate", "YCoordinate", 46),
+                Forced("ZCoordinate", "ZCoordinate", 47),
                 new RegexDescription { Name = "Chamfer", Order = 50, Class = "Chamfer", Pattern = @"^(?<NominalValue>" + Number + @")\s*[xX×]\s*45\s*°" },
                 new RegexDescription { Name = "Thread", Order = 60, Class = "Thread", Pattern = @"^M\s*(?<NominalValue>" + Number + @")(?:\s*[xX×]\s*" + Number + @")?(?:\s*-?\s*\d[gGhH](?:\s*\d[gGhH])?)?" + End },
                 new RegexDescription { Name = "RoughnessRa", Order = 70, Class = "RoughnessRa", Pattern = @"^Ra\s*(?<NominalValue>" + Number + @")" + End },
@@ -89,11 +98,21 @@ namespace Telvatec.Syretia.Logic.DataClasses
         }
 
         /// <summary>
-        /// A geometric tolerance: its symbol, an optional diameter sign and the tolerance value.
+        /// A value of a forced class behind its prefix, with its tolerances and what follows the
+        /// value (the percent sign of a slope).
+        /// </summary>
+        private static RegexDescription Forced(string className, string prefix, int order, string unit = "")
+        {
+            return new RegexDescription { Name = className, Order = order, Class = className, Pattern = "^" + prefix + @"\s*(?<NominalValue>[+\-]?" + Number + ")" + unit + Tolerances + End };
+        }
+
+        /// <summary>
+        /// A geometric tolerance: its symbol, an optional (spherical) diameter sign and the
+        /// tolerance value.
         /// </summary>
         private static RegexDescription Gdt(string className, string symbol, int order)
         {
-            return new RegexDescription { Name = className, Order = order, Class = className, Pattern = "^" + symbol + @"\s*(?:⌀\s*)?(?<NominalValue>" + Number + @")" + End };
+            return new RegexDescription { Name = className, Order = order, Class = className, Pattern = "^" + symbol + @"\s*(?:S?⌀\s*)?(?<NominalValue>" + Number + @")" + End };
         }
     }
 }

@@ -158,13 +158,11 @@ namespace Telvatec.Syretia.Logic.ToleranceTableService
 
             decimal value = Math.Abs(nominal);
             ToleranceTableRow row = toleranceTable.Rows.FirstOrDefault(r => value >= r.Over && value <= r.UpTo);
-            if (row == null)
-            {
-                throw new UnknownToleranceFieldException($"Value {nominal} is out of the ranges of tolerance table {toleranceTable.Name}");
-            }
 
-            // A range without a value for the column gives an empty tolerance.
-            return row.Tolerances.TryGetValue(column, out Tolerance tolerance) ? tolerance : new Tolerance(null, null);
+            // A value outside the ranges (0.3 below a first row from 0.5) and a range without a
+            // value for the column give an empty tolerance, which the callers fill with their
+            // default.
+            return row != null && row.Tolerances.TryGetValue(column, out Tolerance tolerance) ? tolerance : new Tolerance(null, null);
         }
 
         public bool IsFit(string fit)

@@ -15,9 +15,9 @@ namespace Telvatec.Syretia.Logic.ToleranceTableService.Contract
         Tolerance GetFitTolerance(decimal nominal, string fit);
 
         /// <summary>
-        /// The tolerance of the table column for the nominal value. Throws
-        /// <see cref="UnknownToleranceFieldException"/> when the table, the column or the range is
-        /// unknown.
+        /// The tolerance of the table column for the nominal value; empty (no limits) when no range
+        /// holds the value. Throws <see cref="UnknownToleranceFieldException"/> when the table or
+        /// the column is unknown.
         /// </summary>
         Tolerance GetTolerance(decimal nominal, Guid table, string column);
 
