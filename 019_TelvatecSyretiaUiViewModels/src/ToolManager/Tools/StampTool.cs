@@ -24,7 +24,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
         public IDataAnalyzer DataAnalyzer { get; set; }
 
         /// <summary>
-        /// The classes, special categories, tags and stamp templates the tool's dialog offers.
+        /// The classes, special categories and tags the tool's dialog offers.
         /// </summary>
         [Inject]
         public CharacteristicClassesViewModel CharacteristicClasses { get; set; }
@@ -34,9 +34,6 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
 
         [Inject]
         public CharacteristicTagsViewModel CharacteristicTags { get; set; }
-
-        [Inject]
-        public StampTemplatesViewModel StampTemplates { get; set; }
 
         public override string Name => ToolEnum.ConversionTool.ToString();
 
