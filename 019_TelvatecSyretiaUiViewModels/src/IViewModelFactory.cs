@@ -31,6 +31,8 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         LicenseViewModel CreateLicenseViewModel();
 
+        NewCharacteristicViewModel CreateNewCharacteristicViewModel();
+
         PasswordInputViewModel CreatePasswordInputViewModel();
 
         PdfExportViewModel CreatePdfExportViewModel(DocumentVersion documentVersion);

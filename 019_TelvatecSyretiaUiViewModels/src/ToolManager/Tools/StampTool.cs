@@ -13,12 +13,14 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
     /// <summary>
     /// Turns CAD texts into stamped characteristics: a click takes the text under the cursor, a
     /// left drag the texts in the spanned area. The data analyzer reads them and creates the
-    /// characteristics, as the chosen stamp class when one is set.
+    /// characteristics, as the chosen stamp class when one is set. A double click where there is
+    /// no text opens the dialog for typing a characteristic, which is stamped at that place.
     /// </summary>
     public class StampTool : ToolBase
     {
         private CharacteristicClassViewModel _stampAsClass;
         private ICommand _resetCommand;
+        private bool _clickFoundText;
 
         [Inject]
         public IDataAnalyzer DataAnalyzer { get; set; }
@@ -71,7 +73,21 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
                 return;
             }
 
-            Stamp(SelectFunctionEnum.Set, SelectOptionFlags.Single, position, false);
+            _clickFoundText = Stamp(SelectFunctionEnum.Set, SelectOptionFlags.Single, position, false);
+        }
+
+        /// <summary>
+        /// The click before a double click has stamped the text under the cursor already; only
+        /// where it found none is the dialog opened.
+        /// </summary>
+        public override void OnMouseLeftDoubleClick(Point position, ModifierKeys modifiers, bool capsLock)
+        {
+            if (!IsStartCommandOk || _clickFoundText)
+            {
+                return;
+            }
+
+            CreateNewCharacteristic(ScreenToWorldCoordinates(position));
         }
 
         public override void OnStartDrag(Point startPoint, MouseButton mouseDownKey, ModifierKeys modifiers)
@@ -90,7 +106,10 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
             Stamp(SelectFunctionEnum.MouseClickDragToEnd, SelectOptionFlags.DisableDragging, startPoint, true);
         }
 
-        private void Stamp(SelectFunctionEnum function, SelectOptionFlags options, Point position, bool areaSelection)
+        /// <summary>
+        /// True when CAD text was found at the place.
+        /// </summary>
+        private bool Stamp(SelectFunctionEnum function, SelectOptionFlags options, Point position, bool areaSelection)
         {
             try
             {
@@ -99,15 +118,41 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
                 if (cadElements != null && cadElements.Count > 0)
                 {
                     DataAnalyzer.Analyze(cadElements, DocumentVersionViewModel.DocumentVersion, StampAsClass?.CharacteristicClass, areaSelection);
+                    return true;
                 }
             }
             catch (Exception ex)
             {
                 DialogService.ShowExceptionDialog(ex);
+                return true;
             }
             finally
             {
                 CadCommands.SelectionSetClear(StampingSelectionSet);
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// The typed text is read as drawing text is and becomes a characteristic with its stamp at
+        /// the point; a cancelled or empty dialog creates nothing.
+        /// </summary>
+        private void CreateNewCharacteristic(Point3D point)
+        {
+            var dialog = ViewModelFactory.CreateNewCharacteristicViewModel();
+            if (DialogService.ShowCustomDialog(dialog)?.DialogResult != true || string.IsNullOrWhiteSpace(dialog.InputText))
+            {
+                return;
+            }
+
+            try
+            {
+                DataAnalyzer.Analyze(dialog.InputText, point, DocumentVersionViewModel.DocumentVersion, StampAsClass?.CharacteristicClass);
+            }
+            catch (Exception ex)
+            {
+                DialogService.ShowExceptionDialog(ex);
             }
         }
     }
