@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Telvatec.Syretia.Ui.SharedViewModels;
@@ -13,7 +14,7 @@ namespace Telvatec.Syretia.Ui.SharedViews
     public partial class EditCharacteristicFilterView : UserControl
     {
         public static readonly DependencyProperty FilterProperty = DependencyProperty.Register(
-            nameof(Filter), typeof(UiFilter), typeof(EditCharacteristicFilterView), new PropertyMetadata(null, (d, e) => ((EditCharacteristicFilterView)d).FillLists()));
+            nameof(Filter), typeof(UiFilter), typeof(EditCharacteristicFilterView), new PropertyMetadata(null, (d, e) => ((EditCharacteristicFilterView)d).OnFilterChanged((UiFilter)e.OldValue, (UiFilter)e.NewValue)));
 
         public static readonly DependencyProperty MetaDataProperty = DependencyProperty.Register(
             nameof(MetaData), typeof(FilterMetaData), typeof(EditCharacteristicFilterView), new PropertyMetadata(null, (d, e) => ((EditCharacteristicFilterView)d).FillLists()));
@@ -37,6 +38,33 @@ namespace Telvatec.Syretia.Ui.SharedViews
         {
             get => (FilterMetaData)GetValue(MetaDataProperty);
             set => SetValue(MetaDataProperty, value);
+        }
+
+        /// <summary>
+        /// Opening a saved filter replaces Filter.Root, so the boxes are filled again from the new
+        /// root.
+        /// </summary>
+        private void OnFilterChanged(UiFilter oldFilter, UiFilter newFilter)
+        {
+            if (oldFilter != null)
+            {
+                oldFilter.PropertyChanged -= OnRootChanged;
+            }
+
+            if (newFilter != null)
+            {
+                newFilter.PropertyChanged += OnRootChanged;
+            }
+
+            FillLists();
+        }
+
+        private void OnRootChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(UiFilter.Root))
+            {
+                FillLists();
+            }
         }
 
         private void FillLists()
@@ -74,8 +102,8 @@ namespace Telvatec.Syretia.Ui.SharedViews
         }
 
         /// <summary>
-        /// The changed criteria are set as a new filter node, so that those who show the filtered
-        /// characteristics hear of the change.
+        /// The changed criteria are set as a new filter node, which the characteristic list hears
+        /// of through Filter.Root and so shows the filtered characteristics anew.
         /// </summary>
         private void Change(Func<CrossCutting.DataModel.ExportFilterNode, List<Guid>> ids, Guid id, bool add)
         {

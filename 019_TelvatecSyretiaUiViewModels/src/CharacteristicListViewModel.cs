@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows.Data;
+using System.Windows.Input;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.Events;
 using Telvatec.Syretia.Ui.Interactivity.Contract;
+using Telvatec.Syretia.Ui.SharedViewModels;
 using Telvatec.Syretia.Ui.ViewModels.BaseClasses;
 using Telvatec.Syretia.Ui.ViewModels.Events;
 using Ninject;
@@ -19,7 +22,8 @@ namespace Telvatec.Syretia.Ui.ViewModels
     /// <summary>
     /// Tool pane listing the characteristics of the active drawing in their sort order. The list
     /// follows the selection of the drawing and hands its own selection, moves and sorts to the
-    /// logic.
+    /// logic; its context menu duplicates, renumbers and gives class, special category and tags to
+    /// the selected rows.
     /// </summary>
     public class CharacteristicListViewModel : WorkspaceToolViewModel,
         ICharacteristicsEditTagsContract,
@@ -28,6 +32,8 @@ namespace Telvatec.Syretia.Ui.ViewModels
         ISubscriber<SelectedCharacteristicsChangedEvent>,
         ISubscriber<CharacteristicsAddedEvent>,
         ISubscriber<CharacteristicsUpdatedEvent>,
+        ISubscriber<CharacteristicUpdatedClassEvent>,
+        ISubscriber<CharacteristicsUpdatedTagsEvent>,
         ISubscriber<CharacteristicDeletedEvent>,
         ISubscriber<CharacteristicSortNumberUpdatedEvent>,
         ISubscriber<CharacteristicNumberUpdatedEvent>,
@@ -47,6 +53,14 @@ namespace Telvatec.Syretia.Ui.ViewModels
         private DocumentVersionViewModel _document;
         private CharacteristicCollectionSortings _characteristicCollectionSorting;
         private CharacteristicViewModel _presentedCharacteristic;
+        private FilterNodeViewModel _filterRoot;
+        private ICommand _duplicateCommand;
+        private ICommand _duplicateReStampCommand;
+        private ICommand _renumberByListOrderCommand;
+        private ICommand _renumberByPositionCommand;
+        private ICommand _updateClassCommand;
+        private ICommand _updateSpecialCategoryCommand;
+        private ICommand _toggleTagCommand;
 
         public CharacteristicListViewModel()
         {
@@ -65,6 +79,76 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         [Inject]
         public IDialogService DialogService { get; set; }
+
+        [Inject]
+        public ICharacteristicTagLogic CharacteristicTagLogic { get; set; }
+
+        /// <summary>
+        /// The filter of the drawings; a row it leaves out is shown faded.
+        /// </summary>
+        [Inject]
+        public UiFilter UiFilter { get; set; }
+
+        /// <summary>
+        /// The classes, special categories and tags the context menu offers.
+        /// </summary>
+        [Inject]
+        public CharacteristicClassesViewModel CharacteristicClasses { get; set; }
+
+        [Inject]
+        public SpecialCategoriesViewModel SpecialCategories { get; set; }
+
+        [Inject]
+        public CharacteristicTagsViewModel CharacteristicTags { get; set; }
+
+        /// <summary>
+        /// A sub-copy of each selected characteristic, numbered after it with the next free postfix.
+        /// </summary>
+        public ICommand DuplicateCommand => _duplicateCommand ??= new DirectCommand(_ => RunOnSelection((selection, document) => CharacteristicLogic.Duplicate(selection, document, DuplicateMethod.SourceDuplicate)));
+
+        /// <summary>
+        /// A copy of each selected characteristic with a new number of its own.
+        /// </summary>
+        public ICommand DuplicateReStampCommand => _duplicateReStampCommand ??= new DirectCommand(_ => RunOnSelection((selection, document) => CharacteristicLogic.Duplicate(selection, document, DuplicateMethod.ReStamp)));
+
+        public ICommand RenumberByListOrderCommand => _renumberByListOrderCommand ??= new DirectCommand(_ => RunOnSelection((selection, document) => CharacteristicLogic.Renumber(selection, document, true)));
+
+        public ICommand RenumberByPositionCommand => _renumberByPositionCommand ??= new DirectCommand(_ => RunOnSelection((selection, document) => CharacteristicLogic.RenumberByPosition(document, selection)));
+
+        /// <summary>
+        /// The parameter is the chosen CharacteristicClassViewModel.
+        /// </summary>
+        public ICommand UpdateClassCommand => _updateClassCommand ??= new DirectCommand(p => RunOnSelection((selection, document) =>
+        {
+            foreach (var characteristic in selection)
+            {
+                CharacteristicLogic.UpdateClass(characteristic, ((CharacteristicClassViewModel)p).CharacteristicClass, true);
+            }
+        }));
+
+        /// <summary>
+        /// The parameter is the chosen SpecialCategoryViewModel; the "no category" entry (empty id)
+        /// takes the category off.
+        /// </summary>
+        public ICommand UpdateSpecialCategoryCommand => _updateSpecialCategoryCommand ??= new DirectCommand(p => RunOnSelection((selection, document) =>
+        {
+            foreach (var characteristic in selection)
+            {
+                characteristic.SpecialCategoryId = ((SpecialCategoryViewModel)p).SpecialCategory.Id;
+                CharacteristicLogic.UpdateSpecialCategory(characteristic, true);
+            }
+        }));
+
+        /// <summary>
+        /// The parameter is the chosen CharacteristicTagViewModel. A tag that all selected
+        /// characteristics have is taken off; otherwise all get it.
+        /// </summary>
+        public ICommand ToggleTagCommand => _toggleTagCommand ??= new DirectCommand(p =>
+        {
+            var tag = (CharacteristicTagViewModel)p;
+            var assign = tag.IsAssigned != true;
+            RunOnSelection((selection, document) => CharacteristicTagLogic.ToggleCharacteristicsTag(selection, tag.CharacteristicTag, assign));
+        });
 
         public ObservableCollection<CharacteristicViewModel> Characteristics { get; } = new ObservableCollection<CharacteristicViewModel>();
 
@@ -89,6 +173,25 @@ namespace Telvatec.Syretia.Ui.ViewModels
         {
             base.Initialize();
             PaneTitle = Localizer.GetLocalizedStringFromResource("UIResources", "CharacteristicList");
+            _filterRoot = UiFilter.Root;
+            _filterRoot.PropertyChanged += OnFilterChanged;
+            UiFilter.PropertyChanged += OnFilterChanged;
+        }
+
+        /// <summary>
+        /// Opening a saved filter replaces its root, the filter view sets new criteria and Reset
+        /// changes the mode; each shows the rows anew, faded as the filter says.
+        /// </summary>
+        private void OnFilterChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (_filterRoot != UiFilter.Root)
+            {
+                _filterRoot.PropertyChanged -= OnFilterChanged;
+                _filterRoot = UiFilter.Root;
+                _filterRoot.PropertyChanged += OnFilterChanged;
+            }
+
+            Commander.BeginRun(Rebuild);
         }
 
         protected override void OnCultureChanged(object sender, CultureChangedEventArgs args)
@@ -183,6 +286,32 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 row.IsSelected = selected;
                 Commander.BeginRun(() => SelectionService.SetSelected(row.Characteristic, selected));
             }
+        }
+
+        /// <summary>
+        /// Runs an entry of the context menu in the background on the characteristics of the
+        /// selected rows, in list order.
+        /// </summary>
+        private void RunOnSelection(Action<List<Characteristic>, DocumentVersion> action)
+        {
+            var document = _document?.DocumentVersion;
+            var selection = SelectedRows().Select(vm => vm.Characteristic).ToList();
+            if (document == null || selection.Count == 0)
+            {
+                return;
+            }
+
+            Commander.BeginRun(() =>
+            {
+                try
+                {
+                    action(selection, document);
+                }
+                catch (Exception ex)
+                {
+                    DialogService.ShowExceptionDialog(ex);
+                }
+            });
         }
 
         private IEnumerable<CharacteristicViewModel> SelectedRows()
@@ -298,6 +427,44 @@ namespace Telvatec.Syretia.Ui.ViewModels
                     if (updated.TryGetValue(row.Characteristic.Id, out var characteristic))
                     {
                         row.UpdateCharacteristic(characteristic);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The logic hands on the caller's characteristic, which still holds the old class. It
+        /// takes the stored class, type and recalculated tolerances here, so the update event that
+        /// follows shows the new class in the row and in the details.
+        /// </summary>
+        public void OnEventHandler(CharacteristicUpdatedClassEvent e)
+        {
+            var stored = CharacteristicLogic.Get(e.Characteristic.Id);
+            if (stored == null)
+            {
+                return;
+            }
+
+            e.Characteristic.ClassId = stored.ClassId;
+            e.Characteristic.Class = stored.Class;
+            e.Characteristic.CharacteristicType = stored.CharacteristicType;
+            e.Characteristic.UpperTolerance = stored.UpperTolerance;
+            e.Characteristic.LowerTolerance = stored.LowerTolerance;
+        }
+
+        /// <summary>
+        /// The rows take the new tags, from which the tag submenu shows what is assigned.
+        /// </summary>
+        public void OnEventHandler(CharacteristicsUpdatedTagsEvent e)
+        {
+            var updated = e.Characteristics.ToDictionary(c => c.Id);
+            lock (_characteristicsLock)
+            {
+                foreach (var row in Characteristics)
+                {
+                    if (updated.TryGetValue(row.Characteristic.Id, out var characteristic))
+                    {
+                        row.Characteristic.TaggedCharacteristics = characteristic.TaggedCharacteristics;
                     }
                 }
             }
