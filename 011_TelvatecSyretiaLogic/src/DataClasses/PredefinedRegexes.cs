@@ -45,6 +45,9 @@ namespace Telvatec.Syretia.Logic.DataClasses
                 // reads and that are taken off after the analysis.
                 new RegexDescription { Name = "FramedText", Order = 40, Pattern = @"<inRect>([^<]*)</inRect>", Replace = "\u0001$1\u0002", PermanentReplace = true },
                 new RegexDescription { Name = "Blanks", Order = 50, Pattern = @"[ \t]+", Replace = " " },
+                // The sign that AddForcedClassSymbol puts back in front of a coordinate prefix goes
+                // behind it again: "-XCoordinate5" becomes "XCoordinate-5".
+                new RegexDescription { Name = "CoordinateSign", Order = 60, Pattern = @"^([+\-])\s*([XYZ]Coordinate)", Replace = "$2$1", PermanentReplace = true },
             };
 
             RoughFilters = new List<RegexDescription>
