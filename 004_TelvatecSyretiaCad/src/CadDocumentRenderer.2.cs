@@ -117,6 +117,15 @@ public unsafe partial class CadDocumentRenderer
             GC.KeepAlive(this);
         }
     }
+    public virtual int[] CompareColors
+    {
+        set
+        {
+            m_compareColors = value;
+            NativeMethods.SetCompareColors(GetImplementation(), value);
+            GC.KeepAlive(this);
+        }
+    }
     [return: MarshalAs(UnmanagedType.U1)]
     public virtual bool IsInitialized()
     {

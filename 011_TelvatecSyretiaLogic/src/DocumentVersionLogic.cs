@@ -75,8 +75,11 @@ namespace Telvatec.Syretia.Logic
 
                 // The characteristics placed only in this document go with it; their stamps, tags
                 // and CAD references follow by cascade, as do the binaries, annotations and CAD
-                // references of the document version.
+                // references of the document version. The file restricts the delete of CAD
+                // references and stamps, so they are loaded for the context to delete them first.
                 List<Characteristic> characteristics = context.Characteristics
+                    .Include(c => c.ReferencedCadCharacteristics)
+                    .Include(c => c.Stamps).ThenInclude(s => s.ReferencedCadStamps)
                     .Where(c => c.ReferencedCadCharacteristics.Any(r => r.VersionId == documentVersion.Id)
                                 && c.ReferencedCadCharacteristics.All(r => r.VersionId == documentVersion.Id))
                     .ToList();
@@ -90,6 +93,8 @@ namespace Telvatec.Syretia.Logic
 
             documentVersion.InspectionPlanVersion?.DocumentVersions?.Remove(documentVersion);
             _eventAggregator.PublishEvent(new DocumentVersionDeletedEvent(documentVersion));
+            // The drawing is gone, so its commands no longer follow the project's changes.
+            _cadCommandsScoper.Remove(documentVersion);
         }
 
         public IEnumerable<DocumentVersion> Get(InspectionPlanVersion planVersion)
@@ -185,14 +190,21 @@ namespace Telvatec.Syretia.Logic
         {
             if (annotation == null) throw new ArgumentNullException(nameof(annotation));
 
-            RemoveImage(annotation);
+            // A template has no drawing to store an image in; it keeps the image path only.
+            if (annotation.DocumentVersionId != Guid.Empty) RemoveImage(annotation);
             annotation.OriginalImagePath = null;
-            UpdateAnnotation(annotation);
+            if (annotation.DocumentVersionId != Guid.Empty) UpdateAnnotation(annotation);
         }
 
         public void UpdateAnnotationImage(DocumentAnnotation annotation, string filePath)
         {
             if (annotation == null) throw new ArgumentNullException(nameof(annotation));
+
+            if (annotation.DocumentVersionId == Guid.Empty)
+            {
+                annotation.OriginalImagePath = filePath;
+                return;
+            }
 
             RemoveImage(annotation);
             StoreImage(annotation, filePath);
@@ -330,6 +342,9 @@ namespace Telvatec.Syretia.Logic
             ICadCommands cadCommands = _cadCommandsScoper.Get(documentVersion);
             bool wasPdf = string.Equals(Path.GetExtension(originalFilePath), ".pdf", StringComparison.OrdinalIgnoreCase);
             cadCommands.LoadFile(filePath, runAfterLoadMacro, wasPdf);
+            // The project's stamp templates go into the new drawing, as Open writes them into an
+            // opened one, so its stamps find their template.
+            cadCommands.SyncStampTemplatesDbToDwg();
             cadCommands.Save();
 
             _eventAggregator.PublishEvent(new DocumentVersionAddedEvent(documentVersion));

@@ -215,7 +215,8 @@ namespace Telvatec.Syretia.Logic
                 // off. Layer "0" is always kept visible.
                 if (layers != null)
                 {
-                    var document = new CrossCutting.DataModel.DocumentVersion { OriginalFileName = Path.GetFileName(resultingDxfFilePath) };
+                    // Each page gets a drawing of its own: the scoper keeps one per document id.
+                    var document = new CrossCutting.DataModel.DocumentVersion { Id = Guid.NewGuid(), OriginalFileName = Path.GetFileName(resultingDxfFilePath) };
                     var commands = CadCommandsScoper.Get(document);
                     commands.LoadingFinished = false;
                     commands.LoadingInProgress = true;
@@ -235,6 +236,7 @@ namespace Telvatec.Syretia.Logic
                     // The DWG export writes back to the same path that still carries the .dxf
                     // extension.
                     commands.FileExportDwg(resultingDxfFilePath, false);
+                    CadCommandsScoper.Remove(document);
                 }
 
                 var result = new DocumentVersionDescriptor

@@ -35,7 +35,10 @@ namespace Telvatec.Syretia.Logic.CadCommands
         ISubscriber<StampTemplatesUpdateEvent>,
         ISubscriber<StampTemplateUpdatedEvent>,
         ISubscriber<TransferFinishedEvent>,
-        ISubscriber<StampUpdatedEvent>
+        ISubscriber<StampUpdatedEvent>,
+        ISubscriber<AnnotationsAddedEvent>,
+        ISubscriber<AnnotationsModifiedEvent>,
+        ISubscriber<AnnotationsDeletedEvent>
     {
         /// <summary>
         /// Shared by every instance, so the font replacement table is loaded once per process and
@@ -2193,6 +2196,69 @@ namespace Telvatec.Syretia.Logic.CadCommands
             }
 
             SyncStampStyleToMatchDb(e.Characteristics.ToArray());
+        }
+
+        /// <summary>
+        /// Draws the added annotations of this version and keeps the handle each gets with it in the
+        /// database, so later changes find it.
+        /// </summary>
+        public void OnEventHandler(AnnotationsAddedEvent e)
+        {
+            if (_project == null || !LoadingFinished)
+            {
+                return;
+            }
+
+            var annotations = e.Annotations.Where(a => a.DocumentVersionId == _documentVersion.Id).ToList();
+            if (!annotations.Any())
+            {
+                return;
+            }
+
+            var hits = CreateDocumentAnnotations(annotations).ToList();
+            _databaseContextProxy.ExecuteDbOperation(context =>
+            {
+                for (var i = 0; i < annotations.Count && i < hits.Count; i++)
+                {
+                    annotations[i].Handle = hits[i].Handle;
+                    var id = annotations[i].Id;
+                    var dbAnnotation = context.DocumentAnnotations.FirstOrDefault(a => a.Id == id);
+                    if (dbAnnotation != null)
+                    {
+                        dbAnnotation.Handle = hits[i].Handle;
+                    }
+                }
+
+                context.SaveChanges();
+            });
+        }
+
+        public void OnEventHandler(AnnotationsModifiedEvent e)
+        {
+            if (_project == null || !LoadingFinished)
+            {
+                return;
+            }
+
+            var annotations = e.ModifiedAnnotations.Where(a => a.DocumentVersionId == _documentVersion.Id && !string.IsNullOrEmpty(a.Handle)).ToList();
+            if (annotations.Any())
+            {
+                ModifyDocumentAnnotations(annotations);
+            }
+        }
+
+        public void OnEventHandler(AnnotationsDeletedEvent e)
+        {
+            if (_project == null || !LoadingFinished)
+            {
+                return;
+            }
+
+            var annotations = e.Annotations.Where(a => a.DocumentVersionId == _documentVersion.Id && !string.IsNullOrEmpty(a.Handle)).ToList();
+            if (annotations.Any())
+            {
+                DeleteAnnotations(annotations);
+            }
         }
 
         /// <summary>

@@ -62,6 +62,18 @@ namespace Telvatec.Syretia.Logic.CadCommands.Contract
 			}
 		}
 
+		public void Remove(DocumentVersion documentVersion)
+		{
+			lock (_lock)
+			{
+				if (documentVersion != null && _cadCommands.TryGetValue(documentVersion.Id, out var cadCommands))
+				{
+					cadCommands.Dispose();
+					_cadCommands.Remove(documentVersion.Id);
+				}
+			}
+		}
+
 		public void Clear()
 		{
 			lock (_lock)

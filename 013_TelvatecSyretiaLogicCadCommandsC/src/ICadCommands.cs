@@ -131,6 +131,8 @@ namespace Telvatec.Syretia.Logic.CadCommands.Contract
 
 		ICollection<double> CompareIsOldStyleRasterImport();
 
+		void SyncStampTemplatesDbToDwg();
+
 		void SyncStampStyleToMatchDb(params Characteristic[] filter);
 
 		ICollection<string> CreateCadCharacteristics(ICollection<CadCharacteristic> collection);

@@ -18,6 +18,11 @@ namespace Telvatec.Syretia.Logic.CadCommands.Contract
 		ICadCommands Create(DocumentVersion documentVersion);
 
 		/// <summary>
+		/// Disposes the cad commands of the document version and forgets them, as its drawing is gone.
+		/// </summary>
+		void Remove(DocumentVersion documentVersion);
+
+		/// <summary>
 		/// Disposes the cad commands of all document versions.
 		/// </summary>
 		void Clear();

@@ -6,6 +6,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataClasses;
+using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Ui.Interactivity.Contract;
 using Telvatec.Syretia.Ui.SharedViewModels;
@@ -48,6 +49,12 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         [Inject]
         public IDialogService DialogService { get; set; }
+
+        [Inject]
+        public IDocumentVersionLogic DocumentVersionLogic { get; set; }
+
+        [Inject]
+        public ISettingsManager SettingsManager { get; set; }
 
         [Inject]
         public ToolManager.ToolManager ToolManager { get; set; }
@@ -137,14 +144,20 @@ namespace Telvatec.Syretia.Ui.ViewModels
             Source = source;
             Target = target;
             IsSynced = source.IsSynced && target.IsSynced;
+            // The target drawing shows the source drawing over it in the compare colours of the
+            // settings.
+            target.CadImageViewModel.Renderer.CompareColors = SettingsManager.Settings.RedGreenColorPalette.Value
+                .Select(c => System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B).ToArgb()).ToArray();
+            target.CadImageViewModel.Renderer.SetCompareSource(source.CadImageViewModel.Renderer);
             Commander.BeginRun(Refresh);
         }
 
         /// <summary>
-        /// Ends the comparison; the list is emptied.
+        /// Ends the comparison; the target drawing is shown alone again and the list is emptied.
         /// </summary>
         public void Stop()
         {
+            Target?.CadImageViewModel.Renderer.SetCompareSource(null);
             Source = null;
             Target = null;
             IsSynced = false;
@@ -195,7 +208,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         /// <summary>
         /// Transfers all characteristics of the source drawing that are found in the target
-        /// drawing, the free ones included.
+        /// drawing, the free ones included, and the annotations of the source drawing.
         /// </summary>
         private void TransferAll()
         {
@@ -206,6 +219,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 try
                 {
                     CompareLogic.Transfer(source, target, false, true);
+                    DocumentVersionLogic.TransferAnnotations(source, target);
                 }
                 catch (Exception ex)
                 {

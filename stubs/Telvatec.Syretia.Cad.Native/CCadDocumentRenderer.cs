@@ -13,6 +13,8 @@ namespace Telvatec.Syretia.Cad
         internal int m_nHeight;
         internal int m_nBackgroundColor;
         internal int m_nMultisamplingLevel;
+        internal int m_nCompareColorAdded;
+        internal int m_nCompareColorRemoved;
         internal byte m_bInitialized;
         internal byte m_bMonochromeMode;
         internal byte m_bUseMipmapping;

@@ -1,5 +1,7 @@
-// Stand-in for the native helper functions of the CAD kernel that part 003's command context calls. Each command line
-// is answered as executed, with an empty result in the form its caller parses ("[]" where a list comes back, else
+// Stand-in for the native helper functions of the CAD kernel that part 003's command context calls. The stamps,
+// stamp templates, characteristics and annotations the commands create, modify and delete are kept in the document
+// (CadEntityStore) and the stamp, template and characteristic queries answer with them. Every other command line is
+// answered as executed, with an empty result in the form its caller parses ("[]" where a list comes back, else
 // nothing); files are read into and written from the document, and no drawing is computed.
 using System;
 using System.Linq;
@@ -142,15 +144,22 @@ namespace Telvatec.Syretia.Cad
                     var lastSeparator = arguments.LastIndexOf(' ');
                     NativeMethods.WriteFile(context->m_pDocument, Unquote(lastSeparator < 0 ? arguments : arguments.Substring(0, lastSeparator)));
                 }
+                else if (CadEntityStore.Of(context->m_pDocument->m_pDatabase).TryExecute(verb, arguments, out json))
+                {
+                    if (!verb.EndsWith("TOJSON"))
+                    {
+                        NativeMethods.SetModified(context->m_pDocument);
+                    }
+                }
                 else if (verb.Contains("CREATE") || verb.Contains("MODIFY") || verb.Contains("DELETE"))
                 {
                     NativeMethods.SetModified(context->m_pDocument);
                 }
 
-                // "…TOJSON ALL" and "…FROMJSON [..]" answer with a list, as the list commands do.
-                if (ListCommands.Contains(verb)
+                // Other "…TOJSON ALL" and "…FROMJSON [..]" answer with a list, as the list commands do.
+                if (json.Length == 0 && (ListCommands.Contains(verb)
                     || (verb.EndsWith("TOJSON") && arguments.Equals("ALL", StringComparison.OrdinalIgnoreCase))
-                    || (verb.EndsWith("FROMJSON") && arguments.StartsWith("[")))
+                    || (verb.EndsWith("FROMJSON") && arguments.StartsWith("["))))
                 {
                     json = "[]";
                 }

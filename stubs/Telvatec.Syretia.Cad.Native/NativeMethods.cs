@@ -1,6 +1,7 @@
 // Stand-in for the native helper functions of the CAD kernel that the wrappers of part 004 call (kernel, document,
-// renderer, document tree). It keeps the objects, settings and files it is handed and calls the registered callbacks
-// where the kernel would; it reads no drawing and draws nothing.
+// renderer, document tree). It keeps the objects, settings and files it is handed, with the entities of each
+// document (CadEntityStore), and calls the registered callbacks where the kernel would; it reads no drawing and
+// draws nothing.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -72,6 +73,7 @@ namespace Telvatec.Syretia.Cad
         {
             OdString.Delete(document->m_pDatabase->m_pFileName);
             FreeContent(document->m_pDatabase);
+            CadEntityStore.Forget(document->m_pDatabase);
             document->m_pKernel->m_nDocuments--;
             Marshal.FreeHGlobal((IntPtr)document->m_pDatabase);
             Marshal.FreeHGlobal((IntPtr)document);
@@ -83,7 +85,7 @@ namespace Telvatec.Syretia.Cad
         /// </summary>
         internal static void OpenFile(CCadDocument* document, string path)
         {
-            var content = File.ReadAllBytes(path);
+            var content = CadEntityStore.Of(document->m_pDatabase).Read(File.ReadAllBytes(path));
             CloseFile(document);
 
             var message = OdString.Create(path);
@@ -120,7 +122,8 @@ namespace Telvatec.Syretia.Cad
 
         /// <summary>
         /// Writes the document to a file. With no drawing of its own, the stand-in writes the bytes
-        /// of the file it was handed, unchanged, or an empty file for a document that was never read.
+        /// of the file it was handed, or none for a document that was never read, and behind them
+        /// the entities it keeps.
         /// </summary>
         internal static void WriteFile(CCadDocument* document, string path)
         {
@@ -130,7 +133,7 @@ namespace Telvatec.Syretia.Cad
                 Marshal.Copy((IntPtr)document->m_pDatabase->m_pContent, content, 0, content.Length);
             }
 
-            File.WriteAllBytes(path, content);
+            File.WriteAllBytes(path, CadEntityStore.Of(document->m_pDatabase).Write(content));
             document->m_pDatabase->m_bModified = 0;
         }
 
@@ -300,6 +303,12 @@ namespace Telvatec.Syretia.Cad
         public static void SetCompareSource(CCadDocumentRenderer* renderer, CCadDocumentRenderer* reference)
         {
             renderer->m_pCompareSource = reference;
+        }
+
+        public static void SetCompareColors(CCadDocumentRenderer* renderer, int[] argbColors)
+        {
+            renderer->m_nCompareColorAdded = argbColors.Length > 0 ? argbColors[0] : 0;
+            renderer->m_nCompareColorRemoved = argbColors.Length > 1 ? argbColors[1] : 0;
         }
 
         /// <summary>

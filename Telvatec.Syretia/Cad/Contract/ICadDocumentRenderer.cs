@@ -30,6 +30,12 @@ namespace Telvatec.Syretia.Cad.Contract
 
         bool UseMipmappingForPaletteImages { set; }
 
+        /// <summary>
+        /// Sets the colours of the compare picture, as ARGB: what the drawing adds to its compare
+        /// source, then what it removes.
+        /// </summary>
+        int[] CompareColors { set; }
+
         Size RenderSize { get; }
 
         bool IsInitialized();
