@@ -114,6 +114,9 @@ namespace Telvatec.Syretia.Logic
 
                 if (inspectionPlanVersion != null)
                 {
+                    // Added explicitly: found through the link alone, a characteristic whose Id is
+                    // already set would be taken for a stored one and updated instead.
+                    context.Characteristics.Add(characteristic);
                     var characteristicInspectionPlan = new CharacteristicInspectionPlanVersion {Characteristic = characteristic};
                     inspectionPlanVersion.CharacteristicInspectionPlanVersions.Add(characteristicInspectionPlan);
                     context.SaveChanges();
