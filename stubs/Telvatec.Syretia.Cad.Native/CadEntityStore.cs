@@ -1,9 +1,10 @@
 // Stand-in for the program's own entities in a native drawing database: the stamps, stamp templates,
 // characteristics and annotations that the CAD layer creates, modifies, deletes and undeletes with the
 // "…FROMJSON" commands. Each is kept under a handle of its own with the values the commands gave it, and
-// the "…TOJSON" queries answer with them. Nothing is computed from a drawing: a stamp's view extents,
-// when it was given none, are the box around its centre and destination. The entities are written
-// behind the drawing's bytes when the document is written and read back when the file is read again.
+// the "…TOJSON" queries answer with them. Nothing is computed from a drawing: a stamp's view extents, when
+// it was given none, are the box around its centre and destination, and the model's extents the box around
+// all stamps. The entities are written behind the drawing's bytes when the document is written and read
+// back when the file is read again.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,6 +63,12 @@ namespace Telvatec.Syretia.Cad
         internal bool TryExecute(string verb, string arguments, out string json)
         {
             json = string.Empty;
+            if (verb == "MODELEXTENTS")
+            {
+                json = Extents();
+                return true;
+            }
+
             var match = EntityCommand.Match(verb);
             if (!match.Success)
             {
@@ -171,6 +178,29 @@ namespace Telvatec.Syretia.Cad
             }
 
             return content;
+        }
+
+        /// <summary>
+        /// The model holds no drawing of the stand-in's own, so its extents are the box around the
+        /// centres and destinations of the stamps, in the stand-in's unrotated view; none, nothing.
+        /// </summary>
+        private string Extents()
+        {
+            var points = Kind(_entities, "STAMP").Values.SelectMany(s => new[] { s["Center"], s["Destination"] }).OfType<JObject>().ToList();
+            if (points.Count == 0)
+            {
+                return string.Empty;
+            }
+
+            var extents = new JObject();
+            foreach (var axis in new[] { "X", "Y", "Z" })
+            {
+                extents["Min" + axis] = points.Min(p => (double)p[axis]);
+                extents["Max" + axis] = points.Max(p => (double)p[axis]);
+            }
+
+            extents["RotationAngle"] = 0.0;
+            return extents.ToString(Formatting.None);
         }
 
         private static Dictionary<string, JObject> Kind(Dictionary<string, Dictionary<string, JObject>> entities, string kind)
