@@ -1,8 +1,8 @@
 // Stand-in for the native helper functions of the CAD kernel that part 003's command context calls. The stamps,
 // stamp templates, characteristics and annotations the commands create, modify and delete are kept in the document
-// (CadEntityStore); the stamp, template, characteristic and model-extents queries answer with them. Every other command line is
-// answered as executed, with an empty result in the form its caller parses ("[]" where a list comes back, else
-// nothing); files are read into and written from the document, and no drawing is computed.
+// (CadEntityStore); the stamp, template, characteristic and model-extents queries answer with them. Every other
+// command line is answered as executed, with an empty result in the form its caller parses ("[]" where a list comes
+// back, else nothing); files are read into and written from the document, and no drawing is computed.
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
