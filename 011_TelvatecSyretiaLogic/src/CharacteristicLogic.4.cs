@@ -89,7 +89,7 @@ namespace Telvatec.Syretia.Logic
                 // Characteristics derived from a removed one lose their source link and the
                 // statistically and normal source flags, so no item keeps pointing at a deleted
                 // characteristic.
-                foreach (var currChar in context.Characteristics.Where(x => CharIdsToDelete.Contains(x.SourceId.GetValueOrDefault(Guid.Empty))))
+                foreach (var currChar in context.Characteristics.AsEnumerable().Where(x => CharIdsToDelete.Contains(x.SourceId.GetValueOrDefault(Guid.Empty))))
                 {
                     currChar.Source = null;
                     currChar.SourceId = null;

@@ -1,3 +1,8 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.Logic;
 using Xunit;
@@ -11,15 +16,48 @@ namespace Telvatec.Syretia.Tests
         {
             using var program = new ProgramUnderTest();
             var projects = program.Get<IProjectLogic>();
-
-            Assert.True(projects.Create(new ProjectDescriptor { Title = "Pump" }, true));
+            var created = program.NewProject();
+            program.Get<ICharacteristicLogic>().Add(created.InspectionPlanVersions.Single(), new Characteristic
+            {
+                NominalValue = "12", ClassId = created.CharacteristicClasses.First().Id, SpecialCategoryId = created.SpecialCategories.First().Id
+            });
             var file = program.PathOf("Pump.icpx");
             projects.Save(projects.ActiveProject, file);
             projects.Close();
 
             var project = projects.Open(file);
+
             Assert.Equal("Pump", project.Title);
             Assert.Equal("A", Assert.Single(project.InspectionPlanVersions).Version);
+            Assert.Equal("12", Assert.Single(program.Get<ICharacteristicLogic>().Get(project)).NominalValue);
+        }
+
+        [Fact]
+        public void EmptyFileMigratesToEveryTableAndColumnOfTheModel()
+        {
+            using var program = new ProgramUnderTest();
+            var file = program.PathOf("Empty.icpx");
+            File.WriteAllBytes(file, new byte[0]);
+
+            program.Get<IDatabaseLoader>().LoadDatabase(file);
+
+            program.Get<DatabaseContextProxy>().ExecuteDbOperation(context =>
+            {
+                Assert.Empty(context.Database.GetPendingMigrations());
+                foreach (var entity in context.Model.GetEntityTypes())
+                {
+                    var columns = string.Join(", ", entity.GetProperties().Select(p => $"\"{p.GetColumnName()}\""));
+                    context.Database.ExecuteSqlRaw($"SELECT {columns} FROM \"{entity.GetTableName()}\" LIMIT 0");
+                }
+            });
+        }
+
+        [Fact]
+        public void OpeningAMissingFileFails()
+        {
+            using var program = new ProgramUnderTest();
+
+            Assert.Throws<ArgumentException>(() => program.Get<IProjectLogic>().Open(program.PathOf("Missing.icpx")));
         }
     }
 }
