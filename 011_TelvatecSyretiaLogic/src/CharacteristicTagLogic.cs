@@ -131,6 +131,8 @@ namespace Telvatec.Syretia.Logic
                       return false;
                   }
 
+                  // A tag that comes with its Id (start parameters) is new all the same.
+                  context.CharacteristicTags.Add(tag);
                   projectToUpdate.CharacteristicTags.Add(tag);
                   context.SaveChanges();
 

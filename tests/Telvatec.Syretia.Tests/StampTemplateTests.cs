@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Media;
+using Telvatec.Syretia.CrossCutting.DataModel;
+using Telvatec.Syretia.Logic;
+using Xunit;
+
+namespace Telvatec.Syretia.Tests
+{
+    public class StampTemplateTests
+    {
+        [Fact]
+        public void StampTemplateIsAddedAndUpdatedAndReachesTheDrawing()
+        {
+            using var program = new ProgramUnderTest();
+            var project = program.NewProject();
+            var drawing = program.AddDrawing(project.InspectionPlanVersions.Single());
+            var templates = program.Get<IStampTemplateLogic>();
+
+            var template = new StampTemplate { Radius = 3, LocalizedProperties = new List<LocalizedStampTemplate> { new LocalizedStampTemplate { LanguageCode = "en", Name = "Round" } } };
+            Assert.True(templates.Add(template, project.Id));
+            var edited = templates.Get(project.Id).Single(t => t.Id == template.Id);
+            edited.Radius = 4;
+            edited.Color = Colors.Red;
+            Assert.True(templates.Update(edited));
+
+            var stored = templates.Get(project.Id).Single(t => t.Id == template.Id);
+            Assert.Equal((4d, Colors.Red), (stored.Radius, stored.Color));
+            Assert.True(program.Get<DatabaseContextProxy>().ExecuteDbFunc(c => c.ReferencedCadStampTemplates.Any(r => r.StampTemplateId == template.Id && r.VersionId == drawing.Id)));
+        }
+
+        [Fact]
+        public void AnnotationIsStoredWithItsDrawing()
+        {
+            using var program = new ProgramUnderTest();
+            var drawing = program.AddDrawing(program.NewProject().InspectionPlanVersions.Single());
+            var drawings = program.Get<IDocumentVersionLogic>();
+
+            drawings.AddAnnotation(new DocumentAnnotation { Name = "Note", DocumentVersion = drawing, X = 5, Y = 6 });
+
+            Assert.Equal("Note", drawings.GetAnnotations(drawing).Single().Name);
+        }
+    }
+}
