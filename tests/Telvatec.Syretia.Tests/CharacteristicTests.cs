@@ -40,6 +40,25 @@ namespace Telvatec.Syretia.Tests
             Assert.Equal(diameter.Id, characteristics.Get(drawing).Single().Id);
         }
 
+        [Fact]
+        public void FitsUnknownFitsValuesOutsideTheTableAndPlainTextFollowTheirRules()
+        {
+            using var program = new ProgramUnderTest();
+            var drawing = program.AddDrawing(program.NewProject().InspectionPlanVersions.Single());
+            var analyzer = program.Get<IDataAnalyzer>();
+            var characteristics = program.Get<ICharacteristicLogic>();
+            Characteristic Analyze(string text) => characteristics.Get(analyzer.Analyze(text, new Point3D(1, 1, 0), drawing, null).Id);
+
+            var fit = Analyze("Ø12 h6");
+            Assert.Equal(("h6", "+0", "-0.011"), (fit.Fit, fit.UpperTolerance, fit.LowerTolerance));
+            var unknownFit = Analyze("Ø12X7");
+            Assert.Equal((null, "+0.2", "-0.2"), (unknownFit.Fit, unknownFit.UpperTolerance, unknownFit.LowerTolerance));
+            var outside = Analyze("0.3");
+            Assert.Equal(("0.3", "", ""), (outside.NominalValue, outside.UpperTolerance, outside.LowerTolerance));
+            var text = Analyze("abc");
+            Assert.Equal(("Information text", ""), (Values(text).Item1, text.NominalValue));
+        }
+
         private static (string, string, string, string) Values(Characteristic c) =>
             (c.Class?.LocalizedProperties?.FirstOrDefault()?.Name, c.NominalValue, c.UpperTolerance, c.LowerTolerance);
     }

@@ -27,7 +27,7 @@ namespace Telvatec.Syretia.Tests
             planVersions.Add(planVersion, project);
             planVersions.Update(new InspectionPlanVersion { Id = planVersion.Id, Title = "Serial", Version = "B", Attributes = planVersion.Attributes });
 
-            var renamed = planVersions.Get(project, "Serial", "B").Single();
+            var renamed = planVersions.Get(project, "serial", "b").Single();
             Assert.Equal("ACME", planVersions.GetAttributes(renamed).Single(a => a.Key == "Customer").Value);
             planVersions.Delete(renamed);
 
@@ -35,6 +35,23 @@ namespace Telvatec.Syretia.Tests
             Assert.Single(updated);
             Assert.Single(deleted);
             Assert.Equal("A", planVersions.Get(project).Single().Version);
+        }
+
+        [Fact]
+        public void DeletingAPlanVersionDeletesItsDrawingsAndTheNextVersionFollowsTheLast()
+        {
+            using var program = new ProgramUnderTest();
+            var project = program.NewProject();
+            var planVersions = program.Get<IInspectionPlanVersionLogic>();
+            var planVersion = new InspectionPlanVersion { Title = "Series", Version = "Z" };
+            planVersions.Add(planVersion, project);
+            program.AddDrawing(planVersion);
+
+            Assert.Equal("AA", planVersions.GetNextFreeVersion(project));
+            planVersions.Delete(planVersion);
+
+            Assert.Empty(program.Get<IDocumentVersionLogic>().Get(project));
+            Assert.Equal("B", planVersions.GetNextFreeVersion(project));
         }
     }
 }

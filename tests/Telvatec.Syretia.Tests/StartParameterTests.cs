@@ -62,6 +62,24 @@ namespace Telvatec.Syretia.Tests
         }
 
         [Fact]
+        public void MissingFilesAndTagsStopTheRunWhileAMissingCharacteristicIsPassedOver()
+        {
+            using var program = new ProgramUnderTest();
+            var project = program.NewProject();
+            void Work(object parameter)
+            {
+                program.Get<ISettingsManager>().StartParameter = JsonConvert.DeserializeObject<StartParameter>(JsonConvert.SerializeObject(parameter));
+                program.Get<IStartParameterProcessor>().WorkParameter();
+            }
+
+            Assert.Throws<ArgumentException>(() => Work(new { Files = new[] { new { Action = "Create", Path = program.PathOf("Missing.png") } } }));
+            Assert.Empty(program.Get<IDocumentVersionLogic>().Get(project));
+            Assert.Throws<Exception>(() => Work(new { CharacteristicTags = new[] { new { Action = "Update", CharacteristicTag = new { Id = Guid.NewGuid(), FriendlyName = "Unknown" } } } }));
+            Assert.Throws<Exception>(() => Work(new { CharacteristicTags = new[] { new { Action = "Add", CharacteristicTag = new { Id = Critical, FriendlyName = "Critical" } } } }));
+            Work(new { Characteristics = new[] { new { Action = "Update", CharacteristicId = Guid.NewGuid(), CharacteristicTags = new[] { Critical } } } });
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task LicenceServerRefusesSoTheGateHolds()
         {
             using var program = new ProgramUnderTest();
