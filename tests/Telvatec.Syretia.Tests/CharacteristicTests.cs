@@ -28,7 +28,7 @@ namespace Telvatec.Syretia.Tests
             projects.Save(projects.ActiveProject, program.PathOf("Pump.icpx"));
             projects.Close();
             drawing = projects.Open(program.PathOf("Pump.icpx")).InspectionPlanVersions.Single().DocumentVersions.Single();
-            length = characteristics.Get(length.Id);
+            length = characteristics.GetReadonly(drawing).Single(c => c.Id == length.Id);
             length.NominalValue = "26";
             characteristics.Update(length, true);
             Assert.Equal("26", characteristics.Get(length.Id).NominalValue);
