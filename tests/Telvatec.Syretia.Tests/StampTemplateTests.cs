@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Media;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.Logic;
+using Telvatec.Syretia.Logic.Events;
 using Xunit;
 
 namespace Telvatec.Syretia.Tests
@@ -27,6 +28,21 @@ namespace Telvatec.Syretia.Tests
             var stored = templates.Get(project.Id).Single(t => t.Id == template.Id);
             Assert.Equal((4d, Colors.Red), (stored.Radius, stored.Color));
             Assert.True(program.Get<DatabaseContextProxy>().ExecuteDbFunc(c => c.ReferencedCadStampTemplates.Any(r => r.StampTemplateId == template.Id && r.VersionId == drawing.Id)));
+        }
+
+        [Fact]
+        public void TemplateWithoutProjectOrUnknownTemplateIsNotWritten()
+        {
+            using var program = new ProgramUnderTest();
+            var project = program.NewProject();
+            var templates = program.Get<IStampTemplateLogic>();
+            var events = program.Record<StampTemplateUpdatedEvent>();
+
+            Assert.False(templates.Add(new StampTemplate(), System.Guid.Empty));
+            Assert.False(templates.Update(new StampTemplate { Id = System.Guid.NewGuid(), Radius = 9 }));
+
+            Assert.DoesNotContain(templates.Get(project.Id), t => t.Radius == 9);
+            Assert.Empty(events);
         }
 
         [Fact]
