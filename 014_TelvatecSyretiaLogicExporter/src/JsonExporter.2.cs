@@ -192,7 +192,6 @@ namespace Telvatec.Syretia.Logic.Exporter
                     .Include(x => x.InspectionPlanVersions).ThenInclude(x => x.DocumentVersions).ThenInclude(x => x.ReferencedCadCharacteristics).ThenInclude(x => x.Characteristic).ThenInclude(x => x.LocalizedProperties)
                     .Include(x => x.InspectionPlanVersions).ThenInclude(x => x.DocumentVersions).ThenInclude(x => x.ReferencedCadCharacteristics).ThenInclude(x => x.Characteristic).ThenInclude(x => x.Stamps).ThenInclude(x => x.ReferencedCadStamps)
                     .Include(x => x.InspectionPlanVersions).ThenInclude(x => x.DocumentVersions).ThenInclude(x => x.ReferencedCadCharacteristics).ThenInclude(x => x.Characteristic).ThenInclude(x => x.Class).ThenInclude(x => x.LocalizedProperties)
-                    .Include(x => x.InspectionPlanVersions).ThenInclude(x => x.DocumentVersions).ThenInclude(x => x.ReferencedCadCharacteristics).ThenInclude(x => x.Version)
                     .Include(x => x.InspectionPlanVersions).ThenInclude(x => x.DocumentVersions).ThenInclude(x => x.ReferencedCadCharacteristics).ThenInclude(x => x.Characteristic).ThenInclude(x => x.TaggedCharacteristics)
                     .Include(x => x.InspectionPlanVersions).ThenInclude(x => x.Attributes)
                     .FirstOrDefault());

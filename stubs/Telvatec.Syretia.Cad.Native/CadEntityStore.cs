@@ -132,6 +132,23 @@ namespace Telvatec.Syretia.Cad
         }
 
         /// <summary>
+        /// The model's extents, as MODELEXTENTS answers them: the box around the points of the kept
+        /// stamps, all zero when there are none.
+        /// </summary>
+        internal string Extents()
+        {
+            var points = Kind(_entities, "STAMP").Values.SelectMany(s => new[] { s["Center"], s["Destination"] }).OfType<JObject>().ToList();
+            var extents = new JObject();
+            foreach (var axis in new[] { "X", "Y", "Z" })
+            {
+                extents["Min" + axis] = points.Count == 0 ? 0.0 : points.Min(p => (double)p[axis]);
+                extents["Max" + axis] = points.Count == 0 ? 0.0 : points.Max(p => (double)p[axis]);
+            }
+
+            return extents.ToString(Formatting.None);
+        }
+
+        /// <summary>
         /// The kept entities as they are written behind the drawing's bytes; none, nothing.
         /// </summary>
         internal byte[] Write(byte[] content)
@@ -185,12 +202,12 @@ namespace Telvatec.Syretia.Cad
         }
 
         /// <summary>
-        /// A stamp without view extents of its own is shown in the box around its centre and
-        /// destination.
+        /// A stamp without view extents of its own is shown in the box around its centre (its
+        /// destination while it has none) and destination.
         /// </summary>
         private static JObject Answer(JObject entity)
         {
-            var center = entity["Center"] as JObject;
+            var center = entity["Center"] as JObject ?? entity["Destination"] as JObject;
             var destination = entity["Destination"] as JObject;
             if (entity["ViewExtentsMin"] is JObject || center == null || destination == null)
             {
