@@ -131,7 +131,7 @@ namespace Telvatec.Syretia.Logic
                       return false;
                   }
 
-                  projectToUpdate.CharacteristicTags.Add(tag);
+                  projectToUpdate.CharacteristicTags.Add(context.CharacteristicTags.Add(tag).Entity);
                   context.SaveChanges();
 
                   return true;
