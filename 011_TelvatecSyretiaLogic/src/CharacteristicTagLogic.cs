@@ -131,7 +131,9 @@ namespace Telvatec.Syretia.Logic
                       return false;
                   }
 
-                  projectToUpdate.CharacteristicTags.Add(context.CharacteristicTags.Add(tag).Entity);
+                  // A tag that comes with its Id (start parameters) is new all the same.
+                  context.CharacteristicTags.Add(tag);
+                  projectToUpdate.CharacteristicTags.Add(tag);
                   context.SaveChanges();
 
                   return true;

@@ -1165,6 +1165,7 @@ namespace Telvatec.Syretia.Logic
                     }
                     catch (Exception)
                     {
+                        _logger.Error("DEBUGX " + string.Join("\n", context.ChangeTracker.Entries().Where(e=>e.State!=EntityState.Unchanged).Select(e => e.Entity.GetType().Name+" "+e.State+" "+string.Join(",", e.Properties.Where(p=>p.Metadata.IsForeignKey()|| p.Metadata.IsPrimaryKey()).Select(p=>p.Metadata.Name+"="+p.CurrentValue)))));
                         targetCommands.AbortTransaction();
                         // Clearing the list makes the finally block publish a
                         // TransferFinishedEvent with no characteristics after a failure. The
