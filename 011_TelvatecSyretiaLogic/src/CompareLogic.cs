@@ -1165,7 +1165,6 @@ namespace Telvatec.Syretia.Logic
                     }
                     catch (Exception)
                     {
-                        _logger.Error("DEBUGX " + string.Join("\n", context.ChangeTracker.Entries().Where(e=>e.State!=EntityState.Unchanged).Select(e => e.Entity.GetType().Name+" "+e.State+" "+string.Join(",", e.Properties.Where(p=>p.Metadata.IsForeignKey()|| p.Metadata.IsPrimaryKey()).Select(p=>p.Metadata.Name+"="+p.CurrentValue)))));
                         targetCommands.AbortTransaction();
                         // Clearing the list makes the finally block publish a
                         // TransferFinishedEvent with no characteristics after a failure. The
@@ -1187,7 +1186,7 @@ namespace Telvatec.Syretia.Logic
         /// <summary>
         /// Copies the data fields only. Id, stamps, tags, localized properties and compare source
         /// ids are left unset. SortNumber "9999" is a placeholder that callers overwrite. The CAD
-        /// reference collection is the same instance as in the source.
+        /// references are left to AddCharacteristicProperties, so the source keeps its own.
         /// </summary>
         private static Characteristic CreateCharacteristicFromSource(Characteristic sourceCharacteristic)
         {
@@ -1207,7 +1206,6 @@ namespace Telvatec.Syretia.Logic
                 NominalValue = sourceCharacteristic.NominalValue,
                 OriginalCadText = sourceCharacteristic.OriginalCadText,
                 Reference = sourceCharacteristic.Reference,
-                ReferencedCadCharacteristics = sourceCharacteristic.ReferencedCadCharacteristics,
                 ReferenceSystem = sourceCharacteristic.ReferenceSystem,
                 SourceId = sourceCharacteristic.SourceId,
                 SpecialCategoryId = sourceCharacteristic.SpecialCategoryId,

@@ -8,5 +8,6 @@ namespace Telvatec.Syretia.Cad
         internal IntPtr m_pfnWarning;
         internal IntPtr m_pfnGetLocalizedString;
         internal int m_nDocuments;
+        internal byte m_bDeleted;
     }
 }

@@ -91,6 +91,12 @@ namespace Telvatec.Syretia.Cad
                     handle = (_nextHandle++).ToString("X");
                     var entity = (JObject)item.DeepClone();
                     entity["Handle"] = handle;
+                    if (kind == "STAMP" && !(entity["Center"] is JObject))
+                    {
+                        // A stamp given no centre is placed on its destination.
+                        entity["Center"] = entity["Destination"];
+                    }
+
                     entities[handle] = entity;
                     answers.Add(kind == "ANNOTATION" ? Hit(entity) : handle);
                 }
@@ -202,12 +208,12 @@ namespace Telvatec.Syretia.Cad
         }
 
         /// <summary>
-        /// A stamp without view extents of its own is shown in the box around its centre (its
-        /// destination while it has none) and destination.
+        /// A stamp without view extents of its own is shown in the box around its centre and
+        /// destination.
         /// </summary>
         private static JObject Answer(JObject entity)
         {
-            var center = entity["Center"] as JObject ?? entity["Destination"] as JObject;
+            var center = entity["Center"] as JObject;
             var destination = entity["Destination"] as JObject;
             if (entity["ViewExtentsMin"] is JObject || center == null || destination == null)
             {

@@ -32,9 +32,17 @@ namespace Telvatec.Syretia.Cad
             kernel->m_pfnGetLocalizedString = getLocalizedString;
         }
 
+        /// <summary>
+        /// Frees the kernel, or, while documents of it are left (finalizers run in no set order),
+        /// marks it to be freed with the last of them.
+        /// </summary>
         public static void DeleteKernel(CCadKernel* kernel)
         {
-            Marshal.FreeHGlobal((IntPtr)kernel);
+            kernel->m_bDeleted = 1;
+            if (kernel->m_nDocuments == 0)
+            {
+                Marshal.FreeHGlobal((IntPtr)kernel);
+            }
         }
 
         public static CCadDocument* CreateDocument(CCadKernel* kernel)
@@ -74,7 +82,11 @@ namespace Telvatec.Syretia.Cad
             OdString.Delete(document->m_pDatabase->m_pFileName);
             FreeContent(document->m_pDatabase);
             CadEntityStore.Forget(document->m_pDatabase);
-            document->m_pKernel->m_nDocuments--;
+            if (--document->m_pKernel->m_nDocuments == 0 && document->m_pKernel->m_bDeleted != 0)
+            {
+                Marshal.FreeHGlobal((IntPtr)document->m_pKernel);
+            }
+
             Marshal.FreeHGlobal((IntPtr)document->m_pDatabase);
             Marshal.FreeHGlobal((IntPtr)document);
         }

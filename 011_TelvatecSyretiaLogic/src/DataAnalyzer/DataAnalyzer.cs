@@ -722,9 +722,11 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
                 };
 
                 AddReferencedStamp(context, cadCommands, documentVersion, characteristic, stamp, null, clickPos);
-                // Any existing stamps are kept, and the new one is appended.
+                // Any existing stamps are kept, and the new one is appended. It is added to the
+                // context itself: found only through a tracked characteristic, a stamp with its
+                // own Id would be taken for an existing one.
                 characteristic.Stamps ??= new List<Stamp>();
-                characteristic.Stamps.Add(stamp);
+                characteristic.Stamps.Add(context.Add(stamp).Entity);
             }
             catch (Exception e)
             {
