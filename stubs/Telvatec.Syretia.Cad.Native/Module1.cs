@@ -2,7 +2,8 @@
 // stamp templates, characteristics and annotations the commands create, modify and delete are kept in the document
 // (CadEntityStore) and the stamp, template and characteristic queries answer with them. Every other command line is
 // answered as executed, with an empty result in the form its caller parses ("[]" where a list comes back, else
-// nothing); files are read into and written from the document, and no drawing is computed.
+// nothing); an answer is also written to the command line; files are read into and written from the document, and
+// no drawing is computed.
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -179,6 +180,12 @@ namespace Telvatec.Syretia.Cad
             response->m_nResult = result;
             response->m_pMessage = OdString.Create(message);
             response->m_pJsonResult = OdString.Create(json);
+
+            if (result == 0 && json.Length > 0 && context->m_pfnCommandOutput != IntPtr.Zero)
+            {
+                // The answer is written to the command line too.
+                ((delegate* unmanaged[Cdecl]<OdString*, byte, void>)context->m_pfnCommandOutput)(response->m_pJsonResult, 0);
+            }
 
             if (result == 0)
             {
