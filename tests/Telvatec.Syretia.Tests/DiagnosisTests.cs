@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Reflection;
+using Ninject;
+using Telvatec.Syretia.CrossCutting.Settings;
+using Telvatec.Syretia.Infrastructure;
+using Telvatec.Syretia.Ui.ViewModels;
+using Xunit;
+
+namespace Telvatec.Syretia.Tests
+{
+    public class DiagnosisTests
+    {
+        [Fact]
+        public void ReportHoldsTheLogAndTheSettings()
+        {
+            // The report lists the graphics adapters through d3d9.dll, which only Windows has.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                return;
+            }
+
+            using var program = Start();
+            var log = Path.Combine(Path.GetTempPath(), "TELVATEC GmbH", "Logs", $"log.InfraConvert.{Guid.NewGuid():N}.csv");
+            Directory.CreateDirectory(Path.GetDirectoryName(log));
+            File.WriteAllText(log, "Time;Level;Logger;Message;Exception");
+            program.Get<ISettingsManager>().Settings.DfdFileExtension.Value = "dfq";
+            try
+            {
+                program.Get<Diagnosis>().WriteDiagnosticReport(program.PathOf("report.zip"));
+            }
+            finally
+            {
+                File.Delete(log);
+            }
+
+            using var zip = ZipFile.OpenRead(program.PathOf("report.zip"));
+            Assert.Contains("Time;Level", Entry(zip, Path.GetFileName(log)));
+            Assert.Contains("\"dfq\"", Entry(zip, "Settings.json"));
+        }
+
+        private static string Entry(ZipArchive zip, string name)
+        {
+            using var reader = new StreamReader(zip.GetEntry(name).Open());
+            return reader.ReadToEnd();
+        }
+
+        /// <summary>
+        /// The program under test, with IocKernel (which the program's own classes read) on its kernel.
+        /// </summary>
+        private static ProgramUnderTest Start()
+        {
+            var program = new ProgramUnderTest();
+            typeof(IocKernel).GetField("_kernel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, program.Get<IKernel>());
+            return program;
+        }
+    }
+}
