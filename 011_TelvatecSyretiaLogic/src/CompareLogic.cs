@@ -1186,7 +1186,7 @@ namespace Telvatec.Syretia.Logic
         /// <summary>
         /// Copies the data fields only. Id, stamps, tags, localized properties and compare source
         /// ids are left unset. SortNumber "9999" is a placeholder that callers overwrite. The CAD
-        /// reference collection is the same instance as in the source.
+        /// references are left to AddCharacteristicProperties, so the source keeps its own.
         /// </summary>
         private static Characteristic CreateCharacteristicFromSource(Characteristic sourceCharacteristic)
         {
@@ -1206,7 +1206,6 @@ namespace Telvatec.Syretia.Logic
                 NominalValue = sourceCharacteristic.NominalValue,
                 OriginalCadText = sourceCharacteristic.OriginalCadText,
                 Reference = sourceCharacteristic.Reference,
-                ReferencedCadCharacteristics = sourceCharacteristic.ReferencedCadCharacteristics,
                 ReferenceSystem = sourceCharacteristic.ReferenceSystem,
                 SourceId = sourceCharacteristic.SourceId,
                 SpecialCategoryId = sourceCharacteristic.SpecialCategoryId,

@@ -98,6 +98,12 @@ namespace Telvatec.Syretia.Cad
                     handle = (_nextHandle++).ToString("X");
                     var entity = (JObject)item.DeepClone();
                     entity["Handle"] = handle;
+                    if (kind == "STAMP" && !(entity["Center"] is JObject))
+                    {
+                        // A stamp given no centre is placed on its destination.
+                        entity["Center"] = entity["Destination"];
+                    }
+
                     entities[handle] = entity;
                     answers.Add(kind == "ANNOTATION" ? Hit(entity) : handle);
                 }
@@ -182,21 +188,16 @@ namespace Telvatec.Syretia.Cad
 
         /// <summary>
         /// The model holds no drawing of the stand-in's own, so its extents are the box around the
-        /// centres and destinations of the stamps, in the stand-in's unrotated view; none, nothing.
+        /// centres and destinations of the stamps, in the stand-in's unrotated view; all zero when there are none.
         /// </summary>
         private string Extents()
         {
             var points = Kind(_entities, "STAMP").Values.SelectMany(s => new[] { s["Center"], s["Destination"] }).OfType<JObject>().ToList();
-            if (points.Count == 0)
-            {
-                return string.Empty;
-            }
-
             var extents = new JObject();
             foreach (var axis in new[] { "X", "Y", "Z" })
             {
-                extents["Min" + axis] = points.Min(p => (double)p[axis]);
-                extents["Max" + axis] = points.Max(p => (double)p[axis]);
+                extents["Min" + axis] = points.Count == 0 ? 0.0 : points.Min(p => (double)p[axis]);
+                extents["Max" + axis] = points.Count == 0 ? 0.0 : points.Max(p => (double)p[axis]);
             }
 
             extents["RotationAngle"] = 0.0;
