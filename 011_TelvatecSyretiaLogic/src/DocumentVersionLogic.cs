@@ -51,7 +51,7 @@ namespace Telvatec.Syretia.Logic
             foreach (DocumentVersionDescriptor descriptor in documentVersions.Where(d => d != null))
             {
                 string fileName = Path.GetFileName(descriptor.FilePath);
-                DocumentVersion documentVersion = descriptor.DocumentVersion ?? new DocumentVersion { OriginalFileName = fileName, Title = fileName };
+                DocumentVersion documentVersion = descriptor.DocumentVersion ?? new DocumentVersion { OriginalFileName = fileName };
                 descriptor.DocumentVersion = documentVersion;
                 Add(documentVersion, planVersion, descriptor.FilePath, descriptor.BaseFilePath, false, runAfterLoadMacro);
             }
