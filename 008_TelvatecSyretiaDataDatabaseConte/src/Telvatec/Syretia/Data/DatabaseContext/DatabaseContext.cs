@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.Data.DatabaseContext.Contract;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace Telvatec.Syretia.Data.DatabaseContext
@@ -131,6 +132,7 @@ namespace Telvatec.Syretia.Data.DatabaseContext
             {
                 optionsBuilder.UseSqlite($"Data Source={_dbPath}");
             }
+            optionsBuilder.ReplaceService<IMigrationsSqlGenerator, GuidBlobMigrationsSqlGenerator>();
         }
         
         /// <summary>
@@ -221,7 +223,8 @@ namespace Telvatec.Syretia.Data.DatabaseContext
                 a.Key
             });
             // The project files hold every Guid as a 16-byte BLOB, as EF Core 2 wrote it and as the
-            // viewer reads it. EF Core 3 would write TEXT, so the Guids are converted back to bytes.
+            // viewer reads it. EF Core 3 would write TEXT, so the Guids are converted back to bytes,
+            // and GuidBlobMigrationsSqlGenerator creates their columns as BLOB.
             foreach (var property in modelBuilder.Model.GetEntityTypes().SelectMany(t => t.GetProperties())
                          .Where(p => p.ClrType == typeof(Guid) || p.ClrType == typeof(Guid?)))
             {
