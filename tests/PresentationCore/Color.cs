@@ -1,6 +1,9 @@
 // Test-side filler for Mono (no PresentationCore there): System.Windows.Media.Color, an sRGB colour of four bytes.
+using System.ComponentModel;
+
 namespace System.Windows.Media
 {
+    [TypeConverter(typeof(ColorConverter))]
     public struct Color : IEquatable<Color>
     {
         public byte A { get; set; }

@@ -7,6 +7,10 @@ namespace System.Windows.Media
 {
     public class ColorConverter : TypeConverter
     {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) => sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) => value is string text ? ConvertFromString(text) : base.ConvertFrom(context, culture, value);
+
         public static object ConvertFromString(string value)
         {
             if (value == null)
