@@ -335,7 +335,7 @@ namespace Telvatec.Syretia.Logic
             {
                 // Removes every tag link of the given characteristics, whatever the tag, in a
                 // single save.
-                var taggedCharacteristics = context.TaggedCharacteristics.Where(cf => characteristics.Any(c => c.Id == cf.CharacteristicId)).ToList();
+                var taggedCharacteristics = context.TaggedCharacteristics.AsEnumerable().Where(cf => characteristics.Any(c => c.Id == cf.CharacteristicId)).ToList();
                 context.TaggedCharacteristics.RemoveRange(taggedCharacteristics);
                 context.SaveChanges();
             });

@@ -226,7 +226,7 @@ namespace Telvatec.Syretia.Logic
             if (string.IsNullOrEmpty(version)) return null;
 
             return _databaseContextProxy.ExecuteDbFunc(context =>
-                context.InspectionPlanVersions.Include(i => i.DocumentVersions).ThenInclude(x => x.ReferencedCadStamps).AsNoTracking()
+                context.InspectionPlanVersions.Include(i => i.DocumentVersions).ThenInclude(x => x.ReferencedCadStamps).AsNoTracking().AsEnumerable()
                     .Where(i => i.ProjectId.Equals(project.Id) && i.Version.Equals(version, StringComparison.OrdinalIgnoreCase))
                     .ToList());
         }

@@ -307,11 +307,11 @@ namespace Telvatec.Syretia.Logic
                     // This selects custom-sourced copies that are not rebuilt, have a SourceId,
                     // and whose first stamp lacks a compare source. Their stamp inherits the
                     // compare source of the source characteristic's stamp.
-                    var characteristics = context.Characteristics.Where(c =>
+                    var characteristics = context.Characteristics.Include(c => c.Stamps).Include(c => c.Source).ThenInclude(s => s.Stamps).AsEnumerable().Where(c =>
                             !c.Deleted &&
                             c.SourceType.HasFlag(CharacteristicSourceTypeFlag.CustomSource) &&
                             !c.SourceType.HasFlag(CharacteristicSourceTypeFlag.Rebuilded) &&
-                            c.Stamps.FirstOrDefault().CompareSourceId.IsNullOrEmptyGuid() &&
+                            (c.Stamps.FirstOrDefault()?.CompareSourceId).IsNullOrEmptyGuid() &&
                             !c.SourceId.IsNullOrEmptyGuid())
                        .ToList();
                     if (!characteristics.Any()) return;
@@ -459,8 +459,8 @@ namespace Telvatec.Syretia.Logic
                     // Pairs each stamp with the stamps that name it, or its own compare source, as
                     // their compare source. The target characteristics then inherit the compare
                     // ids of the source characteristic.
-                    var joins = from source in context.Stamps
-                                join target in context.Stamps
+                    var joins = from source in context.Stamps.Include(s => s.Characteristic).AsEnumerable()
+                                join target in context.Stamps.Include(s => s.Characteristic)
                                     on source.GetValidOrDefaultCompareSourceId() equals target.CompareSourceId
                                 select new { Source = source, Target = target };
 
@@ -753,7 +753,7 @@ namespace Telvatec.Syretia.Logic
                     var cadStamps = cadCommands.GetCadStamps();
                     var referencedCadCharacteristics =
                         _databaseContextProxy.ExecuteDbFunc(context => context.ReferencedCadStamps
-                                                                .Include(c => c.Stamp).ThenInclude(s => s.Characteristic)
+                                                                .Include(c => c.Stamp).ThenInclude(s => s.Characteristic).AsEnumerable()
                                                                 .Where(rcs => rcs.VersionId == version.Id && cadStamps.All(cs => cs.Handle != rcs.Handle)).ToList());
                     if (referencedCadCharacteristics.Any())
                     {
@@ -813,7 +813,7 @@ namespace Telvatec.Syretia.Logic
 
                 var relevantCadStamps = stamps.SelectMany(c => c.ReferencedCadStamps);
                 var unreferencedCadStamps = _databaseContextProxy.ExecuteDbFunc(context =>
-                                                                                    context.ReferencedCadStamps.Except(relevantCadStamps).ToList());
+                                                                                    context.ReferencedCadStamps.AsEnumerable().Except(relevantCadStamps).ToList());
                 if (unreferencedCadStamps.Any())
                 {
                     _logger.Warn($"{unreferencedCadStamps.Count} referenced cad stamps are not used by any stamp");
@@ -871,7 +871,7 @@ namespace Telvatec.Syretia.Logic
                 var cadCharacteristicsInDb = _databaseContextProxy.ExecuteDbFunc(context =>
                                              context.ReferencedCadCharacteristics
                                                     .Include(r => r.Version)
-                                                    .Where(c => !c.Deleted)
+                                                    .Where(c => !c.Deleted).AsEnumerable()
                                                     .GroupBy(x => x.Version)
                                                     .ToList());
                 foreach (var cadCharacteristicsInDbByVersion in cadCharacteristicsInDb)

@@ -103,8 +103,9 @@ namespace Telvatec.Syretia.Logic
 								.FirstOrDefault(x => x.Id.Equals(projectId));
 
 						// If the project is not found, nothing is added, but the added event is
-						// still published with a null project.
-						project?.SpecialCategories.Add(specialCategory);
+						// still published with a null project. A category that comes with its Id
+						// is new all the same.
+						project?.SpecialCategories.Add(context.SpecialCategories.Add(specialCategory).Entity);
 
 						context.SaveChanges();
 					});

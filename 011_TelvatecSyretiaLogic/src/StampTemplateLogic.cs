@@ -79,7 +79,8 @@ namespace Telvatec.Syretia.Logic
                     }
 
                     project.StampTemplates ??= new List<StampTemplate>();
-                    project.StampTemplates.Add(stampTemplate);
+                    // A template that comes with its Id (the settings page) is new all the same.
+                    project.StampTemplates.Add(context.StampTemplates.Add(stampTemplate).Entity);
                     context.SaveChanges();
                     return true;
                 });
