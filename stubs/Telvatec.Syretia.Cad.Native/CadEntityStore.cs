@@ -2,8 +2,8 @@
 // characteristics and annotations that the CAD layer creates, modifies, deletes and undeletes with the
 // "…FROMJSON" commands. Each is kept under a handle of its own with the values the commands gave it, and
 // the "…TOJSON" queries answer with them. Nothing is computed from a drawing: a stamp's view extents, when
-// it was given none, are the box around its centre and destination, and the model's extents the box around
-// all stamps. The entities are written behind the drawing's bytes when the document is written and read
+// it was given none, are the box around its centre and destination, its style, when it was given none, its
+// template's, and the model's extents the box around all stamps. The entities are written behind the drawing's bytes when the document is written and read
 // back when the file is read again.
 using System;
 using System.Collections.Generic;
@@ -82,8 +82,8 @@ namespace Telvatec.Syretia.Cad
             {
                 var handle = arguments.Trim().Trim('"');
                 json = handle.Equals("ALL", StringComparison.OrdinalIgnoreCase)
-                    ? new JArray(entities.Values.Select(Answer)).ToString(Formatting.None)
-                    : entities.TryGetValue(handle, out var entity) ? Answer(entity).ToString(Formatting.None) : string.Empty;
+                    ? new JArray(entities.Values.Select(WithTemplateStyle).Select(Answer)).ToString(Formatting.None)
+                    : entities.TryGetValue(handle, out var entity) ? Answer(WithTemplateStyle(entity)).ToString(Formatting.None) : string.Empty;
                 return true;
             }
 
@@ -213,6 +213,22 @@ namespace Telvatec.Syretia.Cad
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// A stamp given no style is drawn in its template's.
+        /// </summary>
+        private JObject WithTemplateStyle(JObject entity)
+        {
+            if (entity["Style"] is JObject || !(entity["TemplateHandle"] is JValue template)
+                || !Kind(_entities, "TEMPLATE").TryGetValue((string)template, out var templateEntity) || !(templateEntity["Style"] is JObject style))
+            {
+                return entity;
+            }
+
+            var answer = (JObject)entity.DeepClone();
+            answer["Style"] = style.DeepClone();
+            return answer;
         }
 
         /// <summary>

@@ -1,10 +1,7 @@
 using System.Linq;
-using System.Reflection;
-using Ninject;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataModel;
-using Telvatec.Syretia.Infrastructure;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.CadCommands.Contract;
 using Telvatec.Syretia.Logic.DataAnalyzer;
@@ -18,7 +15,7 @@ namespace Telvatec.Syretia.Tests
         [Fact]
         public void TypedCommandRunsInTheDrawingAndItsOutputComesBack()
         {
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             var drawing = program.AddDrawing(program.NewProject().InspectionPlanVersions.Single());
             var diameter = program.Get<IDataAnalyzer>().Analyze("Ø12±0.1", new Point3D(10, 10, 0), drawing, null);
             var prompt = Prompt(program, drawing);
@@ -35,7 +32,7 @@ namespace Telvatec.Syretia.Tests
         [Fact]
         public void FailingCommandShowsItsMessage()
         {
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             var prompt = Prompt(program, program.AddDrawing(program.NewProject().InspectionPlanVersions.Single()));
 
             prompt.Input = " ";
@@ -59,16 +56,6 @@ namespace Telvatec.Syretia.Tests
             };
             prompt.EventAggregator.SubscribeEvent(prompt);
             return prompt;
-        }
-
-        /// <summary>
-        /// The program under test, with IocKernel (which the program's own classes read) on its kernel.
-        /// </summary>
-        private static ProgramUnderTest Start()
-        {
-            var program = new ProgramUnderTest();
-            typeof(IocKernel).GetField("_kernel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, program.Get<IKernel>());
-            return program;
         }
     }
 }

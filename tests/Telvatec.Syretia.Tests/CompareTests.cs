@@ -1,9 +1,6 @@
 using System.Linq;
-using System.Reflection;
-using Ninject;
 using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataModel;
-using Telvatec.Syretia.Infrastructure;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.DataAnalyzer;
 using Telvatec.Syretia.Logic.DataClasses;
@@ -16,7 +13,7 @@ namespace Telvatec.Syretia.Tests
         [Fact]
         public void TransferCarriesACharacteristicOverAndCompareReportsItsChange()
         {
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             var planVersion = program.NewProject().InspectionPlanVersions.Single();
             var first = program.AddDrawing(planVersion, "Rev1.dxf");
             var second = program.AddDrawing(planVersion, "Rev2.dxf");
@@ -38,23 +35,13 @@ namespace Telvatec.Syretia.Tests
         [Fact]
         public void DrawingComparedWithItselfHasNoChanges()
         {
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             var drawing = program.AddDrawing(program.NewProject().InspectionPlanVersions.Single());
             program.Get<IDataAnalyzer>().Analyze("Ø12±0.1", new Point3D(10, 10, 0), drawing, null);
 
             var compared = program.Get<ICompareLogic>().CompareDocuments(drawing, drawing).Single();
 
             Assert.Equal(ChangeStateEnum.NoChange, compared.ChangeState);
-        }
-
-        /// <summary>
-        /// The program under test, with IocKernel (which the program's own classes read) on its kernel.
-        /// </summary>
-        private static ProgramUnderTest Start()
-        {
-            var program = new ProgramUnderTest();
-            typeof(IocKernel).GetField("_kernel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, program.Get<IKernel>());
-            return program;
         }
     }
 }

@@ -1,10 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
-using System.Reflection;
-using Ninject;
 using Telvatec.Syretia.CrossCutting.Settings;
-using Telvatec.Syretia.Infrastructure;
 using Telvatec.Syretia.Ui.ViewModels;
 using Xunit;
 
@@ -21,7 +18,7 @@ namespace Telvatec.Syretia.Tests
                 return;
             }
 
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             var log = Path.Combine(Path.GetTempPath(), "TELVATEC GmbH", "Logs", $"log.InfraConvert.{Guid.NewGuid():N}.csv");
             Directory.CreateDirectory(Path.GetDirectoryName(log));
             File.WriteAllText(log, "Time;Level;Logger;Message;Exception");
@@ -44,16 +41,6 @@ namespace Telvatec.Syretia.Tests
         {
             using var reader = new StreamReader(zip.GetEntry(name).Open());
             return reader.ReadToEnd();
-        }
-
-        /// <summary>
-        /// The program under test, with IocKernel (which the program's own classes read) on its kernel.
-        /// </summary>
-        private static ProgramUnderTest Start()
-        {
-            var program = new ProgramUnderTest();
-            typeof(IocKernel).GetField("_kernel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, program.Get<IKernel>());
-            return program;
         }
     }
 }

@@ -1,14 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using ClosedXML.Excel;
 using Newtonsoft.Json.Linq;
-using Ninject;
 using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
-using Telvatec.Syretia.Infrastructure;
+using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.DataAnalyzer;
 using Telvatec.Syretia.Logic.Exporter.Contract;
 using Telvatec.Syretia.Logic.StartParameterProcessor.Contract;
@@ -21,7 +19,7 @@ namespace Telvatec.Syretia.Tests
         [Fact]
         public void EachTargetFormatWritesTheCharacteristics()
         {
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             var project = ProjectWithDiameter(program);
             var template = program.PathOf("Template.xlsx");
             using (var workbook = new XLWorkbook())
@@ -54,7 +52,7 @@ namespace Telvatec.Syretia.Tests
         [Fact]
         public void ExportOnSaveWritesIntoTheProjectFolder()
         {
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             var project = ProjectWithDiameter(program);
             var settings = program.Get<ISettingsManager>();
             settings.Settings.ExportStampsOnSave.Value = true;
@@ -70,7 +68,7 @@ namespace Telvatec.Syretia.Tests
         [Fact]
         public void TargetsThatCannotBeWrittenAreSkippedAndTheRestIsExported()
         {
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             var project = ProjectWithDiameter(program);
             program.Get<ISettingsManager>().Settings.UseExcelForTableExport.Value = false;
             File.WriteAllText(program.PathOf("old.xlsx"), "old");
@@ -85,14 +83,37 @@ namespace Telvatec.Syretia.Tests
             Assert.True(File.Exists(program.PathOf("plan.csv")));
         }
 
-        /// <summary>
-        /// The program under test, with IocKernel (which the program's own classes read) on its kernel.
-        /// </summary>
-        private static ProgramUnderTest Start()
+        [Fact]
+        public void DfdExportWritesAFilePerDrawingOrAllDrawingsInOneWithEveryCharacteristicType()
         {
-            var program = new ProgramUnderTest();
-            typeof(IocKernel).GetField("_kernel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, program.Get<IKernel>());
-            return program;
+            using var program = new ProgramUnderTest();
+            var project = program.NewProject();
+            var planVersion = project.InspectionPlanVersions.Single();
+            var analyzer = program.Get<IDataAnalyzer>();
+            analyzer.Analyze("Ø12±0.1", new Point3D(10, 10, 0), program.AddDrawing(planVersion, "A.png"), null);
+            var second = program.AddDrawing(planVersion, "B.png");
+            var types = (CharacteristicTypesEnum[])Enum.GetValues(typeof(CharacteristicTypesEnum));
+            var ids = types.Select((t, i) => analyzer.Analyze($"{20 + i}", new Point3D(10 * i, 20, 0), second, null).Id).ToList();
+            program.Get<DatabaseContextProxy>().ExecuteDbOperation(c =>
+            {
+                foreach (var characteristic in c.Characteristics.Where(ch => ids.Contains(ch.Id)))
+                {
+                    characteristic.CharacteristicType = types[ids.IndexOf(characteristic.Id)];
+                }
+
+                c.SaveChanges();
+            });
+
+            Export(program, project,
+                new TargetParameter { Format = "Dfd", ExportHint = ExportHints.CombinedDrawings, Path = program.PathOf("dfd") },
+                new TargetParameter { Format = "Dfd", ExportHint = ExportHints.AllDocumentsOnOnePage, Path = program.PathOf("all.dfd") });
+
+            Assert.Equal("K0100 1", File.ReadLines(program.PathOf("dfd/A.dfd")).First());
+            var lines = File.ReadAllLines(program.PathOf("dfd/B.dfd"));
+            Assert.Equal("K0100 " + types.Length, lines[0]);
+            Assert.Equal(types.Select(t => t == CharacteristicTypesEnum.Attributive ? "1" : "0").OrderBy(k => k),
+                lines.Where(l => l.StartsWith("K2004")).Select(l => l.Split(' ')[1]).OrderBy(k => k));
+            Assert.Equal("K0100 " + (types.Length + 1), File.ReadLines(program.PathOf("all.dfd")).First());
         }
 
         private static Project ProjectWithDiameter(ProgramUnderTest program)

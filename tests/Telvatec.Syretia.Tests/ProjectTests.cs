@@ -33,6 +33,46 @@ namespace Telvatec.Syretia.Tests
         }
 
         [Fact]
+        public void TemplateKeepsTheMasterDataAndOpensAsANewProjectWithoutDrawings()
+        {
+            using var program = new ProgramUnderTest();
+            var projects = program.Get<IProjectLogic>();
+            var created = program.NewProject();
+            var drawing = program.AddDrawing(created.InspectionPlanVersions.Single());
+            program.Get<Logic.DataAnalyzer.IDataAnalyzer>().Analyze("Ø12±0.1", new CrossCutting.DataClasses.Point3D(10, 10, 0), drawing, null);
+            var templates = program.Get<IStampTemplateLogic>().Get(created.Id).Count;
+
+            projects.SaveAsTemplate(created, program.PathOf("Pump.icpt"));
+            projects.Close();
+            var project = projects.Open(program.PathOf("Pump.icpt"));
+
+            Assert.Empty(program.Get<ICharacteristicLogic>().Get(project));
+            Assert.Empty(program.Get<IDocumentVersionLogic>().Get(project));
+            Assert.Equal((created.CharacteristicClasses.Count, created.SpecialCategories.Count, created.CharacteristicTags.Count),
+                (project.CharacteristicClasses.Count, project.SpecialCategories.Count, project.CharacteristicTags.Count));
+            Assert.Equal(templates, program.Get<IStampTemplateLogic>().Get(project.Id).Count);
+        }
+
+        [Fact]
+        public void BackupsAreNumberedBesideTheWorkingCopyUpToTheirCountAndFoundForRecovery()
+        {
+            using var program = new ProgramUnderTest();
+            var projects = program.Get<IProjectLogic>();
+            program.NewProject();
+            program.Get<CrossCutting.Settings.ISettingsManager>().Settings.ProjectBackupCount.Value = 2;
+            var folder = Path.GetDirectoryName(program.Get<IDatabaseLoader>().TempFilePath);
+
+            projects.CreateBackup("Part");
+            projects.CreateBackup("Part");
+            Assert.True(File.Exists(Path.Combine(folder, "Part_backup000.icpx")) && File.Exists(Path.Combine(folder, "Part_backup001.icpx")));
+            projects.CreateBackup("Part");
+
+            var backup = new Ui.ViewModels.Backup(folder);
+            Assert.Equal("Part", backup.ProjectName);
+            Assert.Equal(2, backup.Versions.Count);
+        }
+
+        [Fact]
         public void EmptyFileMigratesToEveryTableAndColumnOfTheModel()
         {
             using var program = new ProgramUnderTest();

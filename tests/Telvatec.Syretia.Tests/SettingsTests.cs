@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using Ninject;
 using Telvatec.Syretia.CrossCutting.Common;
+using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
-using Telvatec.Syretia.Infrastructure;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.ToleranceTableService.Contract;
 using Xunit;
@@ -19,7 +17,7 @@ namespace Telvatec.Syretia.Tests
         [Fact]
         public void ChangedSettingIsSavedAndReadBackByANewSettingsManager()
         {
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             var settings = program.Get<ISettingsManager>();
             settings.Settings.DfdFileExtension.Value = "dfq";
 
@@ -31,16 +29,28 @@ namespace Telvatec.Syretia.Tests
         [Fact]
         public void UnreadableSettingsFileLeavesTheDefaults()
         {
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             File.WriteAllText(program.PathOf("Settings.json"), "{ \"DfdFileExtension\": ");
 
             Assert.Equal("dfd", new SettingsManager(program.Get<ILogging>(), program.Folder).Settings.DfdFileExtension.Value);
         }
 
         [Fact]
+        public void UiAccessFileDeniesTheElementsItNamesAndGrantsTheRest()
+        {
+            using var program = new ProgramUnderTest();
+            File.WriteAllText(program.PathOf("JsonData/UiAccess.json"), "[{\"AffectedElementName\":\"MainToolBar.Save\",\"AccessStatus\":\"Denied\"}]");
+
+            var access = program.Get<IUiAccessLogic>();
+
+            Assert.Equal(AccessStatus.Denied, access.GetVisualStatusFor("MainToolBar.Save"));
+            Assert.Equal(AccessStatus.AccessGranted, access.GetVisualStatusFor("MainToolBar.Open"));
+        }
+
+        [Fact]
         public void ProjectSettingsAreSavedWithTheProject()
         {
-            using var program = Start();
+            using var program = new ProgramUnderTest();
             var projects = program.Get<IProjectLogic>();
             var project = program.NewProject();
             var tag = new CharacteristicTag { Id = Guid.NewGuid(), FriendlyName = "Safety", LocalizedProperties = new List<LocalizedCharacteristicTag>() };
@@ -60,16 +70,6 @@ namespace Telvatec.Syretia.Tests
             Assert.Contains(program.Get<ICharacteristicTagLogic>().Get(project), t => t.Id == tag.Id && t.FriendlyName == "Safety");
             Assert.Contains(program.Get<ISpecialCategoryLogic>().GetList(project.Id), c => c.Id == category.Id && c.Priority == 7);
             Assert.Equal(column, project.LengthColumn);
-        }
-
-        /// <summary>
-        /// The program under test, with IocKernel (which the program's own classes read) on its kernel.
-        /// </summary>
-        private static ProgramUnderTest Start()
-        {
-            var program = new ProgramUnderTest();
-            typeof(IocKernel).GetField("_kernel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, program.Get<IKernel>());
-            return program;
         }
     }
 }

@@ -52,9 +52,20 @@ namespace Telvatec.Syretia.Tests
             var drawing = program.AddDrawing(program.NewProject().InspectionPlanVersions.Single());
             var drawings = program.Get<IDocumentVersionLogic>();
 
-            drawings.AddAnnotation(new DocumentAnnotation { Name = "Note", DocumentVersion = drawing, X = 5, Y = 6 });
+            var annotation = new DocumentAnnotation { Name = "Note", DocumentVersion = drawing, X = 5, Y = 6 };
+            drawings.AddAnnotation(annotation);
 
-            Assert.Equal("Note", drawings.GetAnnotations(drawing).Single().Name);
+            var stored = drawings.GetAnnotations(drawing).Single();
+            Assert.Equal("Note", stored.Name);
+            Assert.False(string.IsNullOrEmpty(annotation.Handle));
+            Assert.Equal(annotation.Handle, stored.Handle);
+
+            // An annotation template has no drawing: it keeps its image path only.
+            var template = new DocumentAnnotation();
+            drawings.UpdateAnnotationImage(template, program.PathOf("logo.png"));
+            Assert.Equal(program.PathOf("logo.png"), template.OriginalImagePath);
+            drawings.DeleteAnnotationImage(template);
+            Assert.Null(template.OriginalImagePath);
         }
     }
 }
