@@ -62,6 +62,7 @@ namespace Telvatec.Syretia.Tests
 
             // An annotation template has no drawing: it keeps its image path only.
             var template = new DocumentAnnotation();
+            System.IO.File.WriteAllBytes(program.PathOf("logo.png"), new byte[] { 0x89, 0x50, 0x4E, 0x47 });
             drawings.UpdateAnnotationImage(template, program.PathOf("logo.png"));
             Assert.Equal(program.PathOf("logo.png"), template.OriginalImagePath);
             drawings.DeleteAnnotationImage(template);
