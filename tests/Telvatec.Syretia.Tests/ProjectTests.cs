@@ -3,8 +3,12 @@ using System.IO;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
+using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataModel;
+using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Logic;
+using Telvatec.Syretia.Logic.DataAnalyzer;
+using Telvatec.Syretia.Ui.ViewModels;
 using Xunit;
 
 namespace Telvatec.Syretia.Tests
@@ -39,7 +43,7 @@ namespace Telvatec.Syretia.Tests
             var projects = program.Get<IProjectLogic>();
             var created = program.NewProject();
             var drawing = program.AddDrawing(created.InspectionPlanVersions.Single());
-            program.Get<Logic.DataAnalyzer.IDataAnalyzer>().Analyze("Ø12±0.1", new CrossCutting.DataClasses.Point3D(10, 10, 0), drawing, null);
+            program.Get<IDataAnalyzer>().Analyze("Ø12±0.1", new Point3D(10, 10, 0), drawing, null);
             var templates = program.Get<IStampTemplateLogic>().Get(created.Id).Count;
 
             projects.SaveAsTemplate(created, program.PathOf("Pump.icpt"));
@@ -59,7 +63,7 @@ namespace Telvatec.Syretia.Tests
             using var program = new ProgramUnderTest();
             var projects = program.Get<IProjectLogic>();
             program.NewProject();
-            program.Get<CrossCutting.Settings.ISettingsManager>().Settings.ProjectBackupCount.Value = 2;
+            program.Get<ISettingsManager>().Settings.ProjectBackupCount.Value = 2;
             var folder = Path.GetDirectoryName(program.Get<IDatabaseLoader>().TempFilePath);
 
             projects.CreateBackup("Part");
@@ -67,7 +71,7 @@ namespace Telvatec.Syretia.Tests
             Assert.True(File.Exists(Path.Combine(folder, "Part_backup000.icpx")) && File.Exists(Path.Combine(folder, "Part_backup001.icpx")));
             projects.CreateBackup("Part");
 
-            var backup = new Ui.ViewModels.Backup(folder);
+            var backup = new Backup(folder);
             Assert.Equal("Part", backup.ProjectName);
             Assert.Equal(2, backup.Versions.Count);
         }
