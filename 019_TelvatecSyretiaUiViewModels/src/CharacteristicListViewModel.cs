@@ -453,11 +453,12 @@ namespace Telvatec.Syretia.Ui.ViewModels
         }
 
         /// <summary>
-        /// The rows take the new tags, from which the tag submenu shows what is assigned.
+        /// The rows take the new tags, from which the tag submenu shows what is assigned. The tag
+        /// tool hands a characteristic on once for each of its stamps it spans.
         /// </summary>
         public void OnEventHandler(CharacteristicsUpdatedTagsEvent e)
         {
-            var updated = e.Characteristics.ToDictionary(c => c.Id);
+            var updated = e.Characteristics.GroupBy(c => c.Id).ToDictionary(g => g.Key, g => g.Last());
             lock (_characteristicsLock)
             {
                 foreach (var row in Characteristics)
