@@ -12,12 +12,6 @@ namespace Telvatec.Syretia.Tests
         [Fact]
         public void ReportHoldsTheLogAndTheSettings()
         {
-            // The report lists the graphics adapters through d3d9.dll, which only Windows has.
-            if (Type.GetType("Mono.Runtime") != null)
-            {
-                return;
-            }
-
             using var program = new ProgramUnderTest();
             var log = Path.Combine(Path.GetTempPath(), "TELVATEC GmbH", "Logs", $"log.InfraConvert.{Guid.NewGuid():N}.csv");
             Directory.CreateDirectory(Path.GetDirectoryName(log));
