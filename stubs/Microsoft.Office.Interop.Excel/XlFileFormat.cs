@@ -1,5 +1,4 @@
-// Stand-in for Microsoft.Office.Interop.Excel, the COM interop of the Excel host program. It holds
-// only the members the exporter calls; Excel itself provides them when it is installed.
+// Stand-in for Microsoft.Office.Interop.Excel, the COM interop of the Excel host program.
 namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>

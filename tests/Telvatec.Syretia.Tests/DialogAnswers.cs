@@ -8,7 +8,7 @@ using Telvatec.Syretia.Ui.Interactivity.Contract;
 
 namespace Telvatec.Syretia.Tests
 {
-    public class DialogAnswers : IDialogService, IConfirmation, ICustomDialogConfirmation, INotification, IToastNotification
+    public class DialogAnswers : IDialogService, IConfirmation, ICustomDialogConfirmation, INotification
     {
         public bool? Answer { get; set; } = true;
 
@@ -28,22 +28,10 @@ namespace Telvatec.Syretia.Tests
 
         public bool? ShowSaveFileDialog(SaveFileDialogSettings settings, bool ownerIsMainWindow = false) => false;
 
-        public bool ShowYesNoDialog(MessageBoxSettings settings)
-        {
-            Shown.Add(settings);
-            return Answer == true;
-        }
-
         public void ShowInfoDialog(MessageBoxSettings settings) => Shown.Add(settings);
 
         public void ShowAboutDialog()
         {
-        }
-
-        public IToastNotification ShowToastNotification(object content, int timeout)
-        {
-            Shown.Add(content);
-            return this;
         }
 
         public INotification ShowNotification(object content, string title, MessageBoxButtonEnum messageBoxButton = MessageBoxButtonEnum.Ok,

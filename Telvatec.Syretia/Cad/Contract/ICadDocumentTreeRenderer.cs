@@ -12,8 +12,6 @@ namespace Telvatec.Syretia.Cad.Contract
     {
         ICadDocument CadDocument { get; set; }
 
-        bool DisplayDetailsInDwgFormat { get; set; }
-
         /// <summary>
         /// Makes the given node the root of the tree: the drawing database.
         /// </summary>

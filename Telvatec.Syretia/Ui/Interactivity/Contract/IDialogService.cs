@@ -29,11 +29,6 @@ namespace Telvatec.Syretia.Ui.Interactivity.Contract
         bool? ShowSaveFileDialog(SaveFileDialogSettings settings, bool ownerIsMainWindow = false);
 
         /// <summary>
-        /// Asks a yes/no question; true when the user answered yes.
-        /// </summary>
-        bool ShowYesNoDialog(MessageBoxSettings settings);
-
-        /// <summary>
         /// Shows a message without waiting for the user.
         /// </summary>
         void ShowInfoDialog(MessageBoxSettings settings);
@@ -44,11 +39,6 @@ namespace Telvatec.Syretia.Ui.Interactivity.Contract
         void ShowExceptionDialog(Exception exception);
 
         void ShowAboutDialog();
-
-        /// <summary>
-        /// Shows the content for the given time in milliseconds without asking anything.
-        /// </summary>
-        IToastNotification ShowToastNotification(object content, int timeout);
 
         INotification ShowNotification(object content, string title, MessageBoxButtonEnum messageBoxButton = MessageBoxButtonEnum.Ok,
             MessageBoxImage messageBoxImage = MessageBoxImage.None, bool? dontShowAgainSetting = null,
