@@ -1,10 +1,7 @@
 // Stand-in for the program's own entities in a native drawing database: the stamps, stamp templates,
 // characteristics and annotations that the CAD layer creates, modifies, deletes and undeletes with the
 // "…FROMJSON" commands. Each is kept under a handle of its own with the values the commands gave it, and
-// the "…TOJSON" queries answer with them. Nothing is computed from a drawing: a stamp's view extents, when
-// it was given none, are the box around its centre and destination, its style, when it was given none, its
-// template's, and the model's extents the box around all stamps. The entities are written behind the drawing's bytes when the document is written and read
-// back when the file is read again.
+// the "…TOJSON" queries answer with them; they are written behind the drawing's bytes and read back with it.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using Telvatec.Syretia.Logic.LicenseChecker.Contract.DataClasses;
 
@@ -24,21 +23,6 @@ namespace Telvatec.Syretia.Logic.LicenseChecker.Contract
 		/// Status of the license.
 		/// </summary>
 		LicenseStatus Status { get; }
-
-		/// <summary>
-		/// Message of the last contact with the license server.
-		/// </summary>
-		string ErrorMessage { get; }
-
-		/// <summary>
-		/// Version of the license server, null if unknown.
-		/// </summary>
-		Version LicenseServiceVersion { get; }
-
-		/// <summary>
-		/// Sessions the license server holds for this client, keyed by the server.
-		/// </summary>
-		Dictionary<string, Session> ActiveSessions { get; }
 
 		/// <summary>
 		/// Runs the program in demo mode.
