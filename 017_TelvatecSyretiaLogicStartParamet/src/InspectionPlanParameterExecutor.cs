@@ -33,7 +33,7 @@ namespace Telvatec.Syretia.Logic.StartParameterProcessor
 				return null;
 			InspectionPlanVersionParameter planVersionParameter = parameter?.InspectionPlanVersion;
 			if (planVersionParameter == null)
-				return project.InspectionPlanVersions.OrderBy(x => x.Version, NaturalOrderComparer.Instance).LastOrDefault();
+				return project.InspectionPlanVersions.OrderBy(x => x, Logic.InspectionPlanVersionLogic.Comparer).LastOrDefault();
 			InspectionPlanVersion planVersion = project.InspectionPlanVersions.FirstOrDefault(x => string.Equals(x.Title, planVersionParameter.Name, StringComparison.OrdinalIgnoreCase) && string.Equals(x.Version, planVersionParameter.Version, StringComparison.OrdinalIgnoreCase));
 			if (planVersion == null)
 			{

@@ -1,6 +1,5 @@
 namespace Telvatec.Syretia.Logic.StartParameterProcessor
 {
-	using System;
 	using System.IO;
 	using Telvatec.Syretia.CrossCutting.Common;
 	using Telvatec.Syretia.CrossCutting.DataModel;
@@ -10,21 +9,11 @@ namespace Telvatec.Syretia.Logic.StartParameterProcessor
 	using Ninject;
 
 	/// <summary>
-	/// Reads the start parameters from the command line, whose switches have the form /name=value,
-	/// opens or creates the project they name and runs the parameter executors on it.
+	/// Takes the project and the parameter file of the command line, opens or creates the project
+	/// and runs the parameter executors on it.
 	/// </summary>
 	public class StartParameterProcessor : IStartParameterProcessor
 	{
-		/// <summary>
-		/// Project file to open; it is created if it does not exist.
-		/// </summary>
-		public const string ProjectSwitch = "/project=";
-
-		/// <summary>
-		/// JSON file that holds the <see cref="StartParameter"/>.
-		/// </summary>
-		public const string ParameterSwitch = "/parameter=";
-
 		private string _projectPath;
 
 		[Inject]
@@ -60,13 +49,10 @@ namespace Telvatec.Syretia.Logic.StartParameterProcessor
 		#region Public
 		public string ProjectFilePath => _projectPath;
 
-		public void PreWorkParameter()
+		public void PreWorkParameter(string projectPath, string parameterPath)
 		{
 			Logger.Trace(nameof(PreWorkParameter));
-			string[] args = Environment.GetCommandLineArgs();
-			string projectPath = GetArgument(args, ProjectSwitch);
 			_projectPath = string.IsNullOrEmpty(projectPath) ? string.Empty : Path.GetFullPath(projectPath);
-			string parameterPath = GetArgument(args, ParameterSwitch);
 			// Without a parameter file the targets of the settings stay in use.
 			SettingsManager.StartParameter = string.IsNullOrEmpty(parameterPath) ? null : JsonConvert.DeserializeObject<StartParameter>(File.ReadAllText(parameterPath));
 			Logger.Info($"Start parameters: project \"{_projectPath}\", parameter file \"{parameterPath}\"");
@@ -116,19 +102,6 @@ namespace Telvatec.Syretia.Logic.StartParameterProcessor
 				Description = string.Empty
 			};
 			ProjectLogic.Create(projectDescriptor, true);
-		}
-
-		/// <summary>
-		/// Returns the text after the switch, e.g. "a.icpx" for "/project=a.icpx"; "" when it is not given.
-		/// </summary>
-		private static string GetArgument(string[] args, string identifier)
-		{
-			foreach (string arg in args)
-			{
-				if (arg.StartsWith(identifier, StringComparison.OrdinalIgnoreCase) && arg.Length > identifier.Length)
-					return arg.Substring(identifier.Length).Trim();
-			}
-			return string.Empty;
 		}
 		#endregion
 	}

@@ -16,11 +16,9 @@ using Telvatec.Syretia.Logic.StartParameterProcessor.Contract;
 using Telvatec.Syretia.Ui.ViewModels;
 using Ninject;
 using System.Management;
-using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
+using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Infrastructure.DiMappings;
-using Telvatec.Syretia.Logic.StartParameterProcessor;
 using WPFLocalizeExtension.Engine;
 
 namespace Telvatec.Syretia.Ui.InfraConvertWpf
@@ -46,11 +44,9 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
             localization.SubscribeCultureChangedEvent((s, e) => LocalizeDictionary.Instance.Culture = e.Culture);
 
             var parameters = IocKernel.Get<IStartParameterProcessor>();
-            string projectPath = ParseArgs(args, StartParameterProcessor.ProjectSwitch);
-            string parameterPath = ParseArgs(args, StartParameterProcessor.ParameterSwitch);
+            parameters.PreWorkParameter(ParseArgs(args, "/project="), ParseArgs(args, "/parameter="));
 
-            if (projectPath != "" && parameterPath != ""
-                && JsonConvert.DeserializeObject<StartParameter>(File.ReadAllText(parameterPath))?.Targets?.Any() == true)
+            if (parameters.ProjectFilePath != "" && IocKernel.Get<ISettingsManager>().StartParameter?.Targets?.Any() == true)
             {
                 StartApplicationAsBatchWorker(parameters).GetAwaiter().GetResult();
             }
@@ -84,7 +80,6 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
         /// </summary>
         private static async Task StartApplicationAsBatchWorker(IStartParameterProcessor startParameterProcessor)
         {
-            startParameterProcessor.PreWorkParameter();
             var licenseChecker = IocKernel.Get<ILicenseChecker>();
 
             if (await licenseChecker.UseLicenseAsync())
@@ -138,7 +133,6 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
                 // licensed parts closed and the info bar shows the status. App.OnExit frees it.
                 IocKernel.Get<ILicenseChecker>().UseLicense();
 
-                parameters.PreWorkParameter();
                 // Parameters are handed to the workspace before App runs so the main window can
                 // read them.
                 IocKernel.Get<Workspace>().StartParameters = parameters;

@@ -44,7 +44,6 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
             SaveLayoutCommand = new DirectCommand(_ => dockLayout.SaveLayoutCommand.Execute(LayoutFile.FromMainWindow(this).DockingLayout));
             LoadLayoutCommand = new DirectCommand(_ => dockLayout.LoadLayoutCommand.Execute(DockingManager));
             Workspace.FocusTool += FocusTool;
-            Workspace.AboutRequested += (s, e) => new AboutWindow { Owner = this }.ShowDialog();
 
             InitCommandBinding();
 
@@ -344,11 +343,10 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
             {
                 // Escape only closes open toolbar popups and stops there; the tool manager sees it
                 // only when none is open.
-                if (MainToolBar.StampToolPopup.IsOpen || MainToolBar.FiltersPopup.IsOpen || MainToolBar.LayersPopup.IsOpen)
+                if (MainToolBar.StampToolPopup.IsOpen || MainToolBar.FiltersPopup.IsOpen)
                 {
                     MainToolBar.StampToolPopup.IsOpen = false;
                     MainToolBar.FiltersPopup.IsOpen = false;
-                    MainToolBar.LayersPopup.IsOpen = false;
                     e.Handled = true;
                     return;
                 }

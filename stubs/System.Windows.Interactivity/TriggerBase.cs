@@ -1,6 +1,7 @@
 // Stand-in for System.Windows.Interactivity (Blend behaviours, not served by any registry): the base of triggers that run actions.
 namespace System.Windows.Interactivity
 {
+    [Markup.ContentProperty(nameof(Actions))]
     public abstract class TriggerBase : Freezable, IAttachedObject
     {
         private DependencyObject _associatedObject;

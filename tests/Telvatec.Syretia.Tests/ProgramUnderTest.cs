@@ -22,6 +22,8 @@ namespace Telvatec.Syretia.Tests
 {
     public sealed class ProgramUnderTest : IDisposable
     {
+        private readonly List<object> _recorders = new List<object>();
+
         public ProgramUnderTest()
         {
             Folder = Path.Combine(Path.GetTempPath(), "Telvatec.Syretia.Tests", Guid.NewGuid().ToString("N"));
@@ -72,11 +74,12 @@ namespace Telvatec.Syretia.Tests
         }
 
         /// <summary>
-        /// The events of the type that the program publishes from now on.
+        /// The events of the type that the program publishes from now on; the recorder is kept here.
         /// </summary>
         public List<T> Record<T>()
         {
             var recorder = new Recorder<T>();
+            _recorders.Add(recorder);
             Get<IEventAggregator>().SubscribeEvent(recorder);
             return recorder.Events;
         }

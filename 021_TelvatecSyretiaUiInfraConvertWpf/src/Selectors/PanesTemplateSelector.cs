@@ -19,8 +19,8 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Selectors
         public DataTemplate CharacteristicDetailTemplate { get; set; }
 
         /// <summary>
-        /// CadTableListTemplate and CharacteristicTableToolTemplate are never returned by
-        /// SelectTemplate: no view model is shown with them.
+        /// CadTableListTemplate, CharacteristicTableToolTemplate and RecentFilesViewTemplate are
+        /// never returned by SelectTemplate.
         /// </summary>
         public DataTemplate CadTableListTemplate { get; set; }
 
@@ -69,9 +69,6 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Selectors
 
             if (item is ProjectExplorerViewModel)
                 return ProjectExplorerToolTemplate;
-
-            if (item is RecentFilesViewModel)
-                return RecentFilesViewTemplate;
 
             // Unlisted items fall back to the base selector, which returns null.
             return base.SelectTemplate(item, container);

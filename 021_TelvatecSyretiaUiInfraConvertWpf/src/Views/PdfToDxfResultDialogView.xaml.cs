@@ -38,5 +38,14 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Views
             var vm = this.DataContext as PdfToDxfResultDialogViewModel;
             vm?.RequestHRPreviewImage(this.PageList.SelectedItem as ImportPage);
         }
+
+        /// <summary>
+        /// Selects all layers of the page, or none when all were selected.
+        /// </summary>
+        private void AllLayers_OnClick(object sender, RoutedEventArgs e)
+        {
+            var page = (ImportPage)((FrameworkElement)sender).DataContext;
+            page.AllLayers = !page.AllLayers;
+        }
     }
 }

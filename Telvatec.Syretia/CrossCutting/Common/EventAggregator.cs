@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -5,18 +6,20 @@ namespace Telvatec.Syretia.CrossCutting.Common
 {
     /// <summary>
     /// Delivers each event synchronously, on the publishing thread, to the subscribers in the order
-    /// they subscribed. A subscriber added twice still gets each event once.
+    /// they subscribed. A subscriber added twice still gets each event once. It is held weakly, so
+    /// one that the program lets go stops receiving.
     /// </summary>
     public class EventAggregator : IEventAggregator
     {
-        private readonly List<object> _subscribers = new List<object>();
+        private readonly List<WeakReference> _subscribers = new List<WeakReference>();
 
         public void PublishEvent<T>(T evt)
         {
             List<ISubscriber<T>> receivers;
             lock (_subscribers)
             {
-                receivers = _subscribers.OfType<ISubscriber<T>>().ToList();
+                _subscribers.RemoveAll(s => !s.IsAlive);
+                receivers = _subscribers.Select(s => s.Target).OfType<ISubscriber<T>>().ToList();
             }
 
             foreach (var receiver in receivers)
@@ -29,9 +32,9 @@ namespace Telvatec.Syretia.CrossCutting.Common
         {
             lock (_subscribers)
             {
-                if (!_subscribers.Any(s => ReferenceEquals(s, subscriber)))
+                if (!_subscribers.Any(s => ReferenceEquals(s.Target, subscriber)))
                 {
-                    _subscribers.Add(subscriber);
+                    _subscribers.Add(new WeakReference(subscriber));
                 }
             }
         }

@@ -16,12 +16,11 @@ namespace Telvatec.Syretia.CrossCutting.DataClasses.ExportModel
         public int QdasClass { get; set; }
 
         /// <summary>
-        /// The symbol of the class, the same one the data model gives a characteristic class
-        /// with this friendly name.
+        /// The symbol of the class by its friendly name; empty when it has none.
         /// </summary>
         public string GetSymbol()
         {
-            return new CharacteristicClass { FriendlyName = FriendlyName }.GetSymbol();
+            return FriendlyName != null && DataModelExtensions.SymbolMap.TryGetValue(FriendlyName, out var symbol) ? symbol : string.Empty;
         }
     }
 }

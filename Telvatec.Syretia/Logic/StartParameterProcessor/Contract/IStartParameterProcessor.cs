@@ -6,9 +6,10 @@ namespace Telvatec.Syretia.Logic.StartParameterProcessor.Contract
 	public interface IStartParameterProcessor
 	{
 		/// <summary>
-		/// Reads the command line and hands its start parameter to the settings.
+		/// Takes the project and parameter file of the command line ("" if not given) and hands the
+		/// file's start parameter to the settings.
 		/// </summary>
-		void PreWorkParameter();
+		void PreWorkParameter(string projectPath, string parameterPath);
 
 		/// <summary>
 		/// Opens or creates the project named on the command line and runs the parameter executors on it.
