@@ -44,6 +44,7 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
             SaveLayoutCommand = new DirectCommand(_ => dockLayout.SaveLayoutCommand.Execute(LayoutFile.FromMainWindow(this).DockingLayout));
             LoadLayoutCommand = new DirectCommand(_ => dockLayout.LoadLayoutCommand.Execute(DockingManager));
             Workspace.FocusTool += FocusTool;
+            Workspace.AboutRequested += (s, e) => AboutRequested?.Invoke(this, e);
 
             InitCommandBinding();
 
@@ -52,6 +53,11 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
             ResetLayout();
             LoadLayout();
         }
+
+        /// <summary>
+        /// The workspace's request for the about dialog, which the window's trigger shows.
+        /// </summary>
+        public event EventHandler AboutRequested;
 
         public ICommand ResetLayoutCommand { get; }
 
