@@ -60,12 +60,6 @@ namespace Telvatec.Syretia.Cad
         internal bool TryExecute(string verb, string arguments, out string json)
         {
             json = string.Empty;
-            if (verb == "MODELEXTENTS")
-            {
-                json = Extents();
-                return true;
-            }
-
             var match = EntityCommand.Match(verb);
             if (!match.Success)
             {
@@ -187,7 +181,7 @@ namespace Telvatec.Syretia.Cad
         /// The model holds no drawing of the stand-in's own, so its extents are the box around the
         /// centres and destinations of the stamps, in the stand-in's unrotated view; all zero when there are none.
         /// </summary>
-        private string Extents()
+        internal string Extents()
         {
             var points = Kind(_entities, "STAMP").Values.SelectMany(s => new[] { s["Center"], s["Destination"] }).OfType<JObject>().ToList();
             var extents = new JObject();

@@ -145,6 +145,10 @@ namespace Telvatec.Syretia.Cad
                     var lastSeparator = arguments.LastIndexOf(' ');
                     NativeMethods.WriteFile(context->m_pDocument, Unquote(lastSeparator < 0 ? arguments : arguments.Substring(0, lastSeparator)));
                 }
+                else if (verb == "MODELEXTENTS")
+                {
+                    json = CadEntityStore.Of(context->m_pDocument->m_pDatabase).Extents();
+                }
                 else if (CadEntityStore.Of(context->m_pDocument->m_pDatabase).TryExecute(verb, arguments, out json))
                 {
                     if (!verb.EndsWith("TOJSON"))

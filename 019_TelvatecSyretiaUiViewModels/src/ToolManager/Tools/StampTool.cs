@@ -107,7 +107,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
         }
 
         /// <summary>
-        /// True when CAD text was found at the place.
+        /// True when CAD text was found at the place, or reading it failed and was reported.
         /// </summary>
         private bool Stamp(SelectFunctionEnum function, SelectOptionFlags options, Point position, bool areaSelection)
         {
