@@ -308,9 +308,9 @@ namespace Telvatec.Syretia.Logic.Exporter
                 // enumerated and mapped.
                 return _databaseContextProxy.ExecuteDbFunc(context =>
                 {
-                    var jsonCharacteristicClassExtensions = Mapper.Map<CharacteristicClass[], ICollection<JsonExportClass>>(context.CharacteristicClasses.ToArray(), opts => { opts.Items["languageCode"] = languageCode; });
-                    var jsonSpecialCategories = Mapper.Map<SpecialCategory[], ICollection<JsonExportCategory>>(context.SpecialCategories.ToArray(), opts => { opts.Items["languageCode"] = languageCode; });
-                    var jsonCharacteristicTags = Mapper.Map<CharacteristicTag[], ICollection<JsonExportCharacteristicTag>>(context.CharacteristicTags.ToArray(), opts => { opts.Items["languageCode"] = languageCode; });
+                    var jsonCharacteristicClassExtensions = Mapper.Map<CharacteristicClass[], ICollection<JsonExportClass>>(context.CharacteristicClasses.Include(x => x.LocalizedProperties).ToArray(), opts => { opts.Items["languageCode"] = languageCode; });
+                    var jsonSpecialCategories = Mapper.Map<SpecialCategory[], ICollection<JsonExportCategory>>(context.SpecialCategories.Include(x => x.LocalizedProperties).ToArray(), opts => { opts.Items["languageCode"] = languageCode; });
+                    var jsonCharacteristicTags = Mapper.Map<CharacteristicTag[], ICollection<JsonExportCharacteristicTag>>(context.CharacteristicTags.Include(x => x.LocalizedProperties).ToArray(), opts => { opts.Items["languageCode"] = languageCode; });
 
                     // Loads references for all document versions. They are narrowed to this plan
                     // version only for the document list, not for the characteristics passed to

@@ -127,8 +127,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
         }));
 
         /// <summary>
-        /// The parameter is the chosen SpecialCategoryViewModel; the "no category" entry (empty id)
-        /// takes the category off.
+        /// The parameter is the chosen SpecialCategoryViewModel, one of the project's categories.
         /// </summary>
         public ICommand UpdateSpecialCategoryCommand => _updateSpecialCategoryCommand ??= new DirectCommand(p => RunOnSelection((selection, document) =>
         {

@@ -349,10 +349,11 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
             {
                 // Escape only closes open toolbar popups and stops there; the tool manager sees it
                 // only when none is open.
-                if (MainToolBar.StampToolPopup.IsOpen || MainToolBar.FiltersPopup.IsOpen)
+                if (MainToolBar.StampToolPopup.IsOpen || MainToolBar.FiltersPopup.IsOpen || MainToolBar.LayersPopup.IsOpen)
                 {
                     MainToolBar.StampToolPopup.IsOpen = false;
                     MainToolBar.FiltersPopup.IsOpen = false;
+                    MainToolBar.LayersPopup.IsOpen = false;
                     e.Handled = true;
                     return;
                 }

@@ -90,7 +90,8 @@ namespace Telvatec.Syretia.Tests
                 Assert.Empty(context.Database.GetPendingMigrations());
                 foreach (var entity in context.Model.GetEntityTypes())
                 {
-                    var columns = string.Join(", ", entity.GetProperties().Select(p => $"\"{p.GetColumnName()}\""));
+                    // Brackets, since SQLite reads an unknown double-quoted name as a string.
+                    var columns = string.Join(", ", entity.GetProperties().Select(p => $"[{p.GetColumnName()}]"));
                     context.Database.ExecuteSqlRaw($"SELECT {columns} FROM \"{entity.GetTableName()}\" LIMIT 0");
                 }
             });

@@ -2,11 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataModel;
 using Telvatec.Syretia.CrossCutting.Settings;
 using Telvatec.Syretia.Logic;
 using Telvatec.Syretia.Logic.DataAnalyzer;
+using Telvatec.Syretia.Logic.Exporter.Contract;
 using Telvatec.Syretia.Logic.LicenseChecker.Contract;
 using Telvatec.Syretia.Logic.StartParameterProcessor.Contract;
 using Xunit;
@@ -18,11 +20,11 @@ namespace Telvatec.Syretia.Tests
         private static readonly Guid Critical = new Guid("8E2F4A61-3B7C-4D19-A5E8-2F6C1B9D7A34");
 
         /// <summary>
-        /// The batch run after its licence check: the parameter file read as PreWorkParameter reads it, the
-        /// project opened as /project= opens it, then WorkParameter.
+        /// The batch run as EntryPoint takes it after its licence check: PreWorkParameter with the saved
+        /// project and the parameter file, WorkParameter, the export of its targets, Save.
         /// </summary>
         [Fact]
-        public void ParametersAddADrawingChangeTheTagsAndTagTheCharacteristics()
+        public void BatchRunAddsADrawingChangesTheTagsTagsTheCharacteristicsExportsAndSaves()
         {
             using var program = new ProgramUnderTest();
             var projects = program.Get<IProjectLogic>();
@@ -42,18 +44,24 @@ namespace Telvatec.Syretia.Tests
                 Files = new[] { new { Action = "Create", Path = program.PathOf("Photo.png") } },
                 CharacteristicTags = new object[]
                 {
-                    new { Action = "Add", CharacteristicTag = new { Id = checkedTag, FriendlyName = "Checked" } },
+                    new { Action = "Add", CharacteristicTag = new { Id = checkedTag, FriendlyName = "Checked", LocalizedProperties = new[] { new { LanguageCode = "en", Name = "Checked" } } } },
                     new { Action = "Update", CharacteristicTag = new { Id = Critical, FriendlyName = "Critical", Priority = 5 } },
                     new { Action = "Remove", CharacteristicTag = new { Id = spare.Id, FriendlyName = "Spare" } }
                 },
                 Characteristics = new[] { new { Action = "Update", CharacteristicId = named.Id, CharacteristicTags = new[] { checkedTag } } },
-                DefaultCharacteristicTag = Critical
+                DefaultCharacteristicTag = Critical,
+                Targets = new[] { new { Format = "JSONV1", Path = program.PathOf("Pump.json") } }
             }));
 
-            program.Get<ISettingsManager>().StartParameter = JsonConvert.DeserializeObject<StartParameter>(File.ReadAllText(program.PathOf("parameter.json")));
+            var processor = program.Get<IStartParameterProcessor>();
+            processor.PreWorkParameter(program.PathOf("Pump.icpx"), program.PathOf("parameter.json"));
+            var parameter = processor.WorkParameter();
+            program.Get<ITargetExporter>().Export(projects.GetActive(), parameter.InspectionPlanVersion?.InspectionPlanVersionEntity, true, false);
+            processor.Save();
+            projects.Close();
             project = projects.Open(program.PathOf("Pump.icpx"));
-            program.Get<IStartParameterProcessor>().WorkParameter();
 
+            Assert.Equal(new[] { "12", "25" }, JObject.Parse(File.ReadAllText(program.PathOf("Pump.json")))["Characteristics"].Select(c => (string)c["NominalValue"]).OrderBy(v => v));
             var characteristics = program.Get<ICharacteristicLogic>();
             Assert.Equal(new[] { "Part.dxf", "Photo.png" }, program.Get<IDocumentVersionLogic>().Get(project).Select(d => d.Title));
             Assert.Equal(new[] { ("Checked", 0), ("Critical", 5) }, tags.Get(project).Select(t => (t.FriendlyName, t.Priority)).OrderBy(t => t.FriendlyName));

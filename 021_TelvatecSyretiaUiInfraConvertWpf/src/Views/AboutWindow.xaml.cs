@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Reflection;
 using System.Windows;
+using WPFLocalizeExtension.Extensions;
 
 namespace Telvatec.Syretia.Ui.InfraConvertWpf.Views;
 
@@ -18,7 +19,7 @@ public partial class AboutWindow : Window
 
 	public string ProductName => _versionInfo.ProductName;
 
-	public string Version => "Version " + _versionInfo.FileVersion;
+	public string Version => LocExtension.GetLocalizedValue<string>("Telvatec.Syretia.CrossCutting.Resources:UIResources:Version") + " " + _versionInfo.FileVersion;
 
 	public string Copyright => _versionInfo.LegalCopyright;
 }
