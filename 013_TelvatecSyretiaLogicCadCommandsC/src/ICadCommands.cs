@@ -37,6 +37,18 @@ namespace Telvatec.Syretia.Logic.CadCommands.Contract
 
 		bool ShowAnnotations(bool show);
 
+		/// <summary>
+		/// Gets the annotations among the given handles that lie under the position.
+		/// </summary>
+		ICollection<AnnotationHit> AnnotationHit(Point3D position, ICollection<string> handles);
+
+		/// <summary>
+		/// Drags the annotations of the given handles from the start position and gives where they end.
+		/// </summary>
+		ICollection<AnnotationHit> AnnotationDrag(Point3D startPosition, ICollection<string> handles);
+
+		void AnnotationHighlight(ICollection<DocumentAnnotation> annotations);
+
 		void LoadFile(string filePath, bool runAfterLoadMacro = true, bool wasPdf = false);
 
 		void StartTransaction(CancellationToken token);

@@ -46,19 +46,28 @@ namespace Telvatec.Syretia.Tests
         }
 
         [Fact]
-        public void AnnotationIsStoredWithItsDrawing()
+        public void AnnotationIsStoredWithItsDrawingChangedAndDeleted()
         {
             using var program = new ProgramUnderTest();
             var drawing = program.AddDrawing(program.NewProject().InspectionPlanVersions.Single());
             var drawings = program.Get<IDocumentVersionLogic>();
+            var projects = program.Get<IProjectLogic>();
 
-            var annotation = new DocumentAnnotation { Name = "Note", DocumentVersion = drawing, X = 5, Y = 6 };
+            var annotation = new DocumentAnnotation { Name = "Note", Text = "Old", DocumentVersion = drawing, X = 5, Y = 6 };
             drawings.AddAnnotation(annotation);
+            Assert.False(string.IsNullOrEmpty(annotation.Handle));
+            // The tool changes the copy it reads back, as the panel does.
+            var placed = drawings.GetAnnotations(drawing).Single();
+            placed.Text = "New";
+            drawings.UpdateAnnotation(placed);
+            projects.Save(projects.ActiveProject, program.PathOf("Pump.icpx"));
+            projects.Close();
+            drawing = projects.Open(program.PathOf("Pump.icpx")).InspectionPlanVersions.Single().DocumentVersions.Single();
 
             var stored = drawings.GetAnnotations(drawing).Single();
-            Assert.Equal("Note", stored.Name);
-            Assert.False(string.IsNullOrEmpty(annotation.Handle));
-            Assert.Equal(annotation.Handle, stored.Handle);
+            Assert.Equal(("Note", "New", annotation.Handle), (stored.Name, stored.Text, stored.Handle));
+            drawings.DeleteAnnotation(stored);
+            Assert.Empty(drawings.GetAnnotations(drawing));
 
             // An annotation template has no drawing: it keeps its image path only.
             var template = new DocumentAnnotation();

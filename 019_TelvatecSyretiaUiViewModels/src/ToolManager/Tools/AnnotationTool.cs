@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -15,13 +16,15 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
 {
     /// <summary>
     /// Places a copy of the chosen annotation template where the drawing is clicked, then ends
-    /// itself.
+    /// itself. A click on one of the drawing's annotations selects it instead, so that it can be
+    /// changed in the tool's panel, dragged or deleted.
     /// </summary>
     public class AnnotationTool : ToolBase
     {
         private const string Black = "#FF000000";
 
         private DocumentAnnotation _selectedTemplate;
+        private AnnotationViewModel _selectedAnnotation;
 
         [Inject]
         public ISettingsManager SettingsManager { get; set; }
@@ -42,6 +45,16 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
         {
             get => _selectedTemplate;
             set => SetProperty(ref _selectedTemplate, value);
+        }
+
+        /// <summary>
+        /// The annotation of the drawing that was clicked, or null. Each change made to it in the
+        /// tool's panel is saved at once.
+        /// </summary>
+        public AnnotationViewModel SelectedAnnotation
+        {
+            get => _selectedAnnotation;
+            private set => SetProperty(ref _selectedAnnotation, value);
         }
 
         /// <summary>
@@ -99,12 +112,15 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
 
             try
             {
-                if (SelectedTemplate == null)
+                var point = ScreenToWorldCoordinates(position);
+                var annotations = DocumentVersionLogic.GetAnnotations(DocumentVersionViewModel.DocumentVersion);
+                var hit = CadCommands.AnnotationHit(point, annotations.Select(a => a.Handle).ToList())?.FirstOrDefault();
+                SelectAnnotation(annotations.FirstOrDefault(a => hit != null && a.Handle == hit.Handle));
+                if (SelectedAnnotation != null || SelectedTemplate == null)
                 {
                     return;
                 }
 
-                var point = ScreenToWorldCoordinates(position);
                 var annotation = SelectedTemplate.Clone();
                 annotation.Id = Guid.NewGuid();
                 annotation.Handle = null;
@@ -122,7 +138,103 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
             }
             finally
             {
-                SetToolFinished();
+                // The tool stays while an annotation is selected.
+                if (SelectedAnnotation == null)
+                {
+                    SetToolFinished();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A left drag that starts on the selected annotation moves it.
+        /// </summary>
+        public override void OnStartDrag(Point startPoint, MouseButton mouseDownKey, ModifierKeys modifiers)
+        {
+            if (!IsStartCommandOk || mouseDownKey != MouseButton.Left || SelectedAnnotation == null)
+            {
+                base.OnStartDrag(startPoint, mouseDownKey, modifiers);
+                return;
+            }
+
+            try
+            {
+                var handles = new List<string> { SelectedAnnotation.Handle };
+                var point = ScreenToWorldCoordinates(startPoint);
+                if (CadCommands.AnnotationHit(point, handles)?.Any() != true)
+                {
+                    return;
+                }
+
+                SelectedAnnotation.Apply(CadCommands.AnnotationDrag(point, handles)?.FirstOrDefault());
+                DocumentVersionLogic.UpdateAnnotation(SelectedAnnotation.Annotation);
+                Logger.Info("Annotation " + SelectedAnnotation.Handle + " dragged to new location");
+            }
+            catch (Exception ex)
+            {
+                DialogService.ShowExceptionDialog(ex);
+            }
+        }
+
+        /// <summary>
+        /// Escape drops the selected annotation before it ends the tool.
+        /// </summary>
+        public override void OnKeyDown(KeyEventArgs e, ModifierKeys modifiers)
+        {
+            if (e.Key == Key.Escape && SelectedAnnotation != null && IsStartCommandOk)
+            {
+                SelectAnnotation(null);
+                e.Handled = true;
+                return;
+            }
+
+            base.OnKeyDown(e, modifiers);
+        }
+
+        /// <summary>
+        /// Delete or Back deletes the selected annotation, and only it; without one the selected
+        /// characteristics are deleted as in every tool.
+        /// </summary>
+        public override void OnKeyDownBase(KeyEventArgs e, ModifierKeys modifiers)
+        {
+            if ((e.Key == Key.Delete || e.Key == Key.Back) && SelectedAnnotation != null)
+            {
+                DocumentVersionLogic.DeleteAnnotation(SelectedAnnotation.Annotation);
+                SelectAnnotation(null);
+                return;
+            }
+
+            base.OnKeyDownBase(e, modifiers);
+        }
+
+        /// <summary>
+        /// Highlights the annotation and holds it for the panel; null drops the selection.
+        /// </summary>
+        private void SelectAnnotation(DocumentAnnotation annotation)
+        {
+            if (SelectedAnnotation != null)
+            {
+                SelectedAnnotation.PropertyChanged -= SaveSelectedAnnotation;
+            }
+
+            SelectedAnnotation = annotation == null ? null : ViewModelFactory.CreateAnnotationViewModel(annotation, false);
+            if (SelectedAnnotation != null)
+            {
+                SelectedAnnotation.PropertyChanged += SaveSelectedAnnotation;
+            }
+
+            CadCommands.AnnotationHighlight(annotation == null ? new List<DocumentAnnotation>() : new List<DocumentAnnotation> { annotation });
+        }
+
+        /// <summary>
+        /// Each named change is saved; the nameless refresh that follows it and the switch into text
+        /// editing are not changes of the annotation.
+        /// </summary>
+        private void SaveSelectedAnnotation(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != null && e.PropertyName != nameof(AnnotationViewModel.EditText))
+            {
+                DocumentVersionLogic.UpdateAnnotation(((AnnotationViewModel)sender).Annotation);
             }
         }
     }
