@@ -429,6 +429,7 @@ namespace Telvatec.Syretia.CrossCutting.DataModel
             target.Reference = source.Reference;
             target.ReferenceSystem = source.ReferenceSystem;
             target.MinMax = source.MinMax;
+            target.Conditions = source.Conditions;
             target.ConditionsString = source.ConditionsString;
             target.UseToleranceTable = source.UseToleranceTable;
             target.ToleranceTableId = source.ToleranceTableId;
