@@ -125,13 +125,13 @@ namespace Telvatec.Syretia.CrossCutting.Settings
 		public void WriteSpecialCategories(ICollection<SpecialCategory> specialCategories)
 		{
 			// A tag or category file found in the user folder is moved back to the shared config
-			// dir on write. The path is switched first, the shared file is written, and only then
-			// is the user copy deleted. If the write throws, the user copy stays. Later,
+			// dir on write. The shared file is written first, then the path is switched, and only then
+			// is the user copy deleted. If the write throws, the user copy and path stay. Later,
 			// GetUserOrSystemPath resolves to the shared file again because the user copy is gone.
 			if (!UseConfigDirOverwrite && string.Equals(SpecialCategoriesPath, Path.Combine(GetUserConfigDir(), SpecialCategoriesFilename), StringComparison.OrdinalIgnoreCase))
 			{
+				File.WriteAllText(Path.Combine(GetConfigDir(), SpecialCategoriesFilename), JsonConvert.SerializeObject(specialCategories, Formatting.Indented));
 				SpecialCategoriesPath = Path.Combine(GetConfigDir(), SpecialCategoriesFilename);
-				File.WriteAllText(SpecialCategoriesPath, JsonConvert.SerializeObject(specialCategories, Formatting.Indented));
 				File.Delete(Path.Combine(GetUserConfigDir(), SpecialCategoriesFilename));
 			}
 			else
