@@ -101,14 +101,14 @@ namespace Telvatec.Syretia.Data.DatabaseContext
 
         public override async Task<int> SaveChangesAsync(CancellationToken cancellationToken = default)
         {
-            int changes = await base.SaveChangesAsync(cancellationToken);
+            int changes = await base.SaveChangesAsync(true, cancellationToken);
             _subscriberHelper?.DatabaseModified(changes);
             return changes;
         }
 
         public override int SaveChanges()
         {
-            int changes = base.SaveChanges();
+            int changes = base.SaveChanges(true);
             _subscriberHelper?.DatabaseModified(changes);
             return changes;
         }
