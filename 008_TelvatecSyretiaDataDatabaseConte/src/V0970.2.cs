@@ -1171,7 +1171,7 @@ namespace Telvatec.Syretia.Data.DatabaseContext.DataContext.Migrations
                 name: "FK_TransactionLogTails_Transaction_ReferenceTransactionId",
                 table: "TransactionLogTails",
                 column: "ReferenceTransactionId",
-                principalTable: "UserAccountChannelProviders",
+                principalTable: "TransactionLogHeaders",
                 principalColumn: "Id",
                 onDelete: ReferentialAction.Restrict);
 
