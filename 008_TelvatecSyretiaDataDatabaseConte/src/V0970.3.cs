@@ -96,6 +96,21 @@ namespace Telvatec.Syretia.Data.DatabaseContext.DataContext.Migrations
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                 });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_CadTableInspectionPlanVersions_InspectionPlanVersionId",
+                table: "CadTableInspectionPlanVersions",
+                column: "InspectionPlanVersionId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_CharacteristicInspectionPlanVersions_InspectionPlanVersionId",
+                table: "CharacteristicInspectionPlanVersions",
+                column: "InspectionPlanVersionId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_CharacteristicTagCharacteristics_CharacteristicTagId",
+                table: "CharacteristicTagCharacteristics",
+                column: "CharacteristicTagId");
         }
     }
 }
