@@ -470,7 +470,7 @@ namespace Telvatec.Syretia.Logic
             foreach (Characteristic selection in selections.WhereNotNull().Distinct(_characteristicByIdComparer).ToList().WhereNotNull().OrderBy(x => x.SortNumberAsDecimal))
             {
                 int selectionIdx = characteristics.FindIndex(x => x.Id == selection.Id);
-                if (selectionIdx > 0)
+                if (selectionIdx > 0 && !selections.Any(s => s != null && s.Id == characteristics[selectionIdx - 1].Id))
                 {
                     (characteristics[selectionIdx - 1], characteristics[selectionIdx]) = (
                                                             characteristics[selectionIdx]
