@@ -632,10 +632,10 @@ namespace Telvatec.Syretia.Logic
                 foreach (Characteristic characteristic in chars)
                 {
                     // With no ".n" postfix the search starts at .1. If the text after the dot does
-                    // not parse, TryParse leaves currPre at 0, so the search starts at .0. Postfix
-                    // must not be null.
+                    // not parse, TryParse leaves currPre at 0, so the search starts at .0. A null
+                    // postfix counts as no postfix.
                     int currPre = 1;
-                    if (characteristic.Postfix.StartsWith("."))
+                    if (characteristic.Postfix?.StartsWith(".") == true)
                     {
                         int.TryParse(characteristic.Postfix.Substring(1), out currPre);
                     }
