@@ -24,6 +24,6 @@ namespace Telvatec.Syretia.Logic
         /// <summary>
         /// This is always false here, so plain commands are never kept for undo.
         /// </summary>
-        public bool CanUndo => false;
+        public virtual bool CanUndo => false;
     }
 }
