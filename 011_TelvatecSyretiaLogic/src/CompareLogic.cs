@@ -69,6 +69,7 @@ namespace Telvatec.Syretia.Logic
                 .Include(characteristic => characteristic.Class).ThenInclude(cls => cls.LocalizedProperties)
                 .Include(characteristic => characteristic.SpecialCategory).ThenInclude(cat => cat.LocalizedProperties)
                 .Include(c => c.ReferencedCadCharacteristics)
+                .Include(c => c.TaggedCharacteristics).ThenInclude(t => t.CharacteristicTag)
                 .Where(c => !c.Deleted).ToList());
 
             var comparedCharacteristics = new List<ComparedCharacteristic>();
