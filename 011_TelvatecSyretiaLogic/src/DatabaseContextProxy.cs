@@ -45,7 +45,8 @@ namespace Telvatec.Syretia.Logic
         /// </summary>
         public void CreateAndOpenActiveContext()
         {
-            // Any previously active context is replaced here without being closed or disposed.
+            // Any previously active context is closed and disposed before it is replaced.
+            CloseActiveContext();
             _activeContext = _databaseContextFactory.Create();
             _activeContext.OpenConnection();
         }
