@@ -170,8 +170,9 @@ namespace Telvatec.Syretia.Logic
                 _eventAggregator.PublishEvent<ProgramProgressFinishedEvent>(new(string.Empty));
                 _eventAggregator.PublishEvent(new InspectionPlanVersionDeletedEvent(planVersion));
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                _logger.Error(e);
                 _eventAggregator.PublishEvent<ProgramProgressFinishedEvent>(new(string.Empty));
             }
         }
