@@ -450,8 +450,9 @@ namespace Telvatec.Syretia.Logic
 
                 var pageName = GetPageName(pageNumber);
 
-                // The size comes from the current layout's model extents. It is not switched to
-                // the page asked for.
+                // The size comes from the model extents of the page asked for, so that layout is
+                // made current first.
+                _cadCommands.FileSwitchToLayout(pageName);
                 var extents = _cadCommands.ViewerModelExtents();
                 return new SizeF((float)(extents.MaxX - extents.MinX), (float)(extents.MaxY - extents.MinY));
             }
