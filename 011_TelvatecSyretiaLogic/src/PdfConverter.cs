@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
@@ -38,6 +39,10 @@ namespace Telvatec.Syretia.Logic
         private string _filePath;
         private int _selectedMultiPageImportOptionIndex;
         private string _password;
+
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         public void Initialize()
         {
@@ -303,13 +308,23 @@ namespace Telvatec.Syretia.Logic
                 }
 
                 // Rendered at twice the requested size. An empty size gives a zero-sized request.
-                var imgBitmap = FlySdkWrapper.PdfConvertPage2DIB(_filePath, pageNumber, layers,
-                    (int)size.Width * 2, (int)size.Height * 2, pageRotation);
-                var image = Imaging.CreateBitmapSourceFromHBitmap(imgBitmap.GetHbitmap(System.Drawing.Color.Transparent),
-                    IntPtr.Zero, new Int32Rect(0, 0, imgBitmap.Width, imgBitmap.Height), null);
-                // Frozen so that the bitmap can be used on other threads.
-                image.Freeze();
-                return image;
+                using (var imgBitmap = FlySdkWrapper.PdfConvertPage2DIB(_filePath, pageNumber, layers,
+                    (int)size.Width * 2, (int)size.Height * 2, pageRotation))
+                {
+                    var hBitmap = imgBitmap.GetHbitmap(System.Drawing.Color.Transparent);
+                    try
+                    {
+                        var image = Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
+                            IntPtr.Zero, new Int32Rect(0, 0, imgBitmap.Width, imgBitmap.Height), null);
+                        // Frozen so that the bitmap can be used on other threads.
+                        image.Freeze();
+                        return image;
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
+                }
             }
             finally
             {
