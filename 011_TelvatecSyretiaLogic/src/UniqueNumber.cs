@@ -41,7 +41,7 @@ namespace Telvatec.Syretia.Logic
 
         public override int GetHashCode()
         {
-            return (((Prefix != null ? Prefix.GetHashCode() : 0)*397) ^ Number)*397 ^ (Postfix != null ? Postfix.GetHashCode() : 0);
+            return (((Prefix ?? "").GetHashCode()*397) ^ Number)*397 ^ (Postfix ?? "").GetHashCode();
         }
 
         #endregion
@@ -68,6 +68,10 @@ namespace Telvatec.Syretia.Logic
 
         public static bool operator ==(UniqueNumber first, UniqueNumber second)
         {
+            if (ReferenceEquals(first, second))
+            {
+                return true;
+            }
             if (ReferenceEquals(first, null) || ReferenceEquals(second, null))
             {
                 return false;
