@@ -62,11 +62,11 @@ namespace Telvatec.Syretia.Logic
         /// </summary>
         public int GetHashCode(UniqueNumber uniqueNumber)
         {
-            // Number, prefix and postfix are combined with XOR, and a null prefix or postfix adds
-            // 0.
+            // Number, prefix and postfix are combined with XOR, and a null or empty prefix or
+            // postfix adds 0.
             return uniqueNumber.Number.GetHashCode() ^
-                   (uniqueNumber.Prefix == null ? 0 : uniqueNumber.Prefix.GetHashCode()) ^
-                   (uniqueNumber.Postfix == null ? 0 : uniqueNumber.Postfix.GetHashCode());
+                   (string.IsNullOrEmpty(uniqueNumber.Prefix) ? 0 : uniqueNumber.Prefix.GetHashCode()) ^
+                   (string.IsNullOrEmpty(uniqueNumber.Postfix) ? 0 : uniqueNumber.Postfix.GetHashCode());
         }
     }
 }
