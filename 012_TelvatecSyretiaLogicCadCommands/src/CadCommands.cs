@@ -545,9 +545,16 @@ namespace Telvatec.Syretia.Logic.CadCommands
         {
             _logger.Trace("StartTransaction");
             _transactionSemphore.Wait(token);
-            // If this throws, the semaphore is already held, and it is released only by
-            // EndTransaction or AbortTransaction.
-            TransactionStart();
+            // If this throws, the semaphore is released again before the exception propagates.
+            try
+            {
+                TransactionStart();
+            }
+            catch
+            {
+                _transactionSemphore.Release();
+                throw;
+            }
         }
 
         /// <summary>
@@ -568,9 +575,15 @@ namespace Telvatec.Syretia.Logic.CadCommands
         public void AbortTransaction()
         {
             _logger.Trace("AbortTransaction");
-            // If the engine command throws, Release is not reached and the semaphore stays held.
-            TransactionAbort();
-            _transactionSemphore.Release();
+            // The semaphore is released even if the engine command throws.
+            try
+            {
+                TransactionAbort();
+            }
+            finally
+            {
+                _transactionSemphore.Release();
+            }
         }
 
         /// <summary>
@@ -2306,7 +2319,8 @@ namespace Telvatec.Syretia.Logic.CadCommands
                             // version has no entry with that handle yet, and marks the context for
                             // saving.
                             if (stampTemplate.ReferencedCadStampTemplates.FirstOrDefault(rct =>
-                                    rct.Handle == existingStampTemplate.Handle) == null)
+                                    rct.Handle == existingStampTemplate.Handle &&
+                                    rct.VersionId == _documentVersion.Id) == null)
                             {
                                 var entry = new ReferencedCadStampTemplate
                                 {
