@@ -452,11 +452,11 @@ namespace Telvatec.Syretia.Logic.Exporter
                 suppressValue = attribute || (string.IsNullOrWhiteSpace(characteristic.UpperTolerance) && string.IsNullOrWhiteSpace(characteristic.NominalValue));
                 var catUntersMass = ProcessValuesAndAdd(characteristic.NominalValue, characteristic.UpperTolerance, suppressValue);
                 stringBuilder.AppendLine("K2111" + suffix + catUntersMass);
-                suppressValue = attribute || string.IsNullOrWhiteSpace(characteristic.LowerTolerance);
-                var catMaximales = ProcessValue(characteristic.LowerTolerance, suppressValue);
-                stringBuilder.AppendLine("K2112" + suffix + catMaximales);
                 suppressValue = attribute || string.IsNullOrWhiteSpace(characteristic.UpperTolerance);
-                var catMinimales = ProcessValue(characteristic.UpperTolerance, suppressValue);
+                var catMaximales = ProcessValue(characteristic.UpperTolerance, suppressValue);
+                stringBuilder.AppendLine("K2112" + suffix + catMaximales);
+                suppressValue = attribute || string.IsNullOrWhiteSpace(characteristic.LowerTolerance);
+                var catMinimales = ProcessValue(characteristic.LowerTolerance, suppressValue);
                 stringBuilder.AppendLine("K2113" + suffix + catMinimales);
 
                 if (characteristic.Class.CharacteristicType == CharacteristicTypesEnum.Nominal)
