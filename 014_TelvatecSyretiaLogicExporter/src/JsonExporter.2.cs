@@ -149,8 +149,8 @@ namespace Telvatec.Syretia.Logic.Exporter
             {
                 object rootObject = null;
 
-                // Any format other than JSONV1 or JSONV2 leaves rootObject null, which produces an
-                // empty file.
+                // Any format other than JSONV1 or JSONV2 leaves rootObject null, and nothing is
+                // written.
                 if (string.Equals(target.Format, "JSONV1", StringComparison.OrdinalIgnoreCase))
                 {
                     rootObject = CreateRootObject(inspectionPlanVersion, target.LanguageCode, target.Filter);
@@ -162,6 +162,7 @@ namespace Telvatec.Syretia.Logic.Exporter
 
                 // Serialization and writing share one try block, so any failure is reported
                 // through the exception dialog rather than thrown to the caller.
+                if (rootObject == null) return;
                 string content = SerializeJsonFromRoot(rootObject, target.Encoding);
                 SaveJsonToFile(content, target.Path);
             }
@@ -245,8 +246,8 @@ namespace Telvatec.Syretia.Logic.Exporter
             catch (Exception ex)
             {
                 _dialogService.ShowExceptionDialog(ex);
-                // Failures are shown to the user here and null is returned. Export then serializes
-                // null to an empty string and still writes that file.
+                // Failures are shown to the user here and null is returned. Export then writes
+                // no file.
                 return null;
             }
         }
@@ -312,11 +313,12 @@ namespace Telvatec.Syretia.Logic.Exporter
                     var jsonSpecialCategories = Mapper.Map<SpecialCategory[], ICollection<JsonExportCategory>>(context.SpecialCategories.Include(x => x.LocalizedProperties).ToArray(), opts => { opts.Items["languageCode"] = languageCode; });
                     var jsonCharacteristicTags = Mapper.Map<CharacteristicTag[], ICollection<JsonExportCharacteristicTag>>(context.CharacteristicTags.Include(x => x.LocalizedProperties).ToArray(), opts => { opts.Items["languageCode"] = languageCode; });
 
-                    // Loads references for all document versions. They are narrowed to this plan
-                    // version only for the document list, not for the characteristics passed to
-                    // the mapper.
+                    // Loads references and keeps only those of this plan version's document
+                    // versions.
                     var references = context.ReferencedCadCharacteristics
                         .Include(x => x.Characteristic).ThenInclude(x => x.Stamps).ThenInclude(x => x.ReferencedCadStamps)
+                        .ToList()
+                        .Where(x => planVersion.DocumentVersions.Any(d => d.Id == x.VersionId))
                         .ToList();
 
                     var referencedCadStamps = references
