@@ -138,7 +138,9 @@ namespace Telvatec.Syretia.Logic.Exporter.Contract
                             {
                                 if (InspectionPlanVersionExportMode.Equals(other.InspectionPlanVersionExportMode))
                                 {
-                                    if (Equals(ExportOnSaveOnly, other.ExportOnSaveOnly))
+                                    if (Equals(ExportOnSaveOnly, other.ExportOnSaveOnly) &&
+                                        ExportAnnotations == other.ExportAnnotations &&
+                                        Equals(Filter, other.Filter))
                                     {
                                         return true;
                                     }
