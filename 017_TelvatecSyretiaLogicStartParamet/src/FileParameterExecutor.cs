@@ -58,7 +58,7 @@ namespace Telvatec.Syretia.Logic.StartParameterProcessor
 			Logger.Info("DownloadFileForLoad " + httpUrl);
 			if (string.IsNullOrWhiteSpace(httpUrl))
 				return string.Empty;
-			string filename = Path.GetFileName(httpUrl);
+			string filename = Path.GetFileName(Uri.UnescapeDataString(new Uri(httpUrl).AbsolutePath));
 			var filedir = Path.Combine(SpecialFolders.TempPath, Path.GetRandomFileName());
 			_ = Directory.CreateDirectory(filedir);
 			var filepath = Path.Combine(filedir, filename);
