@@ -96,7 +96,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.ApplicationSettings {
         }
         public void SaveSettings() {
             // This replaces the whole stored list with the current items in display order.
-            SettingsManager.Settings.AnnotationTemplates.Value = AnnotationTemplates.Select(vm => vm.Annotation).ToList();
+            SettingsManager.Settings.AnnotationTemplates.Value = AnnotationTemplates.Select(vm => vm?.Annotation).ToList();
         }
 
         public ICommand CreateTemplateCommand { get; }
