@@ -209,8 +209,17 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
             set
             {
-                SetProperty(ref _color, value);
+                if (SetProperty(ref _color, value))
+                {
+                    NotifyColorDependents();
+                }
             }
+        }
+
+        private void NotifyColorDependents()
+        {
+            OnPropertyChanged(nameof(TextColor));
+            OnPropertyChanged(nameof(OverwriteColor));
         }
 
         /// <summary>
