@@ -104,21 +104,24 @@ namespace Telvatec.Syretia.Ui.ViewModels
             }
 
             Logger.Trace("CadCommandOutputEvent new Text: {0}", e.Text);
-            // After the first output following a command, a new line equal to the last line is
-            // dropped, so repeated messages appear once; DoRunCommand resets this.
-            if (e.AddNewLine && _skipSameOutputs && Outputs.Any())
+            lock (OutputsLock)
             {
-                string lastOutput = Outputs[Outputs.Count - 1].Output;
-                if (lastOutput != null && e.Text != lastOutput)
+                // After the first output following a command, a new line equal to the last line is
+                // dropped, so repeated messages appear once; DoRunCommand resets this.
+                if (e.AddNewLine && _skipSameOutputs && Outputs.Any())
+                {
+                    string lastOutput = Outputs[Outputs.Count - 1].Output;
+                    if (lastOutput != null && e.Text != lastOutput)
+                    {
+                        AddOutput(e.Text, e.AddNewLine);
+                    }
+                }
+                else
                 {
                     AddOutput(e.Text, e.AddNewLine);
                 }
+                _skipSameOutputs = true;
             }
-            else
-            {
-                AddOutput(e.Text, e.AddNewLine);
-            }
-            _skipSameOutputs = true;
         }
 
         private void DoRunCommand(object o)
@@ -129,10 +132,13 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 return;
             }
 
-            Outputs.Add(new CmdOutput(Input));
-            // Reset after echoing input so the first output of the command is always shown even if
-            // it equals the input.
-            _skipSameOutputs = false;
+            lock (OutputsLock)
+            {
+                Outputs.Add(new CmdOutput(Input));
+                // Reset after echoing input so the first output of the command is always shown even if
+                // it equals the input.
+                _skipSameOutputs = false;
+            }
             try
             {
                 CadCommandsScoper.Get(_documentVersion).ExecuteCommandFromInput(Input);
@@ -140,12 +146,18 @@ namespace Telvatec.Syretia.Ui.ViewModels
             catch (NoDocumentException)
             {
                 var output = new CmdOutput(Localizer.GetLocalizedString("NoActiveDocument"));
-                Outputs.Add(output);
+                lock (OutputsLock)
+                {
+                    Outputs.Add(output);
+                }
             }
             catch (CommandFailedException ex)
             {
                 var output = new CmdOutput(ex.Message);
-                Outputs.Add(output);
+                lock (OutputsLock)
+                {
+                    Outputs.Add(output);
+                }
             }
             // Cleared even when the command failed, so the prompt is ready for new input.
             Input = string.Empty;
@@ -167,10 +179,14 @@ namespace Telvatec.Syretia.Ui.ViewModels
                     Outputs[Outputs.Count - 1].Output += Environment.NewLine + text;
                 }
             }
+            else if (Outputs.Count == 0)
+            {
+                Outputs.Add(new CmdOutput(text));
+            }
             else
             {
-                // Appending needs at least one output line; with an empty collection this indexing
-                // throws.
+                // Appending needs at least one output line; an empty collection gets a new line
+                // above instead.
                 Outputs[Outputs.Count - 1].Output += text;
             }
         }
