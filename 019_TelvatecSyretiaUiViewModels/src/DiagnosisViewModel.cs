@@ -110,7 +110,7 @@ public class DiagnosisViewModel : DialogViewModel
     {
       // Environment variables in the path are expanded before the folder is opened through the
       // shell.
-      Process.Start(Environment.ExpandEnvironmentVariables(filename));
+      Process.Start(new ProcessStartInfo(Environment.ExpandEnvironmentVariables(filename)) { UseShellExecute = true });
     }
   });
 }
