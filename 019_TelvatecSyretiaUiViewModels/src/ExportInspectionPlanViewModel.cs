@@ -451,9 +451,12 @@ namespace Telvatec.Syretia.Ui.ViewModels
             SettingsManager.Settings.TransferDirectlyToExcel.Value = TransferDirectlyToExcel;
             SettingsManager.Settings.OpenExcelAfterExport.Value = ShowExcel;
             SettingsManager.Settings.RecentExcelExportTemplate.Value = SelectedExcelReport;
-            // The template path is set for every format, so SelectedExcelReport must not be null
-            // here even for non-Excel exports, or Path.Combine throws.
-            _targetParameter.TemplatePath = Path.Combine(SettingsManager.Settings.ExcelReportsPath, SelectedExcelReport);
+            // The template path is only set when a template is selected, since Path.Combine
+            // throws on a null file name.
+            if (SelectedExcelReport != null)
+            {
+                _targetParameter.TemplatePath = Path.Combine(SettingsManager.Settings.ExcelReportsPath, SelectedExcelReport);
+            }
 
 
             // The dialog is disabled while the background export runs; ExportInternal re-enables
