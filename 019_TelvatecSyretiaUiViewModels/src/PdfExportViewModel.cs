@@ -352,11 +352,10 @@ namespace Telvatec.Syretia.Ui.ViewModels
             ColorFilter = ColorFilterEnum.All;
             OpenAfterExport = true;
 
-            // The fallbacks dereference _testPlan, so they rely on one of the two constructors
-            // having supplied a non-null value.
-            PdfTitle = _documentVersion?.OriginalFileName ?? $"{_testPlan.Title} ({_testPlan.Version})";
+            // The fallbacks read _testPlan only when it is set; otherwise the value stays null.
+            PdfTitle = _documentVersion?.OriginalFileName ?? (_testPlan != null ? $"{_testPlan.Title} ({_testPlan.Version})" : null);
             PdfAuthor = Environment.UserName;
-            PdfSubject = _documentVersion?.InspectionPlanVersion?.Title ?? _testPlan.Project.Title;
+            PdfSubject = _documentVersion?.InspectionPlanVersion?.Title ?? _testPlan?.Project.Title;
         }
 
         private void Cancel(object obj)
