@@ -149,7 +149,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
             {
                 // Warned pages count as satisfied, so this is true once every importable page is
                 // selected; with no pages it is true, and with Pages null it is false.
-                return Pages?.All(p => p.WarningOverlay.IsNullOrEmpty() || p.IsSelected) ?? false;
+                return Pages?.All(p => !p.WarningOverlay.IsNullOrEmpty() || p.IsSelected) ?? false;
             }
             set
             {
