@@ -231,7 +231,10 @@ namespace Telvatec.Syretia.Ui.ViewModels.ProjectSettingsMenu
             {
                 // Any exception here stops the remaining default writes. The dialog for it is
                 // shown by the catch below or inside ApplyChangesInternal.
-                ApplyChangesInternal();
+                if (ApplyChangesInternal() == false)
+                {
+                    return;
+                }
                 // Default tolerance tables are read from _project, which ApplyChangesInternal has
                 // just filled from the pickers. Call it after the apply.
                 SaveToleranceTableSettings();
