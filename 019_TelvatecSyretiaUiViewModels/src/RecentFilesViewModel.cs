@@ -34,16 +34,16 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         public void CleanupMruList()
         {
-            // Drops entries whose file no longer exists. OrderBy is stable and false sorts before
-            // true, so unpinned entries come first and pinned ones last.
+            // Drops entries whose file no longer exists. OrderByDescending is stable and true sorts
+            // before false, so pinned entries come first and unpinned ones last.
             var mruList = SettingsManager.Settings
                 .RecentFiles.Value
                 .Where(f => File.Exists(f.Path))
-                .OrderBy(m => m.IsPinned)
+                .OrderByDescending(m => m.IsPinned)
                 .ToList();
 
-            // Keeps at most 12 entries. Because pinned entries sort last, they are the first to be
-            // cut when the list is over the limit.
+            // Keeps at most 12 entries. Because pinned entries sort first, unpinned ones are the
+            // first to be cut when the list is over the limit.
             SettingsManager.Settings.RecentFiles.Value = mruList.Take(_maxMruEntryCount).ToList();
 
             OnPropertyChanged(nameof(MruList));
@@ -61,7 +61,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
             // The new path goes to the front, after any earlier entry with the same path has been
             // removed, so a reopened project moves up without being listed twice.
             mruList.Insert(0, new RecentFile { Path = projectFilePath });
-            mruList = mruList.OrderBy(m => m.IsPinned).ToList();
+            mruList = mruList.OrderByDescending(m => m.IsPinned).ToList();
 
             SettingsManager.Settings.RecentFiles.Value = mruList.Take(_maxMruEntryCount).ToList();
 
