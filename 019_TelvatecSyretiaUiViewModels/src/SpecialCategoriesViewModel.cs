@@ -45,11 +45,11 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         public SpecialCategoryViewModel SelectedCategoryExt
         {
-            // The stored selection is matched by reference, not by Id. A category object that was
-            // reloaded will not match, and the getter then falls back to the first entry, which is
+            // The stored selection is matched by Id, so a category object that was reloaded still
+            // matches. If nothing matches, the getter falls back to the first entry, which is
             // the "no category" entry. First throws if CategoriesExt is empty, and the getter
             // fails if CategoriesExt is still null because no reload has run.
-            get => CategoriesExt.FirstOrDefault(c => ReferenceEquals(c.SpecialCategory, SettingsManager.SelectedSpecialCategory.Value)) ?? CategoriesExt.First();
+            get => CategoriesExt.FirstOrDefault(c => c.SpecialCategory.Id == SettingsManager.SelectedSpecialCategory.Value?.Id) ?? CategoriesExt.First();
             set
             {
                 // Setting null clears the stored selection, so the next read falls back to the
