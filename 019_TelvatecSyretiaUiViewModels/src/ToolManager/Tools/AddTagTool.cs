@@ -53,7 +53,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
                 return;
             }
 
-            var characteristicTag = SelectedCharacteristicTag.CharacteristicTag;
+            var characteristicTag = SelectedCharacteristicTag?.CharacteristicTag;
             if (characteristicTag is null)
             {
                 return;
