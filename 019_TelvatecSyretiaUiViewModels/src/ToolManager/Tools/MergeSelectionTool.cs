@@ -282,6 +282,8 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
                         CompareLogic.TransferToEditedCadElement(_sourceDocumentVersion, _targetDocumentVersion, _sourceCharacteristic, targetCadElement);
                     }
                     SetToolFinished();
+                    CadCommands.SelectionSetClear(MergeSelectionSet);
+                    return true;
                 }
 
                 // The merge selection set is cleared after every analysis, whether or not a
