@@ -36,7 +36,11 @@ public class UiAccessViewModel : DialogViewModel
     _localization = localization;
     _uiAccessLogic = uiAccessLogic;
     _settingsManager = settingsManager;
-    var defaultAccessInfos = uiAccessLogic.DefaultAccessInfos;
+    var defaultAccessInfos = uiAccessLogic.DefaultAccessInfos.Select (info => new UiAccessInfo
+    {
+      AffectedElementName = info.AffectedElementName,
+      AccessStatus = info.AccessStatus
+    }).ToList();
 
     if (_uiAccessLogic.IsDefinitionAvailable)
     {
@@ -53,7 +57,7 @@ public class UiAccessViewModel : DialogViewModel
     }
     else
     {
-      // Without a definition, the defaults collection is edited directly rather than a copy.
+      // Without a definition, a copy of the defaults is edited.
       _uiAccessInfos = defaultAccessInfos;
     }
   }
@@ -140,9 +144,13 @@ public class UiAccessViewModel : DialogViewModel
 
   private void Apply()
   {
-    // The logic receives this collection itself, so later edits in the dialog also affect the list
-    // it was given.
-    _uiAccessLogic.UiAccessInfos = _uiAccessInfos;
+    // The logic receives a copy of this collection, so later edits in the dialog do not affect the
+    // list it was given.
+    _uiAccessLogic.UiAccessInfos = _uiAccessInfos.Select (info => new UiAccessInfo
+    {
+      AffectedElementName = info.AffectedElementName,
+      AccessStatus = info.AccessStatus
+    }).ToList();
   }
 
   /// <summary>
