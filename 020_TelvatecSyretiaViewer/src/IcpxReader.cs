@@ -260,9 +260,9 @@ namespace Telvatec.Syretia.Viewer
                 label.Replace("{NFIX}", c.NominalValue);
 
                 //Text
-                string txt = c.Value.Replace(Environment.NewLine, string.Empty);
-                // Line breaks are stripped so the label stays on one line. Value must not be null
-                // here, or Replace on it throws.
+                string txt = c.Value?.Replace(Environment.NewLine, string.Empty) ?? string.Empty;
+                // Line breaks are stripped so the label stays on one line. A null Value gives an
+                // empty text.
                 label.Replace("{TXT}", txt);
 
                 //Wiederholung
