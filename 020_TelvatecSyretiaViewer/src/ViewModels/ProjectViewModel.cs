@@ -61,6 +61,9 @@ namespace Telvatec.Syretia.Viewer.ViewModels
       // Check to see if Dispose has already been called.
       if (_disposed) return;
 
+      if (disposing)
+        Uninitialize();
+
       // Note disposing has been done.
       _disposed = true;
     }
@@ -294,66 +297,57 @@ namespace Telvatec.Syretia.Viewer.ViewModels
 
     private void InitializeJsonV2(ProjectModel project)
     {
-      try
-      {
-        // Project is assigned first because the mapping below reads its classes, categories, tags
-        // and templates.
-        Project = project;
+      // Project is assigned first because the mapping below reads its classes, categories, tags
+      // and templates.
+      Project = project;
 
-        InspectionPlanVersions = Project.InspectionPlanVersions?.Select(i => new InspectionPlanViewModel
+      InspectionPlanVersions = Project.InspectionPlanVersions?.Select(i => new InspectionPlanViewModel
+                                                                    {
+                                                                      Name = i.Name, Version = i.Version, Id = i.Id,
+                                                                      Documents = i.Documents.Select(d =>
                                                                       {
-                                                                        Name = i.Name, Version = i.Version, Id = i.Id,
-                                                                        Documents = i.Documents.Select(d =>
-                                                                        {
-                                                                          // Stamp points are made relative to the drawing
-                                                                          // extents, e.g. extents at (100,50) and a stamp at
-                                                                          // (130,80) give (30,30); with empty extents the
-                                                                          // points fall back to the origin.
-                                                                          var extents = IcpxReader.ToRect(d.Extents);
-                                                                          return new Document
+                                                                        // Stamp points are made relative to the drawing
+                                                                        // extents, e.g. extents at (100,50) and a stamp at
+                                                                        // (130,80) give (30,30); with empty extents the
+                                                                        // points fall back to the origin.
+                                                                        var extents = IcpxReader.ToRect(d.Extents);
+                                                                        return new Document
+                                                                               {
+                                                                                 Project = Project, Id = d.Id, Name = d.Name, InspectionPlanVersionId = i.Id, Extents = extents,
+                                                                                 Characteristics = d.Characteristics.Select(c =>
                                                                                  {
-                                                                                   Project = Project, Id = d.Id, Name = d.Name, InspectionPlanVersionId = i.Id, Extents = extents,
-                                                                                   Characteristics = d.Characteristics.Select(c =>
-                                                                                   {
-                                                                                     var bounds = c.Stamp.DestinationBounds?.ConvertAll(p => IcpxReader.ToPoint(p));
-                                                                                     var cls = Project.Classes.FirstOrDefault(cl => cl.Id == c.ClassId);
-                                                                                     var cat = Project.Categories.FirstOrDefault(cat => cat.Id == c.SpecialCategoryId);
-                                                                                     var tags = Project.CharacteristicTags.Where(t=>c.CharacteristicTagIds.Contains(t.Id)).ToList();
-                                                                                     // The template is reached through the
-                                                                                     // characteristic's special category, not directly.
-                                                                                     var template = Project.StampTemplates.FirstOrDefault(template =>template.Id.Equals(Project.Categories.FirstOrDefault(cat => cat.Id == c.SpecialCategoryId)?.StampTemplateId));
+                                                                                   var bounds = c.Stamp.DestinationBounds?.ConvertAll(p => IcpxReader.ToPoint(p));
+                                                                                   var cls = Project.Classes.FirstOrDefault(cl => cl.Id == c.ClassId);
+                                                                                   var cat = Project.Categories.FirstOrDefault(cat => cat.Id == c.SpecialCategoryId);
+                                                                                   var tags = Project.CharacteristicTags.Where(t=>c.CharacteristicTagIds.Contains(t.Id)).ToList();
+                                                                                   // The template is reached through the
+                                                                                   // characteristic's special category, not directly.
+                                                                                   var template = Project.StampTemplates.FirstOrDefault(template =>template.Id.Equals(Project.Categories.FirstOrDefault(cat => cat.Id == c.SpecialCategoryId)?.StampTemplateId));
 
-                                                                                     return new CharacteristicViewModel
-                                                                                            {
-                                                                                              Characteristic = c,
-                                                                                              Class = new TranslatedItem { Name = cls?.FriendlyName, Localized = cls?.Name },
-                                                                                              Category = new TranslatedItem { Name = cat?.FriendlyName, Localized = cat?.Name },
-                                                                                              Tags = tags,
-                                                                                              Stamp = new StampViewModel
-                                                                                                      {
-                                                                                                        Id = c.Stamp.Id,
-                                                                                                        Text = c.Stamp.Text,
-                                                                                                        Position = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.Position) - (Vector)extents.Location : new Point(),
-                                                                                                        Target = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.Target) - (Vector)extents.Location : new Point(),
-                                                                                                        ViewExtent = IcpxReader.ToRect(c.Stamp.ViewExtents),
-                                                                                                        StampTemplate = template,
-                                                                                                        Characteristic = c,
-                                                                                                        Tags = tags,
-                                                                                                        DestinationBounds = bounds,
-                                                                                                        EffectiveTarget = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.EffectiveTarget ?? c.Stamp.Target) - (Vector)extents.Location : new Point()
-                                                                                                      }
-                                                                                            };
-                                                                                   }).ToList()
-                                                                                 };
-                                                                        }).ToList()
-                                                                      }).ToList();
-      }
-      catch (IOException)
-      {
-      }
-      catch (Exception)
-      {
-      }
+                                                                                   return new CharacteristicViewModel
+                                                                                          {
+                                                                                            Characteristic = c,
+                                                                                            Class = new TranslatedItem { Name = cls?.FriendlyName, Localized = cls?.Name },
+                                                                                            Category = new TranslatedItem { Name = cat?.FriendlyName, Localized = cat?.Name },
+                                                                                            Tags = tags,
+                                                                                            Stamp = new StampViewModel
+                                                                                                    {
+                                                                                                      Id = c.Stamp.Id,
+                                                                                                      Text = c.Stamp.Text,
+                                                                                                      Position = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.Position) - (Vector)extents.Location : new Point(),
+                                                                                                      Target = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.Target) - (Vector)extents.Location : new Point(),
+                                                                                                      ViewExtent = IcpxReader.ToRect(c.Stamp.ViewExtents),
+                                                                                                      StampTemplate = template,
+                                                                                                      Characteristic = c,
+                                                                                                      Tags = tags,
+                                                                                                      DestinationBounds = bounds,
+                                                                                                      EffectiveTarget = !extents.IsEmpty ? IcpxReader.ToPoint(c.Stamp.EffectiveTarget ?? c.Stamp.Target) - (Vector)extents.Location : new Point()
+                                                                                                    }
+                                                                                          };
+                                                                                 }).ToList()
+                                                                               };
+                                                                      }).ToList()
+                                                                    }).ToList();
     }
 
     private void InitializeIcpX(SQLiteConnection connection, bool delayedConversion, CultureInfo culture)
