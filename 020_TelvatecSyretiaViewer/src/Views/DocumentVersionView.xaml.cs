@@ -128,7 +128,7 @@ namespace Telvatec.Syretia.Viewer.Views
         return;
       }
 
-      ((DocumentVersionView)obj).Document.ActiveView = ((DocumentVersionView)obj).ActiveView;
+      ((DocumentVersionView)obj).Model.Document.ActiveView = ((DocumentVersionView)obj).ActiveView;
 
       // Reached only when the change came from outside the Transform setter; only then is the view
       // zoomed to.
