@@ -57,6 +57,7 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Behavior
 
 			AssociatedObject.IsEnabledChanged -= AssociatedObjectOnIsEnabledChanged;
 			AssociatedObject.Initialized -= AssociatedObjectOnInitialized;
+			AccessLogic.DefinitionLoaded -= AccessLogicOnDefinitionLoaded;
 			_isInitializedEventRegistered = false;
 		}
 
@@ -99,8 +100,13 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Behavior
 				AccessLogic.DefinitionLoaded -= AccessLogicOnDefinitionLoaded;
 				_isInitializedEventRegistered = true;
 				// On the first availability the status is applied when the element raises
-				// Initialized.
+				// Initialized, or at once when the element is already initialized.
 				AssociatedObject.Initialized += AssociatedObjectOnInitialized;
+				if (AssociatedObject.IsInitialized)
+				{
+					SetUiAccess(AssociatedObject);
+					AssociatedObject.IsEnabled = true;
+				}
 			}
 			else
 			{
