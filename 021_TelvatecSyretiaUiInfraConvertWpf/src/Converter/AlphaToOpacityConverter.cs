@@ -37,7 +37,7 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Converter
 		{
 			// Reverses the scale; 50 * 2.56 = 128. The round trip can shift by one, for example 1
 			// becomes 0 and then 0.
-			return System.Convert.ToInt32(System.Convert.ToInt32(opacity) * 2.56);
+			return Math.Min(255, System.Convert.ToInt32(System.Convert.ToInt32(opacity) * 2.56));
 		}
 	}
 
