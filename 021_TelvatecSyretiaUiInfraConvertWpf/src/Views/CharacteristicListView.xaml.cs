@@ -221,6 +221,10 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Views
 			}
 
 			var mousePos = e.GetPosition(CharacteristicList);
+			if (CharacteristicList.Items.Count == 0)
+			{
+				return;
+			}
 			// Marks before the first item when the pointer is above it. GetItemAt(0) assumes the
 			// list is not empty.
 			var firstModel = CharacteristicList.Items.GetItemAt(0) as CharacteristicViewModel;
