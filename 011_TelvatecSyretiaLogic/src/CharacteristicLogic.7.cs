@@ -43,9 +43,9 @@ namespace Telvatec.Syretia.Logic
                          .WhereNotNull())
             {
                 var index = characteristics.FindIndex(x => x.Id == selection.Id);
-                // Skips selections not in the list and the last item, which has no successor to
-                // swap with.
-                if (index < 0 || index >= characteristics.Count - 1)
+                // Skips selections not in the list, the last item, which has no successor to swap
+                // with, and an item whose successor is selected and stays.
+                if (index < 0 || index >= characteristics.Count - 1 || selections.Any(s => s != null && s.Id == characteristics[index + 1].Id))
                 {
                     continue;
                 }
