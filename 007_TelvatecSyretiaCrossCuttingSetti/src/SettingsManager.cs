@@ -144,8 +144,8 @@ namespace Telvatec.Syretia.CrossCutting.Settings
 		{
 			if (!UseConfigDirOverwrite && string.Equals(CharacteristicTagsPath, Path.Combine(GetUserConfigDir(), CharacteristicTagsFilename), StringComparison.OrdinalIgnoreCase))
 			{
+				File.WriteAllText(Path.Combine(GetConfigDir(), CharacteristicTagsFilename), JsonConvert.SerializeObject(characteristicTags, Formatting.Indented));
 				CharacteristicTagsPath = Path.Combine(GetConfigDir(), CharacteristicTagsFilename);
-				File.WriteAllText(CharacteristicTagsPath, JsonConvert.SerializeObject(characteristicTags, Formatting.Indented));
 				File.Delete(Path.Combine(GetUserConfigDir(), CharacteristicTagsFilename));
 			}
 			else
@@ -165,8 +165,8 @@ namespace Telvatec.Syretia.CrossCutting.Settings
 			// write, and readers of this file need the same converter.
 			if (!UseConfigDirOverwrite && string.Equals(StampTemplatesPath, Path.Combine(GetUserConfigDir(), StampTemplatesFilename), StringComparison.OrdinalIgnoreCase))
 			{
+				File.WriteAllText(Path.Combine(GetConfigDir(), StampTemplatesFilename), JsonConvert.SerializeObject(stampTemplates, serializerSettings));
 				StampTemplatesPath = Path.Combine(GetConfigDir(), StampTemplatesFilename);
-				File.WriteAllText(StampTemplatesPath, JsonConvert.SerializeObject(stampTemplates, serializerSettings));
 				File.Delete(Path.Combine(GetUserConfigDir(), StampTemplatesFilename));
 			}
 			else
