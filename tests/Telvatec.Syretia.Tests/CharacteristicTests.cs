@@ -110,6 +110,22 @@ namespace Telvatec.Syretia.Tests
             Assert.Equal(copy.Id, classChanges.Single().Characteristic.Id);
         }
 
+        [Fact]
+        public void MovingASelectedBlockAtEitherEndOfTheListKeepsItsOrder()
+        {
+            using var program = new ProgramUnderTest();
+            var drawing = program.AddDrawing(program.NewProject().InspectionPlanVersions.Single());
+            var analyzer = program.Get<IDataAnalyzer>();
+            var characteristics = program.Get<ICharacteristicLogic>();
+            var ids = new[] { "10", "20", "30" }.Select((text, i) => analyzer.Analyze(text, new Point3D(10 * i, 10, 0), drawing, null).Id).ToList();
+            var list = ids.Select(characteristics.Get).ToList();
+
+            characteristics.SortUp(list, list.Take(2).ToList());
+            characteristics.SortDown(list, list.Skip(1).ToList());
+
+            Assert.Equal(ids, list.Select(c => c.Id));
+        }
+
         private static (string, string, string, string) Values(Characteristic c) =>
             (c.Class?.LocalizedProperties?.FirstOrDefault()?.Name, c.NominalValue, c.UpperTolerance, c.LowerTolerance);
     }

@@ -1,4 +1,5 @@
 using System.Linq;
+using Telvatec.Syretia.Cad.Contract;
 using Telvatec.Syretia.CrossCutting.Common;
 using Telvatec.Syretia.CrossCutting.DataClasses;
 using Telvatec.Syretia.CrossCutting.DataModel;
@@ -40,6 +41,17 @@ namespace Telvatec.Syretia.Tests
 
             Assert.Equal(new[] { " ", "No command given." }, prompt.Outputs.Select(o => o.Output));
             Assert.Equal(string.Empty, prompt.Input);
+        }
+
+        [Fact]
+        public void OutputWithoutANewLineStartsTheFirstLineOfAnEmptyPrompt()
+        {
+            using var program = new ProgramUnderTest();
+            var prompt = Prompt(program, program.AddDrawing(program.NewProject().InspectionPlanVersions.Single()));
+
+            prompt.EventAggregator.PublishEvent(new CadCommandOutputEvent(null, "Ready", false));
+
+            Assert.Equal("Ready", Assert.Single(prompt.Outputs).Output);
         }
 
         /// <summary>

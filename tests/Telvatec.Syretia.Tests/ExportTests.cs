@@ -40,7 +40,9 @@ namespace Telvatec.Syretia.Tests
             Assert.Equal("12", (string)Json(program, "out/plan1.json")["Characteristics"].Single()["NominalValue"]);
             var document = Json(program, "out/plan2.json")["Project"]["InspectionPlanVersions"].Single()["Documents"].Single();
             Assert.Equal("12", (string)document["Characteristics"].Single()["NominalValue"]);
-            Assert.Contains("K2101/1 12", File.ReadAllLines(program.PathOf("out/plan.dfd")));
+            var dfd = File.ReadAllLines(program.PathOf("out/plan.dfd"));
+            Assert.Contains("K2101/1 12", dfd);
+            Assert.Equal(new[] { "K2112/1 0.1", "K2113/1 -0.1" }, dfd.Where(l => l.StartsWith("K2112") || l.StartsWith("K2113")));
             // Mono's System.IO.Packaging cannot copy a package, so ClosedXML cannot open a template there.
             if (Type.GetType("Mono.Runtime") == null)
             {
@@ -114,6 +116,20 @@ namespace Telvatec.Syretia.Tests
             Assert.Equal(types.Select(t => t == CharacteristicTypesEnum.Attributive ? "1" : "0").OrderBy(k => k),
                 lines.Where(l => l.StartsWith("K2004")).Select(l => l.Split(' ')[1]).OrderBy(k => k));
             Assert.Equal("K0100 " + (types.Length + 1), File.ReadLines(program.PathOf("all.dfd")).First());
+        }
+
+        [Fact]
+        public void JsonExportOfAPlanVersionLeavesOutTheCharacteristicsOfTheOthers()
+        {
+            using var program = new ProgramUnderTest();
+            var project = ProjectWithDiameter(program);
+            var latest = new InspectionPlanVersion { Title = "Series", Version = "B" };
+            program.Get<IInspectionPlanVersionLogic>().Add(latest, project);
+            program.Get<IDataAnalyzer>().Analyze("25", new Point3D(10, 10, 0), program.AddDrawing(latest), null);
+
+            Export(program, project, new TargetParameter { Format = "JSONV1", Path = program.PathOf("plan.json") });
+
+            Assert.Equal("25", (string)Json(program, "plan.json")["Characteristics"].Single()["NominalValue"]);
         }
 
         private static Project ProjectWithDiameter(ProgramUnderTest program)
