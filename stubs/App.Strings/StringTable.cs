@@ -1,4 +1,4 @@
-// Stand-in for App.Strings.StringTable, the hidden string table that 016's Metadata.NamePair
+// Stand-in for App.Strings.StringTable, the hidden string table that Metadata.NamePair
 // builds its pairs from. The table is not in the sources and is not decoded here: every entry
 // stays unknown (null), so no licence id of a server reply is listed in it and no reply is made a
 // development licence.

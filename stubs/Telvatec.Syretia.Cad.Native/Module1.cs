@@ -1,4 +1,4 @@
-// Stand-in for the native helper functions of the CAD kernel that part 003's command context calls. The stamps,
+// Stand-in for the native helper functions of the CAD kernel that the CAD layer's command context calls. The stamps,
 // stamp templates, characteristics and annotations the commands create, modify and delete are kept in the document
 // (CadEntityStore) and the stamp, template and characteristic queries answer with them. Every other command line is
 // answered as executed, with an empty result in the form its caller parses ("[]" where a list comes back, else

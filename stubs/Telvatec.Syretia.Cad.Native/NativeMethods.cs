@@ -1,4 +1,4 @@
-// Stand-in for the native helper functions of the CAD kernel that the wrappers of part 004 call (kernel, document,
+// Stand-in for the native helper functions of the CAD kernel that the CAD layer's wrappers call (kernel, document,
 // renderer, document tree). It keeps the objects, settings and files it is handed, with the entities of each
 // document (CadEntityStore), and calls the registered callbacks where the kernel would; it reads no drawing and
 // draws nothing.

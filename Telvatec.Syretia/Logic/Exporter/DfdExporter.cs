@@ -491,7 +491,7 @@ namespace Telvatec.Syretia.Logic.Exporter
 
                 stringBuilder.AppendLine("K2243" + suffix + documentVersion.OriginalFileName);
 
-                // #2513 K2507 Quadrantenangabe
+                // K2507 Quadrantenangabe
                 var stamp = characteristic.Stamps.FirstOrDefault();
                 // Quadrant keys are written only when the first stamp has an entry in the quadrant
                 // map.

@@ -561,7 +561,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 {
                     try
                     {
-                        // this will take as long as the costumer likes to wait. Please refer to #38579 when wanting to change this.
+                        // this will take as long as the costumer likes to wait.
                         foreach (var p in _previewLoadingTasks.GetConsumingEnumerable())
                         {
                             // The sentinel from Uninitialize ends the worker thread.
