@@ -673,8 +673,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                     // This walks clockwise from the top of an ellipse centred at (scaleW, scaleH).
                     // For 4 sides and Width 100 (scaleW 100), the x values are 100, 200, 100 and
                     // 0, so the outline spans twice scaleW.
-                    Point tempP = new Point(scaleW * (1 + Math.Sin(scaledTurn)), scaleH * (1 - Math.Cos(scaledTurn)));
-                    points.Add(tempP);
+                    points.Add(new Point(scaleW * (1 + Math.Sin(scaledTurn)), scaleH * (1 - Math.Cos(scaledTurn))));
                 }
                 // This moves the outline so its smallest x and y are both 0. Flipped and odd-sided
                 // shapes do not start at the origin otherwise.

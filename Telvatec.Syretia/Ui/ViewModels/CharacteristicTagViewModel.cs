@@ -188,8 +188,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 {
                     if (Color is null)
                     {
-                        var color = _lastColor;
-                        Color = color ?? Colors.Red;
+                        Color = _lastColor ?? Colors.Red;
                     }
                 }
                 else

@@ -383,16 +383,16 @@ public class ComparedCharacteristicViewModel : ViewModel
 
     /// <summary>
     /// Builds "Added: x, y; Removed: z" from tag names, with either half left out when it has
-    /// nothing. If neither has anything, the result is an empty string. a is the source collection
-    /// and b the target.
+    /// nothing. If neither has anything, the result is an empty string. sourceTags is the source
+    /// collection and targetTags the target.
     /// </summary>
-    private string GetChangedProperties(ICollection<TaggedCharacteristic> a, ICollection<TaggedCharacteristic> b)
+    private string GetChangedProperties(ICollection<TaggedCharacteristic> sourceTags, ICollection<TaggedCharacteristic> targetTags)
     {
         var added = Localization.GetLocalizedStringFromResource("UIResources", "TagAdded");
         var removed = Localization.GetLocalizedStringFromResource("UIResources", "TagRemoved");
 
-        var addedTags = this.GetAddedTags(a, b).ToList();
-        var removedTags = this.GetRemovedTags(a, b).ToList();
+        var addedTags = this.GetAddedTags(sourceTags, targetTags).ToList();
+        var removedTags = this.GetRemovedTags(sourceTags, targetTags).ToList();
 
         var addedString = addedTags.Any() ? added + ": " + string.Join(", ", addedTags) : null;
         var removedString = removedTags.Any() ? removed + ": " + string.Join(", ", removedTags) : null;
@@ -410,25 +410,25 @@ public class ComparedCharacteristicViewModel : ViewModel
     /// Tags in the target but not the source, matched by tag id and not by reference. A null target
     /// yields nothing, and a null source makes every target tag count as added.
     /// </summary>
-    private IEnumerable<string> GetAddedTags(ICollection<TaggedCharacteristic> a, ICollection<TaggedCharacteristic> b)
+    private IEnumerable<string> GetAddedTags(ICollection<TaggedCharacteristic> sourceTags, ICollection<TaggedCharacteristic> targetTags)
     {
-        if (b == null)
+        if (targetTags == null)
         {
             yield break;
         }
 
-        if (a == null)
+        if (sourceTags == null)
         {
-            foreach (var c in b)
+            foreach (var c in targetTags)
             {
                 yield return c.CharacteristicTag.GetLocalizedProperties().Name;
             }
         }
         else
         {
-            // Except also drops duplicate tag ids within b, so each added tag id is listed at most
-            // once.
-            foreach (var c in b.Except(a, new TaggedCharacteristicByTagIdComparer()))
+            // Except also drops duplicate tag ids within targetTags, so each added tag id is listed
+            // at most once.
+            foreach (var c in targetTags.Except(sourceTags, new TaggedCharacteristicByTagIdComparer()))
             {
                 yield return c.CharacteristicTag.GetLocalizedProperties().Name;
             }
@@ -439,22 +439,22 @@ public class ComparedCharacteristicViewModel : ViewModel
     /// Mirror of GetAddedTags: tags in the source but not the target. A null source yields nothing,
     /// and a null target makes every source tag count as removed.
     /// </summary>
-    private IEnumerable<string> GetRemovedTags(ICollection<TaggedCharacteristic> a, ICollection<TaggedCharacteristic> b)
+    private IEnumerable<string> GetRemovedTags(ICollection<TaggedCharacteristic> sourceTags, ICollection<TaggedCharacteristic> targetTags)
     {
-        if (a == null)
+        if (sourceTags == null)
         {
             yield break;
         }
-        if (b == null)
+        if (targetTags == null)
         {
-            foreach (var c in a)
+            foreach (var c in sourceTags)
             {
                 yield return c.CharacteristicTag.GetLocalizedProperties().Name;
             }
         }
         else
         {
-            foreach (var c in a.Except(b, new TaggedCharacteristicByTagIdComparer()))
+            foreach (var c in sourceTags.Except(targetTags, new TaggedCharacteristicByTagIdComparer()))
             {
                 yield return c.CharacteristicTag.GetLocalizedProperties().Name;
             }

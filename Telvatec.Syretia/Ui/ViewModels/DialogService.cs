@@ -141,30 +141,28 @@ public class DialogService : IDialogService
     return indexExt + 1;
   }
 
-  private string CreateFilter (ICollection<string> ff)
+  private string CreateFilter (ICollection<string> extensions)
   {
-    string filterwildcards = string.Join ("|", GetAllFilter (ff));
-
-    return filterwildcards;
+    return string.Join ("|", GetAllFilter (extensions));
   }
 
   /// <summary>
   /// Produces entries in the order the filter index relies on. The optional "all supported" entry
   /// comes first, then one entry per extension, and "all files" always comes last.
   /// </summary>
-  private IEnumerable<string> GetAllFilter (ICollection<string> ff)
+  private IEnumerable<string> GetAllFilter (ICollection<string> extensions)
   {
 
-    if (ff.Count > 1)
+    if (extensions.Count > 1)
     {
       // The dialog needs ';' between patterns, while the visible text uses ", ". For {"a","b"}
       // this gives "*.a;*.b" and "*.a, *.b".
-      string filterwildcards = string.Join (";", ff.Select (f => "*." + f));
-      string showOnly = string.Join (", ", ff.Select (f => "*." + f));
+      string filterwildcards = string.Join (";", extensions.Select (f => "*." + f));
+      string showOnly = string.Join (", ", extensions.Select (f => "*." + f));
       yield return Localizer.GetLocalizedStringFromResource ("UIResources", "AllSupportedFiles") + " (" + showOnly + ")|" + filterwildcards;
     }
 
-    foreach (string f in ff)
+    foreach (string f in extensions)
     {
       yield return GetDescription (f) + "|*." + f;
     }
@@ -173,9 +171,9 @@ public class DialogService : IDialogService
   }
 
 
-  private string GetDescription (string e)
+  private string GetDescription (string extension)
   {
-    switch (e)
+    switch (extension)
     {
       case "lic":
         return Localizer.GetLocalizedStringFromResource("UIResources","LicenseFiles") + " (*.lic)";
@@ -186,7 +184,7 @@ public class DialogService : IDialogService
       case "icpx":
         return Localizer.GetLocalizedStringFromResource("UIResources","FileDialogInfraConvertProject") ?? "";
       default:
-        return GetDefaultDescription (e) + " (*." + e + ")";
+        return GetDefaultDescription (extension) + " (*." + extension + ")";
 
     }
   }
@@ -195,19 +193,19 @@ public class DialogService : IDialogService
   /// Tries the shell type name first, then the registry class name, and finally falls back to "EXT"
   /// plus a localized placeholder. Any exception falls through to that fallback.
   /// </summary>
-  private string GetDefaultDescription (string e)
+  private string GetDefaultDescription (string extension)
   {
     // Tries to get a File Type description from the operating system
     // Otherwise generate one
     try
     {
-      string fileTypeDescription = GetFileTypeDescription ("." + e);
+      string fileTypeDescription = GetFileTypeDescription ("." + extension);
 
       if (fileTypeDescription != null)
         return fileTypeDescription;
 
       // read registry: Software/Classes/.icpx - Default-Value --> file ext type class, e.g. "STEP Viewer.Document"
-      string extFileClass = Registry.ClassesRoot.OpenSubKey ("." + e)?.GetValue (null) as string;
+      string extFileClass = Registry.ClassesRoot.OpenSubKey ("." + extension)?.GetValue (null) as string;
 
       if (extFileClass is not null)
       {
@@ -224,7 +222,7 @@ public class DialogService : IDialogService
     }
 
     // For "step" this gives "STEP " followed by the localized placeholder.
-    return e.ToUpper() + " " + Localizer.GetLocalizedStringFromResource("UIResources","FileFilterPlaceholder");
+    return extension.ToUpper() + " " + Localizer.GetLocalizedStringFromResource("UIResources","FileFilterPlaceholder");
   }
 
 

@@ -25,10 +25,10 @@ namespace Telvatec.Syretia.Ui.ViewModels
         {
             // A log line has the form "type;message;exception"; the limit of 3 keeps any later
             // semicolons inside the exception part.
-            var tmp = log.Split(new[] { ';' }, 3);
-            Type      = tmp.ElementAtOrDefault(0);
-            Message   = tmp.ElementAtOrDefault(1);
-            Exception = tmp.ElementAtOrDefault(2);
+            var parts = log.Split(new[] { ';' }, 3);
+            Type      = parts.ElementAtOrDefault(0);
+            Message   = parts.ElementAtOrDefault(1);
+            Exception = parts.ElementAtOrDefault(2);
 
             // A line with no ';' puts the whole text in Type, which then also serves as the
             // message.
@@ -119,7 +119,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
             set => SetProperty(ref _hasWarnings, value);
         }
 
-        private int _lastErrorCount = 0;
+        private int _copiedLogCount = 0;
 
         /// <summary>
         /// Polls the logger's memory log every second and copies only entries added since the last
@@ -133,17 +133,17 @@ namespace Telvatec.Syretia.Ui.ViewModels
                                 };
             t.Tick += (_, _) =>
             {
-                // _lastErrorCount is a position in MemoryLogs; clearing the displayed list does
+                // _copiedLogCount is a position in MemoryLogs; clearing the displayed list does
                 // not reset it, so cleared entries are not shown again.
                 var count = Logger.MemoryLogs.Count;
 
-                if (_lastErrorCount == count)
+                if (_copiedLogCount == count)
                 {
                     return;
                 }
                 
                 // Each new entry goes to the front, so the newest is shown first.
-                for (int i = _lastErrorCount; i < count; i++)
+                for (int i = _copiedLogCount; i < count; i++)
                 {
                     LogWarningsAndErrors.Insert(0, new LogEntry(Logger.MemoryLogs[i]));
                 }
@@ -153,7 +153,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 // HasWarnings is true whenever any entry is present.
                 HasErrors   = LogWarningsAndErrors.Any(l => !l.Type.StartsWith("WARN"));
                 
-                _lastErrorCount = count;
+                _copiedLogCount = count;
             };
             
             t.Start();

@@ -23,58 +23,58 @@ namespace Telvatec.Syretia.Ui.ViewModels
 
         #region ---------- ViewModel interface ----------
         /// <summary>
-        /// Symbol lists are built here rather than in the constructor because the tooltips call mp,
-        /// which needs the injected Localization; property injection has not run yet during
-        /// construction.
+        /// Symbol lists are built here rather than in the constructor because the tooltips call
+        /// Localize, which needs the injected Localization; property injection has not run yet
+        /// during construction.
         /// </summary>
         public override void Initialize()
         {
             BasicSymbols = new List<Sign>
             {
-                new Sign() { Symbol = "⌀", ToolTip = mp("DiameterAlsoD") },
-                new Sign() { Symbol = "□", ToolTip = mp("Square") },
-                new Sign() { Symbol = "⌳", ToolTip = mp("Inclination") },
-                new Sign() { Symbol = "⌲", ToolTip = mp("Cone") },
-                new Sign() { Symbol = "°", ToolTip = mp("DegreeSign") },
-                new Sign() { Symbol = "'", ToolTip = mp("MinuteSign") },
-                new Sign() { Symbol = "\"", ToolTip = mp("SecondSign") },
-                new Sign() { Symbol = "±", ToolTip = mp("PlusMinusSign") },
+                new Sign() { Symbol = "⌀", ToolTip = Localize("DiameterAlsoD") },
+                new Sign() { Symbol = "□", ToolTip = Localize("Square") },
+                new Sign() { Symbol = "⌳", ToolTip = Localize("Inclination") },
+                new Sign() { Symbol = "⌲", ToolTip = Localize("Cone") },
+                new Sign() { Symbol = "°", ToolTip = Localize("DegreeSign") },
+                new Sign() { Symbol = "'", ToolTip = Localize("MinuteSign") },
+                new Sign() { Symbol = "\"", ToolTip = Localize("SecondSign") },
+                new Sign() { Symbol = "±", ToolTip = Localize("PlusMinusSign") },
             };
             GdtSymbols = new List<Sign>
             {
-                new Sign() { Symbol = "⏤", ToolTip = mp("Straightness") },
-                new Sign() { Symbol = "⏥", ToolTip = mp("Flatness") },
-                new Sign() { Symbol = "○", ToolTip = mp("Circularity") },
-                new Sign() { Symbol = "⌭", ToolTip = mp("Cylindricity") },
-                new Sign() { Symbol = "⌒", ToolTip = mp("ProfileOfLine") },
-                new Sign() { Symbol = "⌓", ToolTip = mp("ProfileOfSurface") },
-                new Sign() { Symbol = "⫽", ToolTip = mp("Parallelism") },
-                new Sign() { Symbol = "⟂", ToolTip = mp("Perpendicity") },
-                new Sign() { Symbol = "⦟", ToolTip = mp("Angularity") },
-                new Sign() { Symbol = "⌖", ToolTip = mp("Position") },
-                new Sign() { Symbol = "⌯", ToolTip = mp("Symmetry") },
-                new Sign() { Symbol = "⭗", ToolTip = mp("Coaxility") },
-                new Sign() { Symbol = "↗", ToolTip = mp("RunOut") },
-                new Sign() { Symbol = "⌰", ToolTip = mp("TotalRunOut") },
+                new Sign() { Symbol = "⏤", ToolTip = Localize("Straightness") },
+                new Sign() { Symbol = "⏥", ToolTip = Localize("Flatness") },
+                new Sign() { Symbol = "○", ToolTip = Localize("Circularity") },
+                new Sign() { Symbol = "⌭", ToolTip = Localize("Cylindricity") },
+                new Sign() { Symbol = "⌒", ToolTip = Localize("ProfileOfLine") },
+                new Sign() { Symbol = "⌓", ToolTip = Localize("ProfileOfSurface") },
+                new Sign() { Symbol = "⫽", ToolTip = Localize("Parallelism") },
+                new Sign() { Symbol = "⟂", ToolTip = Localize("Perpendicity") },
+                new Sign() { Symbol = "⦟", ToolTip = Localize("Angularity") },
+                new Sign() { Symbol = "⌖", ToolTip = Localize("Position") },
+                new Sign() { Symbol = "⌯", ToolTip = Localize("Symmetry") },
+                new Sign() { Symbol = "⭗", ToolTip = Localize("Coaxility") },
+                new Sign() { Symbol = "↗", ToolTip = Localize("RunOut") },
+                new Sign() { Symbol = "⌰", ToolTip = Localize("TotalRunOut") },
             };
             // All circled letters share one resource key and pass the letter as parameter, so one
             // translated template serves every entry.
             AdditionalSymbols = new List<Sign>
             {
-                new Sign() { Symbol = "Ⓐ", ToolTip = mp("InCircle", "A") },
-                new Sign() { Symbol = "Ⓒ", ToolTip = mp("InCircle", "C") },
-                new Sign() { Symbol = "Ⓔ", ToolTip = mp("InCircle", "E") },
-                new Sign() { Symbol = "Ⓕ", ToolTip = mp("InCircle", "F") },
-                new Sign() { Symbol = "Ⓘ", ToolTip = mp("InCircle", "I") },
-                new Sign() { Symbol = "Ⓛ", ToolTip = mp("InCircle", "L") },
-                new Sign() { Symbol = "Ⓜ", ToolTip = mp("InCircle", "M") },
-                new Sign() { Symbol = "Ⓟ", ToolTip = mp("InCircle", "P") },
-                new Sign() { Symbol = "Ⓡ", ToolTip = mp("InCircle", "R") },
-                new Sign() { Symbol = "Ⓢ", ToolTip = mp("InCircle", "S") },
-                new Sign() { Symbol = "Ⓣ", ToolTip = mp("InCircle", "T") },
-                new Sign() { Symbol = "Ⓤ", ToolTip = mp("InCircle", "U") },
-                new Sign() { Symbol = "↔", ToolTip = mp("SignBetween") },
-                new Sign() { Symbol = "↧", ToolTip = mp("SignDepth") },
+                new Sign() { Symbol = "Ⓐ", ToolTip = Localize("InCircle", "A") },
+                new Sign() { Symbol = "Ⓒ", ToolTip = Localize("InCircle", "C") },
+                new Sign() { Symbol = "Ⓔ", ToolTip = Localize("InCircle", "E") },
+                new Sign() { Symbol = "Ⓕ", ToolTip = Localize("InCircle", "F") },
+                new Sign() { Symbol = "Ⓘ", ToolTip = Localize("InCircle", "I") },
+                new Sign() { Symbol = "Ⓛ", ToolTip = Localize("InCircle", "L") },
+                new Sign() { Symbol = "Ⓜ", ToolTip = Localize("InCircle", "M") },
+                new Sign() { Symbol = "Ⓟ", ToolTip = Localize("InCircle", "P") },
+                new Sign() { Symbol = "Ⓡ", ToolTip = Localize("InCircle", "R") },
+                new Sign() { Symbol = "Ⓢ", ToolTip = Localize("InCircle", "S") },
+                new Sign() { Symbol = "Ⓣ", ToolTip = Localize("InCircle", "T") },
+                new Sign() { Symbol = "Ⓤ", ToolTip = Localize("InCircle", "U") },
+                new Sign() { Symbol = "↔", ToolTip = Localize("SignBetween") },
+                new Sign() { Symbol = "↧", ToolTip = Localize("SignDepth") },
             };
 
         }
@@ -163,9 +163,9 @@ namespace Telvatec.Syretia.Ui.ViewModels
         }
 
         /// <summary>
-        /// Internally used localization getter with abbreviated name.
+        /// Internally used localization getter.
         /// </summary>
-        private string mp(string key, string parameter = null)
+        private string Localize(string key, string parameter = null)
         {
             return Localization.GetLocalizedStringFromResource("CharacteristicDetails", key, parameter);
         }

@@ -109,9 +109,9 @@ namespace Telvatec.Syretia.Ui.ViewModels
             // null if the password dialog is not confirmed with OK.
             if (!_currentImportFilter.Initialize(filePath, () =>
             {
-                PasswordInputViewModel pIVM = ViewModelFactory.CreatePasswordInputViewModel();
-                pIVM.FilePath = Path.GetFileName(filePath);
-                return DialogService.ShowCustomDialog(pIVM, null, null).DialogResult != true ? null : pIVM.Password;
+                PasswordInputViewModel passwordInputViewModel = ViewModelFactory.CreatePasswordInputViewModel();
+                passwordInputViewModel.FilePath = Path.GetFileName(filePath);
+                return DialogService.ShowCustomDialog(passwordInputViewModel, null, null).DialogResult != true ? null : passwordInputViewModel.Password;
             }))
             {
                 return false;
@@ -586,10 +586,10 @@ namespace Telvatec.Syretia.Ui.ViewModels
                                     {
                                         // Font types outside the table fall back to "Unknown". A
                                         // line reads like "• Name (SHX font) → Replacement".
-                                        string part1 = f.Item2 < fontTypes.Length ? fontTypes[f.Item2] : fontTypes[0];
-                                        string part2 = f.Item3;
+                                        string fontTypeName = f.Item2 < fontTypes.Length ? fontTypes[f.Item2] : fontTypes[0];
+                                        string replacementFont = f.Item3;
 
-                                        sb.AppendLine($"• {f.Item1} ({part1}) → {part2}");
+                                        sb.AppendLine($"• {f.Item1} ({fontTypeName}) → {replacementFont}");
                                     }
 
                                     // now set the full text to bind in the UI

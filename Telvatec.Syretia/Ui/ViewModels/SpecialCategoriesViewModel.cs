@@ -99,8 +99,7 @@ namespace Telvatec.Syretia.Ui.ViewModels
                 Priority = 1,
                 LocalizedProperties = localizedProperties
             };
-            var specialCategoryViewModel = ViewModelFactory.CreateSpecialCategoryViewModel(specialCategory);
-            return specialCategoryViewModel;
+            return ViewModelFactory.CreateSpecialCategoryViewModel(specialCategory);
         }
 
         /// <summary>

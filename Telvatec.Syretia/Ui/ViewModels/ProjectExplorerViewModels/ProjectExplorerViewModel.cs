@@ -393,8 +393,8 @@ namespace Telvatec.Syretia.Ui.ViewModels.ProjectExplorerViewModels
                 InitialDirectory = (string) SettingsManager.Settings.RecentDocumentPath
             };
 
-            bool? fileExists = DialogService.ShowOpenFileDialog(settings);
-            if (fileExists == true)
+            bool? dialogResult = DialogService.ShowOpenFileDialog(settings);
+            if (dialogResult == true)
             {
                 // Blank names are skipped. Files are added one at a time in the order chosen, and
                 // each one updates the recent folder first.
@@ -763,21 +763,20 @@ namespace Telvatec.Syretia.Ui.ViewModels.ProjectExplorerViewModels
 
             if (ProjectIsLoaded && obj is DocumentVersion version)
             {
-                var saveAsSettings = new SaveFileDialogSettings
+                SaveFileDialogSettings settings = new SaveFileDialogSettings
                 {
                     DefaultExt = "dwg",
                     Filter = new[] { "dwg", "dxf" },
                     InitialDirectory = (string)SettingsManager.Settings.RecentExportPath
                 };
 
-                SaveFileDialogSettings settings = saveAsSettings;
                 try
                 {
                     // The outer try covers only the file dialog and the recent-path update. Export
                     // errors are caught by the inner try. Both kinds of error are logged only and
                     // no dialog is shown to the user.
-                    bool? fileExists = DialogService.ShowSaveFileDialog(settings, false);
-                    if (fileExists != null && (bool)fileExists)
+                    bool? dialogResult = DialogService.ShowSaveFileDialog(settings, false);
+                    if (dialogResult != null && (bool)dialogResult)
                     {
                         SettingsManager.Settings.RecentExportPath.Value = Path.GetDirectoryName(settings.FileName);
 

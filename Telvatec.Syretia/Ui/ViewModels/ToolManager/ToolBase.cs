@@ -231,8 +231,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager
 
             hoveredStamps.Sort();
 
-            var top = hoveredStamps.LastOrDefault();
-            return top;
+            return hoveredStamps.LastOrDefault();
         }
 
         public virtual void OnMouseMove(Point point)
@@ -302,8 +301,8 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager
             // refreshed afterwards so the view model matches the CAD stamp.
             if (mouseDownKey == MouseButton.Left && IsAboveStamp && CanDragStamps)
             {
-                var possibleModifier = modifiers.HasFlag(ModifierKeys.Shift) ? "Destination" : "Position";
-                CadCommands.CharacteristicStampModify("Handle", HoveredStamp, possibleModifier, null, null);
+                var draggedProperty = modifiers.HasFlag(ModifierKeys.Shift) ? "Destination" : "Position";
+                CadCommands.CharacteristicStampModify("Handle", HoveredStamp, draggedProperty, null, null);
 
                 Logger.Info("Stamp " + HoveredStamp + " dragged to new location");
                 DocumentVersionViewModel.UpdateCoordinates();
@@ -427,8 +426,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager
                 var result = false;
                 if (!IsDisposed)
                 {
-                    var commands = CadCommands;
-                    result = commands is { LoadingFinished: true };
+                    result = CadCommands is { LoadingFinished: true };
                 }
 
                 if (!result)

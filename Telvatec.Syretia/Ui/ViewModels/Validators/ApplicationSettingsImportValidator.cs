@@ -20,14 +20,14 @@ namespace Telvatec.Syretia.Ui.ViewModels.Validators
                 var list = vm.IdItems;
 
                 // group all items by the IcpId, count them - if every value is 1, the stored IcpIds are unique throughout all assignments
-                var duplicateCountOfAnyIcpId = list
+                var distinctIcpIdCount = list
                     .GroupBy(item => item.IcpId, item => item)
                     .Count();
 
                 // The number of groups equals the item count only if every IcpId occurs once. For
                 // example, ids 2, 3, 3 give two groups for three items and the check fails. An
                 // empty list passes.
-                return duplicateCountOfAnyIcpId == list.Count;
+                return distinctIcpIdCount == list.Count;
             })
             .WithMessage(x =>
             {

@@ -36,7 +36,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.Validators
                 {
                     // A null category list yields an empty list; names are quoted, deduplicated
                     // and sorted.
-                    var lstCats = vm.GetAssignedCategories(stampTemplate)
+                    var categoryNames = vm.GetAssignedCategories(stampTemplate)
                         ?.WhereNotNull()
                         .Select(x => $"'{x.GetLocalizedProperties()?.Name}'")
                         .WhereNotNull()
@@ -44,7 +44,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.Validators
                         .OrderBy(x => x)
                         .ToArray();
                     return string.Format(localization.GetLocalizedStringFromResource("ProjectSettingsMenu", "ErrorCategoryWithDeletedStampTemplate"),
-                        $"'{stampTemplate.Name}'", string.Join(", ", lstCats ?? Array.Empty<string>()));
+                        $"'{stampTemplate.Name}'", string.Join(", ", categoryNames ?? Array.Empty<string>()));
                 });
         }
     }

@@ -58,8 +58,8 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
             {
                 return;
             }
-            var expandos = selectedItems.Select(i => i.Handle);
-            var characteristics = CharacteristicLogic.Get(DocumentVersionViewModel.DocumentVersion, expandos);
+            var handles = selectedItems.Select(i => i.Handle);
+            var characteristics = CharacteristicLogic.Get(DocumentVersionViewModel.DocumentVersion, handles);
             if (characteristics?.Any() == true)
             {
                 // A tag whose id is Guid.Empty means "remove", so every tag is taken off these

@@ -14,7 +14,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
     /// </summary>
     public class ClickOrderTool : ToolBase
     {
-        private readonly string _clickOrderTool = "ClickOrder";
+        private readonly string _clickOrderSelectionSet = "ClickOrder";
         public override Cursor Cursor => TelvatecCursors.PointingHand;
 
         private void RenumberStamp(System.Collections.Generic.ICollection<Logic.CadCommands.Contract.CadSelectedItem> result)
@@ -47,7 +47,7 @@ namespace Telvatec.Syretia.Ui.ViewModels.ToolManager.Tools
                 return;
             }
 
-            var result = CadCommands.CharacteristicStampSelect(SelectFunctionEnum.MouseClick, SelectOptionFlags.SelectAll, _clickOrderTool, ScreenToWorldCoordinates(position));
+            var result = CadCommands.CharacteristicStampSelect(SelectFunctionEnum.MouseClick, SelectOptionFlags.SelectAll, _clickOrderSelectionSet, ScreenToWorldCoordinates(position));
             RenumberStamp(result);
         }
 
