@@ -99,9 +99,7 @@ namespace Telvatec.Syretia.Cad
             get
             {
                 // This is IntPtr.Zero while no native implementation is assigned.
-                IntPtr nativePtr = (IntPtr)this.m_pImplementation;
-
-                return nativePtr;
+                return (IntPtr)this.m_pImplementation;
             }
         }
 
@@ -147,8 +145,7 @@ namespace Telvatec.Syretia.Cad
         {
             // _cadDocument must be set before this is called; the list comes straight from the
             // document.
-            var listfonts = _cadDocument.GetReplacedFonts();
-            return listfonts;
+            return _cadDocument.GetReplacedFonts();
         }
         #endregion
 

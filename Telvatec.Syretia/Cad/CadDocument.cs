@@ -24,8 +24,7 @@ public unsafe partial class CadDocument : ICadDocument
         {
             // Yields IntPtr.Zero while m_pImplementation is null, so callers can test for a
             // missing native object without unsafe code.
-            IntPtr value = (IntPtr)m_pImplementation;
-            return value;
+            return (IntPtr)m_pImplementation;
         }
     }
     /// <summary>

@@ -23,8 +23,7 @@ public unsafe partial class CadDocumentRenderer : ICadDocumentRenderer, ISubscri
         get
         {
             // Yields IntPtr.Zero while m_pImplementation is null.
-            IntPtr value = (IntPtr)m_pImplementation;
-            return value;
+            return (IntPtr)m_pImplementation;
         }
     }
     /// <summary>
@@ -164,8 +163,8 @@ public unsafe partial class CadDocumentRenderer : ICadDocumentRenderer, ISubscri
         // A null reference passes a null native pointer. Any other value must be a
         // CadDocumentRenderer; other ICadDocumentRenderer implementations throw
         // InvalidCastException at this cast.
-        CCadDocumentRenderer* m_pImplementationReference = ((null == referenceView) ? ((CCadDocumentRenderer*)null) : ((CadDocumentRenderer)referenceView).m_pImplementation);
-        NativeMethods.SetCompareSource(implementation, m_pImplementationReference);
+        CCadDocumentRenderer* referenceImplementation = ((null == referenceView) ? ((CCadDocumentRenderer*)null) : ((CadDocumentRenderer)referenceView).m_pImplementation);
+        NativeMethods.SetCompareSource(implementation, referenceImplementation);
         // Changing the compare source marks the view dirty, so IsInvalid() reports true
         // afterwards.
         m_invalid = true;

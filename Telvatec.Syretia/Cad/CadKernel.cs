@@ -20,8 +20,7 @@ public unsafe partial class CadKernel : ICadKernel
         get
         {
             // Yields IntPtr.Zero while m_pImplementation is null.
-            IntPtr value = (IntPtr)m_pImplementation;
-            return value;
+            return (IntPtr)m_pImplementation;
         }
     }
     private unsafe CCadKernel* m_pImplementation;

@@ -271,9 +271,9 @@ namespace Telvatec.Syretia.CrossCutting.Common
                 return first == null && second == null;
             }
 
-            var texts = typeof(T).GetProperties().Where(p => p.PropertyType == typeof(string)).ToList();
+            var stringProperties = typeof(T).GetProperties().Where(p => p.PropertyType == typeof(string)).ToList();
             return first.Count == second.Count
-                   && first.All(a => second.Any(b => texts.All(p => Equals(p.GetValue(a), p.GetValue(b)))));
+                   && first.All(a => second.Any(b => stringProperties.All(p => Equals(p.GetValue(a), p.GetValue(b)))));
         }
     }
 }

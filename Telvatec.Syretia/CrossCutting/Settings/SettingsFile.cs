@@ -341,17 +341,17 @@ namespace Telvatec.Syretia.CrossCutting.Settings
           var type = pType.GetProperty("ValueType", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public)?.GetGetMethod()?.Invoke(null, null) as System.Type;
           if (type != null)
           {
-            var other_property = pInfo.GetValue(other) as ObservableValueBase;
+            var otherValue = pInfo.GetValue(other) as ObservableValueBase;
             var property = pInfo.GetValue(this) as ObservableValueBase;
             // A property missing on either side is skipped rather than created, so the merge never
             // adds wrappers that this instance lacks.
-            if (other_property != null && property != null)
+            if (otherValue != null && property != null)
             {
               // The predicate receives the source wrapper first and the target second. A null
               // predicate merges every eligible property.
-              if (predicate == null || predicate(other_property, property))
+              if (predicate == null || predicate(otherValue, property))
               {
-                property.AddValue(other_property.GetValue());
+                property.AddValue(otherValue.GetValue());
               }
             }
           }
@@ -368,21 +368,21 @@ namespace Telvatec.Syretia.CrossCutting.Settings
       // MemberwiseClone is shallow, so the copy starts out sharing every wrapper instance with
       // this one. Only the properties reassigned in the loop stop being shared; non-wrapper values
       // stay shared.
-      var to_save = ((SettingsFile)MemberwiseClone());
+      var changedSettings = ((SettingsFile)MemberwiseClone());
 
       foreach (var pInfo in typeof(SettingsFile).GetProperties())
       {
         // Unlike Add, Count and ResetChanged, this checks the runtime value with "as" instead of
         // the declared type. Null properties are therefore skipped and stay null in the copy.
-        var modif = pInfo.GetValue(to_save) as ObservableValueBase;
-        if (modif != null)
+        var observable = pInfo.GetValue(changedSettings) as ObservableValueBase;
+        if (observable != null)
         {
           // Writes to the copy, not to this, so the live settings keep their wrappers.
-          pInfo.SetValue(to_save, modif.GetChanged());
+          pInfo.SetValue(changedSettings, observable.GetChanged());
         }
       }
 
-      return to_save;
+      return changedSettings;
     }
 
     /// <summary>
@@ -406,10 +406,10 @@ namespace Telvatec.Syretia.CrossCutting.Settings
       {
         if (pInfo.PropertyType.IsSubclassOf(typeof(ObservableValueBase)))
         {
-          var modif = pInfo.GetValue(this) as ObservableValueBase;
-          if (modif != null)
+          var observable = pInfo.GetValue(this) as ObservableValueBase;
+          if (observable != null)
           {
-            modif.ResetChanged();
+            observable.ResetChanged();
           }
         }
 

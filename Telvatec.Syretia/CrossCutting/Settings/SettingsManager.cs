@@ -538,17 +538,17 @@ namespace Telvatec.Syretia.CrossCutting.Settings
 		{
 			try
 			{
-				var userData = Path.Combine(GetUserConfigDir(), target);
-				var systemData = Path.Combine(GetConfigDir(), target);
+				var userFilePath = Path.Combine(GetUserConfigDir(), target);
+				var systemFilePath = Path.Combine(GetConfigDir(), target);
 				// Item comparison uses T's own equality, in order. If T does not override Equals,
 				// separately parsed items never match and the user file is kept. A missing system
 				// file throws, and the error is logged.
-				var userDataDeserialized = JsonConvert.DeserializeObject<IEnumerable<T>>(File.ReadAllText(userData));
-				var systemDataDeserialized = JsonConvert.DeserializeObject<IEnumerable<T>>(File.ReadAllText(systemData));
+				var userDataDeserialized = JsonConvert.DeserializeObject<IEnumerable<T>>(File.ReadAllText(userFilePath));
+				var systemDataDeserialized = JsonConvert.DeserializeObject<IEnumerable<T>>(File.ReadAllText(systemFilePath));
 
 				if (userDataDeserialized.SequenceEqual(systemDataDeserialized))
 				{
-					File.Delete(userData);
+					File.Delete(userFilePath);
 				}
 			}
 			catch (Exception e)

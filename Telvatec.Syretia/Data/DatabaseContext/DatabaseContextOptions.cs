@@ -26,10 +26,10 @@ namespace Telvatec.Syretia.Data.DatabaseContext
                         return;
 
                     this._dbFile = value;
-                    this.UseSqlite("Data Source=" + this._dbFile, delegate(SqliteDbContextOptionsBuilder sqlServerOptions)
+                    this.UseSqlite("Data Source=" + this._dbFile, delegate(SqliteDbContextOptionsBuilder sqliteOptions)
                     {
                         // The command timeout is in seconds.
-                        sqlServerOptions.CommandTimeout(60);
+                        sqliteOptions.CommandTimeout(60);
                     });
             }
         }

@@ -186,13 +186,13 @@ namespace Telvatec.Syretia.Data.IcpDataConverter
                     importedIcp.DrawingFileName = DocumentVersionLogic.Add(documentVersionToImportInto, inspectionPlan, imagePath, filePath, false);
 
                     //This is here to support DXF with "old style" +7/-7/-7 offsets compared to 0/0/0
-                    var settings = CadCommandsScoper.Get(documentVersionToImportInto).CompareIsOldStyleRasterImport();
+                    var rasterImportValues = CadCommandsScoper.Get(documentVersionToImportInto).CompareIsOldStyleRasterImport();
                     // Only a three-element result is used; elements 1 and 2 are taken as raster
                     // width and height, element 0 is ignored here.
-                    if (settings != null && settings.Count == 3)
+                    if (rasterImportValues != null && rasterImportValues.Count == 3)
                     {
-                        rasterWidth = settings.ElementAt(1);
-                        rasterHeigth = settings.ElementAt(2);
+                        rasterWidth = rasterImportValues.ElementAt(1);
+                        rasterHeigth = rasterImportValues.ElementAt(2);
                     }
                     else
                     {

@@ -524,8 +524,7 @@ namespace Telvatec.Syretia.Logic.CadCommands
                 var missingType = missingFont.Item2 < typeStrings.Length
                     ? typeStrings[missingFont.Item2]
                     : typeStrings[0];
-                var missing = missingFont.Item3;
-                resultMessage.AppendLine($"{missingFont.Item1} ({missingType})\t => \t{missing}");
+                resultMessage.AppendLine($"{missingFont.Item1} ({missingType})\t => \t{missingFont.Item3}");
             }
 
             _dialogService.ShowInfoDialog(new MessageBoxSettings
@@ -2347,10 +2346,10 @@ namespace Telvatec.Syretia.Logic.CadCommands
 
                     if (dwgTemplates.Count >= 1)
                     {
-                        // Handles, not Guids, are sent despite the variable name. These are the
-                        // drawing templates with no matching database row.
-                        var guids = dwgTemplates.Select(c => c.Handle).ToList();
-                        DeleteCharacteristicStampTemplates(guids);
+                        // Handles, not Guids, are sent. These are the drawing templates with no
+                        // matching database row.
+                        var orphanTemplateHandles = dwgTemplates.Select(c => c.Handle).ToList();
+                        DeleteCharacteristicStampTemplates(orphanTemplateHandles);
                     }
 
                     if (hasChanged)
@@ -2419,8 +2418,8 @@ namespace Telvatec.Syretia.Logic.CadCommands
             var modifiedTemplate = ModifyProperties(template, cadTemplate);
             modifiedTemplate.Guid = template.Id;
 
-            var msg = CreateCadStampTemplate(modifiedTemplate);
-            var referenceEntry = new ReferencedCadStampTemplate { Handle = msg, VersionId = this._documentVersion.Id };
+            var templateHandle = CreateCadStampTemplate(modifiedTemplate);
+            var referenceEntry = new ReferencedCadStampTemplate { Handle = templateHandle, VersionId = this._documentVersion.Id };
             template.ReferencedCadStampTemplates.Add(referenceEntry);
         }
 

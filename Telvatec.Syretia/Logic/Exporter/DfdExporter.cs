@@ -549,8 +549,8 @@ namespace Telvatec.Syretia.Logic.Exporter
                 stringBuilder.AppendLine("K2841" + suffix + "A");
                 // K2842 stays empty unless the count is above 1, so single characteristics never
                 // show a count.
-                var catCicpInfo2 = characteristic.Count > 1 ? DfdExtensions.LimitLength(characteristic.Count.ToString(), 255) : "";
-                stringBuilder.AppendLine("K2842" + suffix + catCicpInfo2);
+                var catCount = characteristic.Count > 1 ? DfdExtensions.LimitLength(characteristic.Count.ToString(), 255) : "";
+                stringBuilder.AppendLine("K2842" + suffix + catCount);
 
                 // Positions
                 if (stamp != null)
@@ -898,16 +898,16 @@ namespace Telvatec.Syretia.Logic.Exporter
             Dictionary<Guid, Coordinate> quadrants = new Dictionary<Guid, Coordinate>();
             foreach (var documentVersion in planVersion.DocumentVersions.WhereNotNull())
             {
-                var cadStamps = _cadCommandsScoper.Get(documentVersion).ExportCharacteristicQuadrant();
-                if (cadStamps != null)
+                var characteristicQuadrants = _cadCommandsScoper.Get(documentVersion).ExportCharacteristicQuadrant();
+                if (characteristicQuadrants != null)
                 {
-                    foreach (var cadStamp in cadStamps.WhereNotNull())
+                    foreach (var characteristicQuadrant in characteristicQuadrants.WhereNotNull())
                     {
                         // Add throws on a duplicate characteristic id, so one id that is reported
                         // twice across drawings stops the export.
                         quadrants.Add(
-                            cadStamp.CharacteristicId,
-                            cadStamp.Coordinates);
+                            characteristicQuadrant.CharacteristicId,
+                            characteristicQuadrant.Coordinates);
                     }
                 }
             }

@@ -127,9 +127,9 @@ namespace Telvatec.Syretia.Logic.Exporter
 
             // A name can match several sources; each matching source writes its value, and a plan
             // attribute with the same key overwrites the earlier value.
-            if (ExportInfos.ExcelTestPlanAttributes.TryGetValue(name, out var func1))
+            if (ExportInfos.ExcelTestPlanAttributes.TryGetValue(name, out var getPlanAttribute))
             {
-                namedRange.RefersToRange.Value = func1(inspectionPlanVersion);
+                namedRange.RefersToRange.Value = getPlanAttribute(inspectionPlanVersion);
             }
 
             var value = inspectionPlanVersion.Attributes.FirstOrDefault(a => a.Key.Equals(name));
@@ -147,9 +147,9 @@ namespace Telvatec.Syretia.Logic.Exporter
         {
             // An empty list leaves the cell untouched rather than writing an empty range.
             if (!rows.Any()) return;
-            var upper = sheet.Range[name];
+            var anchorRange = sheet.Range[name];
 
-            if (upper == null) return;
+            if (anchorRange == null) return;
 
             // Values go into an n-by-1 array and are assigned in one call; with 3 rows starting at
             // C5 the range is C5:C7.
@@ -160,10 +160,10 @@ namespace Telvatec.Syretia.Logic.Exporter
                 values[index++, 0] = item;
             }
 
-            var from = sheet.Cells[upper.Row, upper.Column] as Range;
+            var from = sheet.Cells[anchorRange.Row, anchorRange.Column] as Range;
             // Only the top-left cell of the named range is used as the anchor; the column grows
             // downward by rows.Count.
-            var to = sheet.Cells[upper.Row + rows.Count - 1, upper.Column] as Range;
+            var to = sheet.Cells[anchorRange.Row + rows.Count - 1, anchorRange.Column] as Range;
 
             sheet.Range[from, to].Value2 = values;
 

@@ -480,19 +480,19 @@ namespace Telvatec.Syretia.Logic.Exporter
 
             // A CAD failure for one document version is swallowed, so coordinates from the other
             // versions are still returned.
-            foreach (var planVersion2DocumentVersion in planVersion.DocumentVersions)
+            foreach (var documentVersion in planVersion.DocumentVersions)
             {
-                if (planVersion2DocumentVersion == null) continue;
+                if (documentVersion == null) continue;
                 try
                 {
-                    var coordinates = _cadCommandsScoper.Get(planVersion2DocumentVersion)
+                    var quadrants = _cadCommandsScoper.Get(documentVersion)
                         .ExportCharacteristicQuadrant();
-                    foreach (var coordinate in coordinates)
+                    foreach (var quadrant in quadrants)
                     {
-                        if (coordinate == null) continue;
+                        if (quadrant == null) continue;
                         // Add throws on a duplicate CharacteristicId. That exception is caught,
                         // and the rest of that document version's coordinates are lost.
-                        result.Add(coordinate.CharacteristicId, coordinate.Coordinates);
+                        result.Add(quadrant.CharacteristicId, quadrant.Coordinates);
                     }
                 }
                 catch
@@ -510,11 +510,11 @@ namespace Telvatec.Syretia.Logic.Exporter
 
             var result = new Dictionary<string, Tuple<CadStamp, double>>();
 
-            foreach (var planVersion2DocumentVersion in planVersion.DocumentVersions)
+            foreach (var documentVersion in planVersion.DocumentVersions)
             {
-                if (planVersion2DocumentVersion == null) continue;
+                if (documentVersion == null) continue;
 
-                GetCadStamps(planVersion2DocumentVersion, result, completeReferencedCadStamps);
+                GetCadStamps(documentVersion, result, completeReferencedCadStamps);
             }
 
             return result;

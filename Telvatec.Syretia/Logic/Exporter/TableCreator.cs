@@ -317,7 +317,7 @@ namespace Telvatec.Syretia.Logic.Exporter
 
         private List<Characteristic> GetDbCharacteristics(InspectionPlanVersion planVersion, Telvatec.Syretia.Data.DatabaseContext.DatabaseContext context)
         {
-            var query2 = context.Characteristics
+            var baseQuery = context.Characteristics
                                        .AsNoTracking()
                                        .Include(x => x.ReferencedCadCharacteristics)
                                        .Include(x => x.LocalizedProperties)
@@ -333,7 +333,7 @@ namespace Telvatec.Syretia.Logic.Exporter
             // Only characteristics that are not deleted and are linked to this plan version are
             // loaded, ordered by number. In demo mode the result is cut to the first five by that
             // order.
-            IQueryable<Characteristic> query = query2.Where(x => x != null)
+            IQueryable<Characteristic> query = baseQuery.Where(x => x != null)
                                                     .Where(x => x.Deleted == false)
                                                     .Where(x => x.CharacteristicInspectionPlanVersions.Any(y => y.InspectionPlanVersion.Id.Equals(planVersion.Id)))
                                                     .OrderBy(x => x.CharacteristicNumber);
@@ -924,17 +924,17 @@ namespace Telvatec.Syretia.Logic.Exporter
 
                     try
                     {
-                        ICollection<CharacteristicQuadrant> chars = cadCommands.ExportCharacteristicQuadrant();
+                        ICollection<CharacteristicQuadrant> characteristicQuadrants = cadCommands.ExportCharacteristicQuadrant();
 
-                        if (chars != null)
+                        if (characteristicQuadrants != null)
                         {
-                            foreach (CharacteristicQuadrant quadrants in chars)
+                            foreach (CharacteristicQuadrant quadrant in characteristicQuadrants)
                             {
                                 // Dictionary.Add throws on a duplicate characteristic id. The
                                 // catch below then shows the error, and the remaining quadrants of
                                 // that document are skipped.
-                                if (quadrants != null)
-                                    charCoordinates.Add(quadrants.CharacteristicId, quadrants.Coordinates);
+                                if (quadrant != null)
+                                    charCoordinates.Add(quadrant.CharacteristicId, quadrant.Coordinates);
                             }
                         }
                     }

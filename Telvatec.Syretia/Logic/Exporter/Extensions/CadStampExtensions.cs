@@ -64,7 +64,7 @@ namespace Telvatec.Syretia.Logic.Exporter.Extensions
                     continue;
                 }
 
-                var modelRotationFactor = 0.0;
+                var pixelsPerModelUnit = 0.0;
 
                 var handle = referencedCadStamp.Handle;
                 if (string.IsNullOrWhiteSpace(handle))
@@ -96,8 +96,8 @@ namespace Telvatec.Syretia.Logic.Exporter.Extensions
                     destination.Y = rasterHeight - (destination.Y - newMin.Y) / (newMax.Y - newMin.Y) * rasterHeight;
                     destination.Z = 0;
 
-                    // Pixels per model unit. This is not an angle, despite the name.
-                    modelRotationFactor = rasterWidth / (newMax.X - newMin.X);
+                    // Pixels per model unit.
+                    pixelsPerModelUnit = rasterWidth / (newMax.X - newMin.X);
 
 
                     switch (extent.RotationAngle)
@@ -144,7 +144,7 @@ namespace Telvatec.Syretia.Logic.Exporter.Extensions
                     cadStamp.Destination = new Point3D(0, 0, 0);
                 }
 
-                cadStamps[handle] = new Tuple<CadStamp, double>(cadStamp, modelRotationFactor);
+                cadStamps[handle] = new Tuple<CadStamp, double>(cadStamp, pixelsPerModelUnit);
             }
         }
 
