@@ -145,7 +145,7 @@ namespace Telvatec.Syretia.Logic
                 return null;
             }
 
-            var returnValue = _databaseContextProxy.ExecuteDbFunc(context =>
+            return _databaseContextProxy.ExecuteDbFunc(context =>
             {
                 // The filter runs in memory after loading the related data; a characteristic
                 // counts only if its reference to this version is itself not deleted.
@@ -155,8 +155,6 @@ namespace Telvatec.Syretia.Logic
                 .Include(x => x.ReferencedCadCharacteristics).ThenInclude(r => r.Version).ToList().Where(x => !x.Deleted && x.ReferencedCadCharacteristics.Any(y => y.VersionId == documentVersion.Id && !y.Deleted)).ToList();
 
             });
-
-            return returnValue;
         }
     }
 }

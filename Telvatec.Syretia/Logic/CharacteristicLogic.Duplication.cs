@@ -34,7 +34,7 @@ namespace Telvatec.Syretia.Logic
             // memory. A characteristic with no matching Id, such as an unsaved one, is left out,
             // so the result can be shorter than the input. Deleted characteristics are never
             // returned.
-            var result = _databaseContextProxy.ExecuteDbFunc(
+            return _databaseContextProxy.ExecuteDbFunc(
                 context => context.Characteristics.AsNoTracking()
                                   .Include(x => x.ReferencedCadCharacteristics)
                                   .Include(x => x.LocalizedProperties)
@@ -49,8 +49,6 @@ namespace Telvatec.Syretia.Logic
                                   .ToList()
                                   .Where(x => !x.Deleted && characteristics.Any(c => c.Id == x.Id))
                                   .ToList());
-
-            return result;
         }
 
         /// <summary>

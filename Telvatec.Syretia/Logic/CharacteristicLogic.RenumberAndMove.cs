@@ -410,8 +410,7 @@ namespace Telvatec.Syretia.Logic
                         .Select(x => x.Handle).ToList();
                     sortedHandles.Remove(stampHandle);
                     sortedHandles.Insert(0, stampHandle);
-                    List<Characteristic> sortedChars = Get(documentVersion, sortedHandles);
-                    return sortedChars;
+                    return Get(documentVersion, sortedHandles);
                 }
             );
 

@@ -36,20 +36,20 @@ public partial class CharacteristicLogic : ICharacteristicLogic, ISubscriber<Cha
         while (currChar.DirectCompareSourceId != null &&
                currChar.DirectCompareSourceId != Guid.Empty)
         {
-            var currStamp =
+            var nextChar =
                 globalAllCharacteristics.Find(x => x.Item1 == currChar.DirectCompareSourceId)
                     ?.Item3;
 
             // Stops on a missing link, on a characteristic already visited (cycle), or on one
             // without a loaded Source; inheritedSource then keeps the last Source found, or stays
             // null if the first step fails.
-            if (currStamp == null || traversedChars.Contains(currStamp) || currStamp.Source == null)
+            if (nextChar == null || traversedChars.Contains(nextChar) || nextChar.Source == null)
             {
                 break;
             }
 
-            inheritedSource = currStamp.Source;
-            currChar = currStamp;
+            inheritedSource = nextChar.Source;
+            currChar = nextChar;
             traversedChars.Add(currChar);
         }
 

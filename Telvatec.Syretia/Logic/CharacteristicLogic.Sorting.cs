@@ -118,9 +118,9 @@ namespace Telvatec.Syretia.Logic
 
                 for (var i = 0; i < sorted.Count; i++)
                 {
-                    var uiVersion = sorted[i];
-                    var dbVersion = context.Characteristics.FirstOrDefault(x => x.Id.Equals(uiVersion.Id));
-                    if (dbVersion == null)
+                    var uiCharacteristic = sorted[i];
+                    var dbCharacteristic = context.Characteristics.FirstOrDefault(x => x.Id.Equals(uiCharacteristic.Id));
+                    if (dbCharacteristic == null)
                     {
                         continue;
                     }
@@ -128,15 +128,15 @@ namespace Telvatec.Syretia.Logic
                     var newIndex = $"{i + 1}";
                     // Unchanged rows are left out of the save and of the event, so listeners only
                     // refresh rows whose number really moved.
-                    if (dbVersion.SortNumber == newIndex)
+                    if (dbCharacteristic.SortNumber == newIndex)
                     {
                         continue;
                     }
 
                     // Sort numbers are 1-based strings, e.g. the third item gets "3". The UI
                     // object is updated too, so it matches the database without a reload.
-                    dbVersion.SortNumber = uiVersion.SortNumber = newIndex;
-                    changed.Add(uiVersion);
+                    dbCharacteristic.SortNumber = uiCharacteristic.SortNumber = newIndex;
+                    changed.Add(uiCharacteristic);
                 }
 
                 // All changes are saved in one call after the loop; a failure here also skips the

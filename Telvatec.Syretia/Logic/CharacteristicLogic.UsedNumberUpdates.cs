@@ -468,8 +468,8 @@ public partial class CharacteristicLogic : ICharacteristicLogic, ISubscriber<Doc
         // The drawing is synced outside the lock, after the corrected numbers have been saved.
         if (needsStampStyleUpdate.Any())
         {
-            var scoper = _cadCommandsScoper.Get(docVersion);
-            scoper.SyncStampStyleToMatchDb(needsStampStyleUpdate.ToArray());
+            var cadCommands = _cadCommandsScoper.Get(docVersion);
+            cadCommands.SyncStampStyleToMatchDb(needsStampStyleUpdate.ToArray());
         }
     }
 }

@@ -162,7 +162,7 @@ namespace Telvatec.Syretia.Logic
                         allChars.Where(x =>
                             x.ReferencedCadCharacteristics.Any(y => (y.VersionId == docVer.Id) && (!y.Deleted)))
                             .ToList();
-                    InitUsedNumberDocVersion(docVer, charsOfDocVer as List<Characteristic>);
+                    InitUsedNumberDocVersion(docVer, charsOfDocVer);
                 }
             }
             UsedNumbersDebugValidityCheck();

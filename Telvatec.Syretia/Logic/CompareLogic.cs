@@ -393,7 +393,7 @@ namespace Telvatec.Syretia.Logic
                     _characteristicLogic.CharacteristicNumberSetterHelper(independentNumbers, dependentNumbers, ref indepCs, ref depCs);
 
                     // A null number falls back to 1 as the next start number.
-                    _characteristicLogic.SetNextStartNumber((int)(textCharacteristic.CharacteristicNumber ?? 1));
+                    _characteristicLogic.SetNextStartNumber(textCharacteristic.CharacteristicNumber ?? 1);
                 }
 
                 var cadReferencedElements = cadElement.ReferencedObjects.Where(o => o != null).Select(o => o.Handle).ToArray();
@@ -994,11 +994,11 @@ namespace Telvatec.Syretia.Logic
                                 if (refound.Handles.Except(targetHandles).Count() == refound.Handles.Count() &&
                                 allTargetChars.FindIndex(c => c.DirectCompareSourceId == refound.CharacteristicId) == -1)
                                 {
-                                    var newChar = allSourceChars.Find(c => c.Id == refound.CharacteristicId);
-                                    if (newChar != null)
+                                    var sourceChar = allSourceChars.Find(c => c.Id == refound.CharacteristicId);
+                                    if (sourceChar != null)
                                     {
-                                        var refoundCharOld = CreateCharacteristicFromSource(newChar);
-                                        newCharacteristics.Add((newChar, refoundCharOld, refound, canSave: true));
+                                        var refoundChar = CreateCharacteristicFromSource(sourceChar);
+                                        newCharacteristics.Add((sourceChar, refoundChar, refound, canSave: true));
                                     }
                                 }
                             }
@@ -1070,7 +1070,7 @@ namespace Telvatec.Syretia.Logic
                         //We set the id here, so we don't need to query the database again in "AddCharacteristicProperties" to determine the root id
                         context.AddRange(newTargetCharacteristics);
 
-                        foreach (var (property, refoundChar, refoundCharCad, canSave) in newCharacteristics)
+                        foreach (var (_, refoundChar, refoundCharCad, canSave) in newCharacteristics)
                         {
                             _eventAggregator.PublishEvent(new ProgramProgressIncrementEvent(nrUnequalCurr++, nrUnequal));
 

@@ -94,7 +94,7 @@ namespace Telvatec.Syretia.Logic
             }
         }
 
-        public bool AskUser => SelectedMultiPageImportOptionIndex == 0;
+        public bool AskUser => SelectedMultiPageImportOptionIndex == (int)MultiLayoutImportOptionsEnum.Ask;
 
         public bool LayerSelectionSupported => false;
 
@@ -207,15 +207,13 @@ namespace Telvatec.Syretia.Logic
                 // ".dwg".
                 var dwgedDxfFileName = Path.GetFileName(_filePath).AppendToFilename(pageNameSuffix);
 
-                var result = new DocumentVersionDescriptor
+                return new DocumentVersionDescriptor
                 {
                     BaseFilePath = _filePath,
                     DocumentVersion = new DocumentVersion
                         { OriginalFileName = dwgedDxfFileName, Title = dwgedDxfFileName },
                     FilePath = dwgFilePath
                 };
-
-                return result;
             }
             finally
             {

@@ -244,14 +244,12 @@ namespace Telvatec.Syretia.Logic
                     CadCommandsScoper.Remove(document);
                 }
 
-                var result = new DocumentVersionDescriptor
+                return new DocumentVersionDescriptor
                 {
                     BaseFilePath = _filePath,
                     DocumentVersion = new CrossCutting.DataModel.DocumentVersion { OriginalFileName = dxfDocumentName, Title = dxfDocumentName },
                     FilePath = resultingDxfFilePath
                 };
-
-                return result;
             }
             finally
             {

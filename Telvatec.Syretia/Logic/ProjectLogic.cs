@@ -230,8 +230,8 @@ namespace Telvatec.Syretia.Logic
                 // the drawings through them.
                 foreach (var version in ActiveProject.InspectionPlanVersions.SelectMany(i => i.DocumentVersions))
                 {
-                    var _ = _cadCommandsScoper.Create(version);
-                    _.Open();
+                    var cadCommands = _cadCommandsScoper.Create(version);
+                    cadCommands.Open();
                 }
 
                 // The opened event is published before the repairs, so listeners see the project
@@ -751,13 +751,13 @@ namespace Telvatec.Syretia.Logic
                 {
                     var cadCommands = _cadCommandsScoper.Get(version);
                     var cadStamps = cadCommands.GetCadStamps();
-                    var referencedCadCharacteristics =
+                    var orphanedCadStamps =
                         _databaseContextProxy.ExecuteDbFunc(context => context.ReferencedCadStamps
                                                                 .Include(c => c.Stamp).ThenInclude(s => s.Characteristic).AsEnumerable()
                                                                 .Where(rcs => rcs.VersionId == version.Id && cadStamps.All(cs => cs.Handle != rcs.Handle)).ToList());
-                    if (referencedCadCharacteristics.Any())
+                    if (orphanedCadStamps.Any())
                     {
-                        var charsWithoutStamps = referencedCadCharacteristics
+                        var charsWithoutStamps = orphanedCadStamps
                                                  .Select(rc => rc.Stamp.Characteristic)
                                                  .ToList();
                         var charsToRemove = _characteristicLogic.Get(version)

@@ -152,13 +152,11 @@ namespace Telvatec.Syretia.Logic
                 throw new ArgumentException(@"documentVersions Id must not be null or empty", nameof(documentVersion));
             }
 
-            var query = _databaseContextProxy.ExecuteDbFunc(context => context.ReferencedCadStamps
+            return _databaseContextProxy.ExecuteDbFunc(context => context.ReferencedCadStamps
                 .Include(r => r.Stamp)
                 .Where(r => r.VersionId == documentVersion.Id)
                 .Select(r => r.Stamp)
                 .ToList());
-
-            return query;
         }
 
         /// <summary>

@@ -251,7 +251,7 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 				return characteristic;
 			}
 
-			this.SetValueOption(characteristic, (SetValueOptionEnum)this._settingsManager.Settings.CharacteristicGeometricDimensioningTolerancing.Value, this._settingsManager.Settings.CharacteristictGdtNullTolerance);
+			this.SetValueOption(characteristic, this._settingsManager.Settings.CharacteristicGeometricDimensioningTolerancing.Value, this._settingsManager.Settings.CharacteristictGdtNullTolerance);
 
 			return characteristic;
 		}

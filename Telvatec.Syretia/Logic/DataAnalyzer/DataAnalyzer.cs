@@ -294,8 +294,8 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 
                 // A missing number counts as 1. For example, numbers 10, 20 and none give 20 as
                 // the next start number.
-                var sortNumber = characteristics.Max(x => x.CharacteristicNumber.GetValueOrDefault(1));
-                _characteristicLogic.SetNextStartNumber(sortNumber);
+                var largestNumber = characteristics.Max(x => x.CharacteristicNumber.GetValueOrDefault(1));
+                _characteristicLogic.SetNextStartNumber(largestNumber);
             }
 
             return characteristics;
@@ -555,7 +555,7 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 
             var cadStamps = newCharacteristics.Select(characteristic =>
             {
-                var ct = new Stamp
+                var stamp = new Stamp
                 {
                     Id = Guid.NewGuid(),
                     Text = string.Empty,
@@ -570,27 +570,27 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
                 // This requires the creator to have set SpecialCategory. The stamp template comes
                 // from it.
                 var templateId = characteristic.SpecialCategory.StampTemplateId;
-                ct.StampTemplateId = templateId;
+                stamp.StampTemplateId = templateId;
 
                 var charHandle = characteristic.ReferencedCadCharacteristics
                     ?.FirstOrDefault(r => r.VersionId == documentVersion.Id)?.Handle;
 
                 // The template handle is null when the template has no reference in this document
                 // version.
-                var stampHandle = referencedCadStampTemplates.FirstOrDefault(r =>
+                var templateHandle = referencedCadStampTemplates.FirstOrDefault(r =>
                     r.VersionId == documentVersion.Id &&
                     r.StampTemplateId == templateId)?.Handle;
 
                 // Each new characteristic gets exactly one stamp. The First() calls below depend
                 // on that.
-                characteristic.Stamps = new List<Stamp> { ct };
+                characteristic.Stamps = new List<Stamp> { stamp };
 
                 return new CadStamp
                 {
-                    Guid = ct.Id,
-                    Caption = ct.Text,
+                    Guid = stamp.Id,
+                    Caption = stamp.Text,
                     CharacteristicHandle = charHandle,
-                    TemplateHandle = stampHandle,
+                    TemplateHandle = templateHandle,
                     TemplateBitFlags = UseTemplateBitFlags.PropAll
                 };
             }).ToArray();
