@@ -127,7 +127,7 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
                 _splashScreen = new Splashscreen(IocKernel.Get<ILocalization>());
                 _splashScreen.Show();
 
-                SetRenderMode(logger);
+                LogRenderCapabilities(logger);
 
                 // The licence is taken as in the batch run; without one the program runs with its
                 // licensed parts closed and the info bar shows the status. App.OnExit frees it.
@@ -152,7 +152,7 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
         /// <summary>
         /// Only logs graphics details and render tier; the render mode itself is never changed.
         /// </summary>
-        private static void SetRenderMode(ILogging logger)
+        private static void LogRenderCapabilities(ILogging logger)
         {
             try
             {

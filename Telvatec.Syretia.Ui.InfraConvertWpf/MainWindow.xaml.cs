@@ -164,8 +164,8 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
                     return;
                 }
 
-                LayoutFile json = Workspace.SettingsManager.DeserializeFromJson<LayoutFile>(f);
-                json.Apply(this);
+                LayoutFile layoutFile = Workspace.SettingsManager.DeserializeFromJson<LayoutFile>(f);
+                layoutFile.Apply(this);
             }
             catch
             {
@@ -199,15 +199,13 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf
             (binding4.Command as RoutedCommand)?.InputGestures.Clear();
             // ApplicationCommands.SaveAs is a shared static command, so replacing its gestures
             // with Ctrl+Shift+S affects every use of it in the process.
-            KeyGesture gesture1 = new KeyGesture(Key.S, ModifierKeys.Shift | ModifierKeys.Control);
-            (binding4.Command as RoutedCommand)?.InputGestures.Add(gesture1);
+            (binding4.Command as RoutedCommand)?.InputGestures.Add(new KeyGesture(Key.S, ModifierKeys.Shift | ModifierKeys.Control));
             CommandBindings.Add(binding4);
 
             var binding5 = new CommandBinding(ApplicationCommands.Close, (s, e) => ExecuteCommand(Workspace.CloseProjectCommand, e.Parameter));
             (binding5.Command as RoutedCommand)?.InputGestures.Clear();
             // Same for ApplicationCommands.Close: Ctrl+W replaces its gestures process-wide.
-            KeyGesture gesture2 = new KeyGesture(Key.W, ModifierKeys.Control);
-            (binding5.Command as RoutedCommand)?.InputGestures.Add(gesture2);
+            (binding5.Command as RoutedCommand)?.InputGestures.Add(new KeyGesture(Key.W, ModifierKeys.Control));
             CommandBindings.Add(binding5);
         }
 

@@ -816,7 +816,7 @@ public partial class ICViewerControl : UserControl, IDisposable
             throw new InvalidOperationException("No project open");
         }
 
-        return JsonConvert.SerializeObject(ProjectInfos, Formatting.Indented).ToString();
+        return JsonConvert.SerializeObject(ProjectInfos, Formatting.Indented);
     }
 
     /// <summary>

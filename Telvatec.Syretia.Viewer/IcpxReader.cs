@@ -72,7 +72,7 @@ namespace Telvatec.Syretia.Viewer
                     yield return new DocumentBinary
                     {
                         Binary = binary,
-                        DocumentVersionId = new Guid(documentVersionId as byte[]),
+                        DocumentVersionId = new Guid(documentVersionId),
                         FileName = fileName,
                         IsLoadable = isLoadable != 0
                     };
@@ -102,7 +102,7 @@ namespace Telvatec.Syretia.Viewer
                     documentBinaries.Add(new DocumentBinary
                     {
                         Binary = binary,
-                        DocumentVersionId = new Guid(documentVersionId as byte[]),
+                        DocumentVersionId = new Guid(documentVersionId),
                         FileName = fileName,
                         IsLoadable = isLoadable != 0
                     });
@@ -234,8 +234,7 @@ namespace Telvatec.Syretia.Viewer
                     }
                     else
                     {
-                        string value= isLower ? c.LowerTolerance : c.UpperTolerance;
-                        label.Replace("{N}", value);
+                        label.Replace("{N}", isLower ? c.LowerTolerance : c.UpperTolerance);
                     }
 
                     // The tolerances are already shown in {N}, so their own placeholders are
@@ -708,10 +707,10 @@ namespace Telvatec.Syretia.Viewer
             var toleranceTableGuid = new Guid(toleranceTable);
             // An unknown id or a null name falls back to the Guid text, for example
             // "3f2504e0-4f89-11d3-9a0c-0305e82c3301".
-            if (!ToleranceTables.TryGetValue(toleranceTableGuid, out string folder) || folder == null)
-                folder = toleranceTableGuid.ToString();
+            if (!ToleranceTables.TryGetValue(toleranceTableGuid, out string tableName) || tableName == null)
+                tableName = toleranceTableGuid.ToString();
 
-            return folder;
+            return tableName;
         }
 
         /// <summary>

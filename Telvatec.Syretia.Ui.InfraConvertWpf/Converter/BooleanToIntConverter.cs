@@ -22,9 +22,7 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Converter
 		{
 			// Compares text forms, so an int 2 matches a parameter "2"; a null value yields null,
 			// a null parameter yields false.
-			bool? b = value != null ? value.ToString().Equals(parameter != null ? parameter.ToString() : null) : (bool?)null;
-
-			return b;
+			return value != null ? value.ToString().Equals(parameter != null ? parameter.ToString() : null) : (bool?)null;
 		}
 
 

@@ -20,11 +20,11 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Converter
 			// matches and gives false.
 			if (value is GridSize)
 			{
-				GridSize obj = (GridSize)value;
+				GridSize size = (GridSize)value;
 				if (parameter is GridSize)
 				{
 					GridSize gridSize = (GridSize)parameter;
-					return obj == gridSize;
+					return size == gridSize;
 				}
 			}
 

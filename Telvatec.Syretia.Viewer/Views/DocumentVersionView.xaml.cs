@@ -97,17 +97,17 @@ namespace Telvatec.Syretia.Viewer.Views
       Matrix modelToScreen = this.ModelToScreen().Value;
       view.Transform(modelToScreen);
 
-      var factoryNeeded = UniformScale(renderSize, view.Size);
+      var scale = UniformScale(renderSize, view.Size);
 
       Point modelCenter = this.ModelToContent().Transform(viewCenter);
       Point parentCenter = factor.Transform(screenCenter);
 
-      // Scales by factoryNeeded and translates so modelCenter lands on parentCenter, centring the
+      // Applies scale and translates so modelCenter lands on parentCenter, centring the
       // requested view on screen.
       MatrixTransform newFactor = new MatrixTransform(
-        factoryNeeded, 0,
-        0, factoryNeeded,
-        parentCenter.X - factoryNeeded * modelCenter.X, parentCenter.Y - factoryNeeded * modelCenter.Y);
+        scale, 0,
+        0, scale,
+        parentCenter.X - scale * modelCenter.X, parentCenter.Y - scale * modelCenter.Y);
 
       this.Transform = newFactor;
     }
@@ -361,10 +361,10 @@ namespace Telvatec.Syretia.Viewer.Views
       switch (this.Model.ActiveTool)
       {
         case ToolEnum.ZoomIn:
-          this.IncreaseZoom(this, args.GetPosition((IInputElement)this.ContentArea));
+          this.IncreaseZoom(this, args.GetPosition(this.ContentArea));
           break;
         case ToolEnum.ZoomOut:
-          this.DecreaseZoom(this, args.GetPosition((IInputElement)this.ContentArea));
+          this.DecreaseZoom(this, args.GetPosition(this.ContentArea));
           break;
         case ToolEnum.Pan:
         // The zoom cases come first, so a middle press with ZoomIn or ZoomOut zooms instead of
@@ -487,9 +487,9 @@ namespace Telvatec.Syretia.Viewer.Views
 
     private void SetZoom(double scale)
     {
-      Point contentArea = this.ContentArea.RenderSize.Center();
+      Point contentCenter = this.ContentArea.RenderSize.Center();
       // Replaces the whole transform, so any pan is dropped.
-      this.Transform = new ScaleTransform(scale, scale, contentArea.X, contentArea.Y);
+      this.Transform = new ScaleTransform(scale, scale, contentCenter.X, contentCenter.Y);
     }
 
     private void ResetTool(object sender, ExecutedRoutedEventArgs e)
