@@ -36,20 +36,12 @@ public class UiAccessViewModel : DialogViewModel
     _localization = localization;
     _uiAccessLogic = uiAccessLogic;
     _settingsManager = settingsManager;
-    var defaultAccessInfos = uiAccessLogic.DefaultAccessInfos.Select (info => new UiAccessInfo
-    {
-      AffectedElementName = info.AffectedElementName,
-      AccessStatus = info.AccessStatus
-    }).ToList();
+    var defaultAccessInfos = Copy (uiAccessLogic.DefaultAccessInfos);
 
     if (_uiAccessLogic.IsDefinitionAvailable)
     {
       // The current infos are copied so that edits stay local until Apply.
-      var currentInfos = _uiAccessLogic.UiAccessInfos.Select (info => new UiAccessInfo
-      {
-        AffectedElementName = info.AffectedElementName,
-        AccessStatus = info.AccessStatus
-      });
+      var currentInfos = Copy (_uiAccessLogic.UiAccessInfos);
       // Union keeps the first item found for each name, so current statuses take precedence over
       // the defaults. Elements that exist only in the defaults are added, and the result is sorted
       // by name.
@@ -146,7 +138,12 @@ public class UiAccessViewModel : DialogViewModel
   {
     // The logic receives a copy of this collection, so later edits in the dialog do not affect the
     // list it was given.
-    _uiAccessLogic.UiAccessInfos = _uiAccessInfos.Select (info => new UiAccessInfo
+    _uiAccessLogic.UiAccessInfos = Copy (_uiAccessInfos);
+  }
+
+  private static List<UiAccessInfo> Copy (IEnumerable<UiAccessInfo> infos)
+  {
+    return infos.Select (info => new UiAccessInfo
     {
       AffectedElementName = info.AffectedElementName,
       AccessStatus = info.AccessStatus
