@@ -173,7 +173,7 @@ public partial class ICViewerControl : UserControl, IDisposable
     /// Opens the file with delayed conversion and activates the first document of the last
     /// inspection plan version. It then awaits that document's loading task so the wait cursor
     /// stays until the document has loaded. If the license is refused, ProjectInfos is null and no
-    /// document is activated.
+    /// document is activated. A failure to open or load is logged and resets the cursor.
     /// </summary>
     private async void OpenProjectFileDialog()
     {
@@ -187,22 +187,31 @@ public partial class ICViewerControl : UserControl, IDisposable
         if (fileDialog.ShowDialog() == true)
         {
             Mouse.OverrideCursor = Cursors.Wait;
-            await OpenProjectAsync(fileDialog.FileName, true);
-            if (ProjectInfos?
-                    .InspectionPlanVersions
-                    ?.LastOrDefault()?
-                    .Documents
-                    .FirstOrDefault()
-                        is { } firstDoc)
+            try
             {
-                ActiveDocumentId = firstDoc.Id;
-                if (Project.DocumentLoadingTasks.TryGetValue(firstDoc.Id, out var task))
+                await OpenProjectAsync(fileDialog.FileName, true);
+                if (ProjectInfos?
+                        .InspectionPlanVersions
+                        ?.LastOrDefault()?
+                        .Documents
+                        .FirstOrDefault()
+                            is { } firstDoc)
                 {
-                    await task;
+                    ActiveDocumentId = firstDoc.Id;
+                    if (Project.DocumentLoadingTasks.TryGetValue(firstDoc.Id, out var task))
+                    {
+                        await task;
+                    }
                 }
             }
-
-            Mouse.OverrideCursor = null;
+            catch (Exception ex)
+            {
+                Logger?.Error(ex, nameof(OpenProjectFileDialog));
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
         }
     }
 

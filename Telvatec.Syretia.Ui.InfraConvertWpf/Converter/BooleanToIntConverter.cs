@@ -41,8 +41,8 @@ namespace Telvatec.Syretia.Ui.InfraConvertWpf.Converter
 			if (value is bool && (bool)value)
 				return parameter;
 			
-			// Unchecking writes 0, so 0 must mean "none" in the bound property.
-			return 0;
+			// Unchecking writes nothing; the option checked instead writes its own value.
+			return Binding.DoNothing;
 		}
 	}
 }

@@ -71,6 +71,8 @@ namespace Telvatec.Syretia.Tests
             var sphere = Analyze("10 ±0.1", "SphericalDiameter");
             Assert.Equal(("10", "+0.1", "-0.1", ""), (sphere.NominalValue, sphere.UpperTolerance, sphere.LowerTolerance, sphere.ConditionsString ?? ""));
             Assert.Equal("-5.5", Analyze("-5.5", "XCoordinate").NominalValue);
+            var rounding = Analyze("5", "Roundness");
+            Assert.Equal((true, program.Get<IProjectLogic>().ActiveProject.RoundnessTable), (rounding.UseToleranceTable, rounding.ToleranceTableId));
             var position = Analyze("⌖⌀0.1 A B C");
             Assert.Equal(("A B C", ""), (position.Reference, position.ConditionsString ?? ""));
 

@@ -132,6 +132,26 @@ namespace Telvatec.Syretia.Tests
             Assert.Equal("25", (string)Json(program, "plan.json")["Characteristics"].Single()["NominalValue"]);
         }
 
+        [Fact]
+        public void ACharacteristicWithoutRequirementTemplateOrDrawingReferenceIsAskedAboutAndExported()
+        {
+            using var program = new ProgramUnderTest();
+            var project = ProjectWithDiameter(program);
+            var settings = program.Get<ISettingsManager>();
+            settings.Settings.UseExcelForTableExport.Value = false;
+            File.WriteAllText(program.PathOf("classes.json"), "[]");
+            settings.CharacteristicClassesPath = program.PathOf("classes.json");
+            program.Get<DatabaseContextProxy>().ExecuteDbOperation(c =>
+            {
+                c.ReferencedCadCharacteristics.RemoveRange(c.ReferencedCadCharacteristics);
+                c.SaveChanges();
+            });
+
+            Export(program, project, new TargetParameter { Format = "CSV", Path = program.PathOf("plan.csv") });
+
+            Assert.Contains(";12;0.1;-0.1;", File.ReadAllLines(program.PathOf("plan.csv"))[1]);
+        }
+
         private static Project ProjectWithDiameter(ProgramUnderTest program)
         {
             var project = program.NewProject();

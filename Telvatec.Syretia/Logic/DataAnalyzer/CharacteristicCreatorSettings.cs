@@ -896,7 +896,8 @@ namespace Telvatec.Syretia.Logic.DataAnalyzer
 					characteristic.UseToleranceTable = false;
 					break;
 				case ClassGroup.Roundness:
-					// No table is set for Roundness, so this is always false.
+					tolerancetable = project.RoundnessTable;
+					column = project.RoundnessColumn;
 					characteristic.UseToleranceTable = tolerancetable.HasValue && tolerancetable.Value != Guid.Empty;
 					break;
 				case ClassGroup.GeometricDimensioningTolerancing:

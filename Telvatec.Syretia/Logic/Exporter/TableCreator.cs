@@ -149,10 +149,10 @@ namespace Telvatec.Syretia.Logic.Exporter
 
                             foreach (var currChar in sortedChars)
                             {
-                                var foundDoc = planVersion.DocumentVersions.Where(x => x.Id == currChar.ReferencedCadCharacteristics.First().VersionId)
+                                var foundDoc = planVersion.DocumentVersions.Where(x => currChar.ReferencedCadCharacteristics.Any(r => r.VersionId == x.Id))
                                                                            .FirstOrDefault();
 
-                                missingRequirementTemplate += "\n    Characteristic " + currChar.StampNumberFull(_settingsManager.Settings.MinimumStampNumberDigits.Value) + " of document: " + foundDoc.Title;
+                                missingRequirementTemplate += "\n    Characteristic " + currChar.StampNumberFull(_settingsManager.Settings.MinimumStampNumberDigits.Value) + " of document: " + foundDoc?.Title;
                             }
                         }
 
